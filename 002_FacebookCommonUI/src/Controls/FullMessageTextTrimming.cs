@@ -1,0 +1,8 @@
+namespace Facebook.Common.UI.Controls
+{
+    public enum FullMessageTextTrimming
+    {
+        WordEllipsis,
+        ContinueReadingHyperlink
+    }
+}

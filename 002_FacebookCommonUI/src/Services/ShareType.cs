@@ -1,0 +1,11 @@
+namespace Facebook.Common.UI.Services
+{
+    public enum ShareType
+    {
+        None,
+        Pictures,
+        Video,
+        Mixed,
+        Text
+    }
+}

@@ -1,0 +1,9 @@
+namespace Facebook.Common.UI
+{
+    public enum SessionType
+    {
+        None,
+        Home,
+        DeepLink
+    }
+}

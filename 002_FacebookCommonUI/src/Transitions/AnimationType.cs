@@ -1,0 +1,10 @@
+namespace Facebook.Common.UI.Transitions
+{
+    public enum AnimationType
+    {
+        NavigateBackwardIn,
+        NavigateBackwardOut,
+        NavigateForwardIn,
+        NavigateForwardOut
+    }
+}

@@ -1,0 +1,6 @@
+namespace Facebook.Common.UI.Transitions
+{
+    public class PhotoSlideDownAnimator : SlideDownAnimator
+    {
+    }
+}

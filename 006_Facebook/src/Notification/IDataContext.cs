@@ -1,0 +1,7 @@
+namespace Facebook.Notification
+{
+    public interface IDataContext
+    {
+        object DataContext { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Facebook.Notification
+{
+    public interface ISmallTileEventUserControl
+    {
+        string DayOfWeek { get; set; }
+    }
+}

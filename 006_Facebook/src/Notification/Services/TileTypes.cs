@@ -1,0 +1,12 @@
+namespace Facebook.Notification.Services
+{
+    public enum TileTypes
+    {
+        Primary,
+        Album,
+        Event,
+        Group,
+        Message,
+        Unknown
+    }
+}

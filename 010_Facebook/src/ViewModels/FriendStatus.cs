@@ -1,0 +1,13 @@
+namespace Facebook.ViewModels
+{
+    /// <summary>
+    /// The friendship status.
+    /// </summary>
+    public enum FriendStatus
+    {
+        AreNotFriends,
+        AlreadyFriends,
+        AwaitingConfirmationFromFriend,
+        CanConfirmFriendsRequest,
+    }
+}

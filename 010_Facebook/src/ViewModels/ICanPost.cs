@@ -1,0 +1,7 @@
+namespace Facebook.ViewModels
+{
+    public interface ICanPost
+    {
+        bool CanPost { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Facebook.ViewModels
+{
+    public interface IRefreshOnNotification
+    {
+        bool IsRelevantNotification(string targetId);
+    }
+}

@@ -1,0 +1,12 @@
+namespace Facebook.ViewModels
+{
+    using System;
+
+    public class InitialLoadException : Exception
+    {
+        public InitialLoadException(string message)
+            : base(message)
+        {
+        }
+    }
+}

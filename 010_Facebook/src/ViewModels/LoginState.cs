@@ -1,0 +1,12 @@
+namespace Facebook.ViewModels
+{
+    public enum LoginState
+    {
+        Success,
+        IncorrectCredentials,
+        MachineApprovalNeeded,
+        AccountNeedsConfirming,
+        LocationVerificationNeeded,
+        Unknown,
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Facebook.ViewModels
+{
+    public class PhotoChangedEventArgs : EventArgs
+    {
+        public bool WholeAlbumLoaded
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Facebook.ViewModels
+{
+    public enum PlaceFlag
+    {
+        None,
+        InfoIncorrect,
+        Closed,
+        Duplicate,
+        Offensive,
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using Facebook.Models;
+
+namespace Facebook.ViewModels
+{
+    public class StatusUpdatedEventArgs : EventArgs
+    {
+        public Post Post
+        {
+            get;
+            set;
+        }
+    }
+}

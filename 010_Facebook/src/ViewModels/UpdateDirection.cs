@@ -1,0 +1,9 @@
+namespace Facebook.ViewModels
+{
+    public enum UpdateDirection
+    {
+        All, 
+        Older, 
+        Newer
+    }
+}

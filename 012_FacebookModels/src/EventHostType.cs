@@ -1,0 +1,18 @@
+namespace Facebook.Models
+{
+    /// <summary>
+    /// The host type of the event
+    /// </summary>
+    public enum EventHostType
+    {
+        /// <summary>
+        /// User is the host
+        /// </summary>
+        User,
+
+        /// <summary>   
+        /// Page is the host
+        /// </summary>
+        Page,
+    }
+}

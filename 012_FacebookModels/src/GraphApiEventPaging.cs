@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace Facebook.Models
+{
+    [JsonObject]
+    public class GraphApiEventPaging
+    {
+        [JsonProperty("cursors")]
+        public GraphApiCursor GraphApiCursor { get; set; }
+    }
+}

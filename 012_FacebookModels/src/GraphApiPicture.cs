@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace Facebook.Models
+{
+    [JsonObject]
+    public class GraphApiPicture
+    {
+        [JsonProperty("url")]
+        public string Location { get; set; }
+    }
+}

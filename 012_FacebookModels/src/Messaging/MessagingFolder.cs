@@ -1,0 +1,23 @@
+namespace Facebook.Models.Messaging
+{
+    /// <summary>
+    /// Folder types for messages
+    /// </summary>
+    public enum MessagingFolder
+    {
+        /// <summary>
+        /// The folder is inbox.
+        /// </summary>
+        Inbox,
+
+        /// <summary>
+        /// The folder is other.
+        /// </summary>
+        Other,
+
+        /// <summary>
+        /// The folder is spam.
+        /// </summary>
+        Spam
+    }
+}

@@ -1,0 +1,33 @@
+using System.IO;
+
+namespace Facebook.Models
+{
+    public class PostPicture
+    {
+        public string Id { get; set; }
+
+        public Stream Thumbnail { get; set; }
+
+        public Stream Picture { get; set; }
+
+        public byte[] Bytes
+        {
+            get
+            {
+                byte[] retVal = null;
+                if (Picture != null)
+                {
+                    using (var reader = new BinaryReader(Picture))
+                    {
+                        retVal = reader.ReadBytes((int) Picture.Length);
+                    }
+                }
+                return retVal;
+            }
+        }
+
+        public bool Posted { get; set; }
+
+        public string FbId { get; set; }
+    }
+}

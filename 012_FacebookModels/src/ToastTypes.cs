@@ -1,0 +1,153 @@
+namespace Facebook.Models
+{
+    /// <summary>
+    /// These are the legacy toast/tile types
+    /// </summary>
+    public enum ToastTypes
+    {
+        /// <summary>
+        /// Wall announcement
+        /// </summary>
+        wall,
+
+        /// <summary>
+        /// Toast type when a photo is directly tagged by a user
+        /// </summary>
+        photo_tag,
+
+        /// <summary>
+        /// Toast type when a photo is tagged in a request
+        /// </summary>
+        photo_tag_request,
+
+        /// <summary>
+        /// Accepting friend request
+        /// </summary>
+        friend_request,
+
+        /// <summary>
+        ///  Friendship confirmation
+        /// </summary>
+        friend_confirmed,
+
+        /// <summary>
+        /// A photo is tagged by a non-owner
+        /// </summary>
+        photo_tagged_by_non_owner,
+
+        /// <summary>
+        /// A photo comment has tagged a user
+        /// </summary>
+        photo_comment_tagged,
+
+        /// <summary>
+        /// A photo comment has tagged a user
+        /// </summary>
+        photo_comment,
+
+        /// <summary>
+        /// A comment on a mobile post
+        /// </summary>
+        feed_comment,
+
+        /// <summary>
+        ///  A comment on a mobile post
+        /// </summary>
+        item_comment,
+
+        /// <summary>
+        /// Reply to a photo comment
+        /// </summary>
+        photo_reply,
+
+        /// <summary>
+        /// Reply to a feed comment
+        /// </summary>
+        feed_comment_reply,
+
+        /// <summary>
+        /// SMS messages from Facebook
+        /// </summary>
+        msg,
+
+        /// <summary>
+        /// Facebook messages associated with Project Orca
+        /// </summary>
+        orca_message,
+
+        /// <summary>
+        /// General friend requests
+        /// </summary>
+        friend,
+
+        /// <summary>
+        /// For new events
+        /// </summary>
+        shell_event,
+
+        /// <summary>
+        /// Photo album comment
+        /// </summary>
+        shell_album,
+
+        /// <summary>
+        /// Photo comment
+        /// </summary>
+        shell_page,
+
+        /// <summary>
+        /// Group things like Adding new member and group wall post
+        /// </summary>
+        shell_group,
+
+        /// <summary>
+        /// RSVPed to the event
+        /// </summary>
+        plan_user_invited,
+
+        /// <summary>
+        /// Event has started
+        /// </summary>
+        plan_reminder,
+
+        /// <summary>
+        /// Reply to comment on status
+        /// </summary>
+        item_reply,
+
+        /// <summary>
+        /// Likely a post-to-wall announcement
+        /// </summary>
+        share_wall_create,
+
+        /// <summary>
+        /// A more direct version of wall
+        /// </summary>
+        group_activity,
+
+        /// <summary>
+        /// Indirect tag on photos, links, etc.
+        /// </summary>
+        tagged_with_story,
+
+        /// <summary>
+        /// Comments on status posts, link posts, etc.
+        /// </summary>
+        group_comment,
+
+        /// <summary>
+        /// Mentioned/@tag in some activity like a group, article or wall post
+        /// </summary>
+        mention,
+
+        /// <summary>
+        /// A photo comment has mentioned a user
+        /// </summary>
+        comment_mention,
+
+        /// <summary>
+        /// Cant be deterimined from toast
+        /// </summary>
+        Undefined = 28
+    }
+}
