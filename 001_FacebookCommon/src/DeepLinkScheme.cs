@@ -84,5 +84,65 @@ namespace Facebook.Common
         /// None found (no conversion will take place)
         /// </summary>
         None,
+
+        /// <summary>
+        /// Unknown scheme
+        /// </summary>
+        Unknown,
+
+        /// <summary>
+        /// Lock screen settings
+        /// </summary>
+        LockScreen,
+
+        /// <summary>
+        /// Display a group
+        /// </summary>
+        Group,
+
+        /// <summary>
+        /// Display an event
+        /// </summary>
+        Event,
+
+        /// <summary>
+        /// Display a page
+        /// </summary>
+        Page,
+
+        /// <summary>
+        /// Display a user profile
+        /// </summary>
+        User,
+
+        /// <summary>
+        /// Display a photo
+        /// </summary>
+        ProfilePic,
+
+        /// <summary>
+        /// Display an online photo
+        /// </summary>
+        OnlineProfilePic,
+
+        /// <summary>
+        /// New status post
+        /// </summary>
+        Status,
+
+        /// <summary>
+        /// Specific post
+        /// </summary>
+        Post,
+
+        /// <summary>
+        /// Specific status update
+        /// </summary>
+        StatusUpdate,
+
+        /// <summary>
+        /// Single sign-on authorization
+        /// </summary>
+        SingleSignOn
     }
 }

@@ -14,5 +14,15 @@ namespace Facebook.Models
         /// Page is the host
         /// </summary>
         Page,
+
+        /// <summary>
+        /// User is the host; the same value as User
+        /// </summary>
+        user = User,
+
+        /// <summary>
+        /// Page is the host; the same value as Page
+        /// </summary>
+        page = Page
     }
 }

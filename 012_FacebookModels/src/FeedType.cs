@@ -78,6 +78,131 @@ namespace Facebook.Models
         /// <summary>
         /// No Data
         /// </summary>
-        None
+        None,
+
+        /// <summary>
+        /// Represents the news feed of the home page
+        /// </summary>
+        NewsFeed,
+
+        /// <summary>
+        /// Represents the home feed, the fallback of the recent activity feed
+        /// </summary>
+        Home,
+
+        /// <summary>
+        /// Represents the news feed read through the newsfeed stream filter
+        /// </summary>
+        HomeNews,
+
+        /// <summary>
+        /// Represents the recent activity feed
+        /// </summary>
+        RecentActivity,
+
+        /// <summary>
+        /// Represents the posts of the members of a friend list
+        /// </summary>
+        UserGroupsNewsFeed,
+
+        /// <summary>
+        /// Represents any other feed read through the newsfeed stream filter
+        /// </summary>
+        Other,
+
+        /// <summary>
+        /// Represents a wall whose posts can be filtered by author
+        /// </summary>
+        WriteWall,
+
+        /// <summary>
+        /// Represents the posts a user wrote on their own wall
+        /// </summary>
+        UserPrivatePosts,
+
+        /// <summary>
+        /// Represents a user's or page's timeline
+        /// </summary>
+        Timeline,
+
+        /// <summary>
+        /// Represents a profile feed shown in the people hub
+        /// </summary>
+        ProfileFeed,
+
+        /// <summary>
+        /// Represents the current user's own feed shown in the people hub
+        /// </summary>
+        SelfFeed,
+
+        /// <summary>
+        /// Represents a feed item shown in the people hub
+        /// </summary>
+        SocialFeed,
+
+        /// <summary>
+        /// Represents an event's feed
+        /// </summary>
+        EventFeed,
+
+        /// <summary>
+        /// Represents a group's feed
+        /// </summary>
+        GroupFeed,
+
+        /// <summary>
+        /// Represents the feed of a single object
+        /// </summary>
+        FeedObject,
+
+        /// <summary>
+        /// Represents a profile's photos
+        /// </summary>
+        Photos,
+
+        /// <summary>
+        /// Represents a profile's videos
+        /// </summary>
+        Videos,
+
+        /// <summary>
+        /// Represents a profile's notes
+        /// </summary>
+        Notes,
+
+        /// <summary>
+        /// Represents the Views feed, to which no photo can be added
+        /// </summary>
+        Views,
+
+        /// <summary>
+        /// Represents the Users feed, to which no photo can be added
+        /// </summary>
+        Users,
+
+        /// <summary>
+        /// Represents a feed read with a multiquery
+        /// </summary>
+        Multiquery,
+
+        /// <summary>
+        /// Represents a shared post
+        /// </summary>
+        Shared,
+
+        /// <summary>
+        /// Represents a post read for a notification
+        /// </summary>
+        StreamSecondary,
+
+        /// <summary>
+        /// Represents the current user's own feed
+        /// </summary>
+        Me,
+
+        /// <summary>
+        /// Represents a status post
+        /// </summary>
+        Status
     }
 }

@@ -24,5 +24,35 @@ namespace Facebook.Models
         /// Lock screen album will contain customized albums.
         /// </summary>
         LockScreenCustom,
+
+        /// <summary>
+        /// Lock screen album will contain friends' photos.
+        /// </summary>
+        FriendPhotos,
+
+        /// <summary>
+        /// Lock screen album will contain the current user's photos.
+        /// </summary>
+        YourPhotos,
+
+        /// <summary>
+        /// Lock screen album will contain customized albums.
+        /// </summary>
+        CustomAlbums,
+
+        /// <summary>
+        /// Lock screen album will contain selected individual albums.
+        /// </summary>
+        Individual,
+
+        /// <summary>
+        /// Lock screen album will contain selected group albums.
+        /// </summary>
+        Group,
+
+        /// <summary>
+        /// Lock screen album will contain photos of the current user.
+        /// </summary>
+        All
     }
 }

@@ -143,7 +143,8 @@ namespace Facebook.Models
 
         public static Post FillOutPost(
             Post post, User user, User targetUser, List<User> taggedUsers, List<Place> taggedPlaces,
-            List<PhotoSource> photoImages, FeedType feedType, string userId, bool showAttachmentAndThumbnail)
+            List<PhotoSource> photoImages, FeedType feedType, string userId, bool showAttachmentAndThumbnail,
+            bool showMediaAttachments, bool isSocialAgent)
         {
             if (user != null)
                 post.Author = user;
@@ -164,6 +165,7 @@ namespace Facebook.Models
             }
             post.FeedType = feedType;
             post.ShowAttachmentAndThumbnail = showAttachmentAndThumbnail;
+            post.ShowMediaAttachments = showMediaAttachments;
             post.FeedUserId = userId;
             post.DisplayMessage = GetDisplayMessage(post);
             post.DisplayMessageHtml = GetDisplayHtmlMessage(post);

@@ -109,5 +109,15 @@ namespace Facebook.Models
         /// A story of a wall post.
         /// </summary>
         UpdatedCoverPhoto = 373,
+
+        /// <summary>
+        /// A story of a link shared; the same value as LinkPosted.
+        /// </summary>
+        Link = LinkPosted,
+
+        /// <summary>
+        /// A story of photos posted; the same value as PhotosPosted.
+        /// </summary>
+        PhotoStories = PhotosPosted
     }
 }

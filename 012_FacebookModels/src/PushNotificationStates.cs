@@ -24,6 +24,21 @@ namespace Facebook.Models
         /// <summary>
         /// This state should not be returned after an attempt to set the channel state has been made
         /// </summary>
-        Unknown
+        Unknown,
+
+        /// <summary>
+        /// The push option that disables notifications; the same value as None
+        /// </summary>
+        PushOptionNone = None,
+
+        /// <summary>
+        /// The push option for tile-only notifications; the same value as TileOnly
+        /// </summary>
+        PushOptionTileOnly = TileOnly,
+
+        /// <summary>
+        /// The push option for toast and tile notifications; the same value as ToastsAndTiles
+        /// </summary>
+        PushOptionAll = ToastsAndTiles
     }
 }

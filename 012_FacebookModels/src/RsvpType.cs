@@ -29,5 +29,30 @@ namespace Facebook.Models
         /// Invited
         /// </summary>
         Invited,
+
+        /// <summary>
+        /// May attend; the same value as Maybe
+        /// </summary>
+        Unsure = Maybe,
+
+        /// <summary>
+        /// Is attending; the same value as Attending
+        /// </summary>
+        attending = Attending,
+
+        /// <summary>
+        /// May attend; the same value as Maybe
+        /// </summary>
+        unsure = Maybe,
+
+        /// <summary>
+        /// Is not attending; the same value as Declined
+        /// </summary>
+        declined = Declined,
+
+        /// <summary>
+        /// No reply; the same value as NoReply
+        /// </summary>
+        noreply = NoReply
     }
 }

@@ -148,6 +148,166 @@ namespace Facebook.Models
         /// <summary>
         /// Cant be deterimined from toast
         /// </summary>
-        Undefined = 28
+        Undefined = 28,
+
+        /// <summary>
+        /// The toast type could not be read from the toast
+        /// </summary>
+        Unknown,
+
+        /// <summary>
+        /// All types, used for an event tile
+        /// </summary>
+        All,
+
+        /// <summary>
+        /// Group tile
+        /// </summary>
+        Group,
+
+        /// <summary>
+        /// Page tile
+        /// </summary>
+        Page,
+
+        /// <summary>
+        /// Invitation to an event
+        /// </summary>
+        EventInvitation,
+
+        /// <summary>
+        /// An event was updated
+        /// </summary>
+        EventUpdated,
+
+        /// <summary>
+        /// Reminder of an event
+        /// </summary>
+        EventReminder,
+
+        /// <summary>
+        /// Comment on a photo
+        /// </summary>
+        PhotoComment,
+
+        /// <summary>
+        /// A photo was added
+        /// </summary>
+        PhotoAdded,
+
+        /// <summary>
+        /// A page was created
+        /// </summary>
+        PageCreated,
+
+        /// <summary>
+        /// A group was created
+        /// </summary>
+        GroupCreated,
+
+        /// <summary>
+        /// A new member joined a group
+        /// </summary>
+        NewGroupMember,
+
+        /// <summary>
+        /// Friend requests
+        /// </summary>
+        FriendRequests,
+
+        /// <summary>
+        /// Like of a comment on a post
+        /// </summary>
+        PostCommentLike,
+
+        /// <summary>
+        /// Discussion on a post
+        /// </summary>
+        Discussions,
+
+        /// <summary>
+        /// Reply to a comment on a post
+        /// </summary>
+        PostCommentReply,
+
+        /// <summary>
+        /// Post in a group
+        /// </summary>
+        GroupPost,
+
+        /// <summary>
+        /// Suggestion to poke from a page
+        /// </summary>
+        PagePokeSuggest,
+
+        /// <summary>
+        /// New message
+        /// </summary>
+        NewMessage,
+
+        /// <summary>
+        /// New message from outside the social network
+        /// </summary>
+        NewMesageFromNonFB,
+
+        /// <summary>
+        /// Untagged from a photo
+        /// </summary>
+        UntaggedFromPhoto,
+
+        /// <summary>
+        /// A profile photo was added
+        /// </summary>
+        ProfilePhotoAdd,
+
+        /// <summary>
+        /// A profile photo was updated
+        /// </summary>
+        ProfilePhotoUpdate,
+
+        /// <summary>
+        /// Thanks for a post
+        /// </summary>
+        PostThanks,
+
+        /// <summary>
+        /// A profile photo thumbnail was changed
+        /// </summary>
+        ProfilePhotoThumbnail,
+
+        /// <summary>
+        /// A person was tagged
+        /// </summary>
+        PersonTagged,
+
+        /// <summary>
+        /// Request to join a group
+        /// </summary>
+        GroupJoinRequest,
+
+        /// <summary>
+        /// Joined a group with discussion
+        /// </summary>
+        GroupJoinDiscussion,
+
+        /// <summary>
+        /// Group request event
+        /// </summary>
+        GroupRequREvent,
+
+        /// <summary>
+        /// Joined a group without discussion
+        /// </summary>
+        GroupJoinNoDiscussion,
+
+        /// <summary>
+        /// Group requests are disabled
+        /// </summary>
+        GroupRequestDisabled,
+
+        /// <summary>
+        /// Added to a group
+        /// </summary>
+        GroupAddition
     }
 }

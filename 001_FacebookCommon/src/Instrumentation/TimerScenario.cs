@@ -126,6 +126,96 @@ namespace Facebook.Common.Instrumentation
         /// <summary>
         /// Time from the moment the user taps on the activity tile to the moment the activity page screen appears.
         /// </summary>
-        NewsFeedItemDisplayed
+        NewsFeedItemDisplayed,
+
+        /// <summary>
+        /// Time between the user tapping the app and the feed being ready
+        /// </summary>
+        TapToStart,
+
+        /// <summary>
+        /// Time between the navigation and the app being active
+        /// </summary>
+        NavigationToAppActive,
+
+        /// <summary>
+        /// Time between the tiles loading and the app being active
+        /// </summary>
+        TilesLoadedToAppActive,
+
+        /// <summary>
+        /// Time between the app being active and the tiles starting to load
+        /// </summary>
+        AppActiveToTilesLoadStart,
+
+        /// <summary>
+        /// Time the tiles take to load after the app is active
+        /// </summary>
+        AppActiveToTilesLoadDuration,
+
+        /// <summary>
+        /// Time between the app being active and the feed being ready
+        /// </summary>
+        AppActiveToFeedReady,
+
+        /// <summary>
+        /// Time to the first load of the feed from the memory cache
+        /// </summary>
+        FirstLoadFromMemCache,
+
+        /// <summary>
+        /// Time to load the friend requests
+        /// </summary>
+        FriendRequestsLoad,
+
+        /// <summary>
+        /// Time to load the messages
+        /// </summary>
+        MessagesLoad,
+
+        /// <summary>
+        /// Time to load the notifications
+        /// </summary>
+        NotificationsLoad,
+
+        /// <summary>
+        /// Time to show the search results
+        /// </summary>
+        SearchView,
+
+        /// <summary>
+        /// Time to load an album
+        /// </summary>
+        FacebookAlbum,
+
+        /// <summary>
+        /// Time to load the message threads from the web
+        /// </summary>
+        MessagingLoadThreadsFromWeb,
+
+        /// <summary>
+        /// Time to load the notification page
+        /// </summary>
+        NotificationPageLoad,
+
+        /// <summary>
+        /// Time to load a message thread
+        /// </summary>
+        MessagePageThreadLoad,
+
+        /// <summary>
+        /// Time to launch the group page
+        /// </summary>
+        GroupsPageLaunch,
+
+        /// <summary>
+        /// Time to interact with the user photos
+        /// </summary>
+        TtiUserPhotos,
+
+        /// <summary>
+        /// Time to load the requests page
+        /// </summary>
+        RequestPage
     }
 }

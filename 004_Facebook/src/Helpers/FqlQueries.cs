@@ -12,6 +12,7 @@ using Facebook.Utils;
 
 namespace Facebook.Helpers
 {
+    using Notification = Facebook.Models.Notification;
     public static class FqlQueries
     {
 		#region Default FQL Queries/Subqueries

@@ -32,6 +32,7 @@ namespace Facebook.Services
     using Windows.Web.Http;
 
     using FacebookShellTileData = Facebook.Notification.BackgroundSupport.Models.FacebookShellTileData;
+    using Notification = Facebook.Notification;
 
     public class TileSupportService
     {

@@ -85,7 +85,7 @@ namespace Facebook.Extensions
             }
         }
 
-        public static void WriteCache(string cacheKey, IBinarySerializable obj, TimeSpan lifeTime, string userId)
+        public static void WriteCache(this string cacheKey, IBinarySerializable obj, TimeSpan lifeTime, string userId)
         {
             try
             {
@@ -126,7 +126,7 @@ namespace Facebook.Extensions
             }
         }
 
-        public static void WriteCache<T>(string cacheKey, IEnumerable<T> list, TimeSpan lifeTime, string userId) where T : IBinarySerializable, new()
+        public static void WriteCache<T>(this string cacheKey, IEnumerable<T> list, TimeSpan lifeTime, string userId) where T : IBinarySerializable, new()
         {
             try
             {
@@ -211,7 +211,7 @@ namespace Facebook.Extensions
         /// <summary>
         /// Determines whether a file exists at the specified relative path.
         /// </summary>
-        public static bool FileExists(string path)
+        public static bool FileExists(this string path)
         {
             try
             {
@@ -236,7 +236,7 @@ namespace Facebook.Extensions
         /// </summary>
         /// <typeparam name="T">The type the object should be cast to.</typeparam>
         /// <returns>A deserialized object of type T.</returns>
-        public static bool TryReadCache<T>(string cacheKey, string userId, out T results, out DateTime expirationDate) where T : IBinarySerializable, new()
+        public static bool TryReadCache<T>(this string cacheKey, string userId, out T results, out DateTime expirationDate) where T : IBinarySerializable, new()
         {
             try
             {
@@ -273,7 +273,7 @@ namespace Facebook.Extensions
             return false;
         }
 
-        public static bool TryReadCache<T>(string cacheKey, string userId, out T results, out DateTime expirationDate, out bool expired) where T : IBinarySerializable, new()
+        public static bool TryReadCache<T>(this string cacheKey, string userId, out T results, out DateTime expirationDate, out bool expired) where T : IBinarySerializable, new()
         {
             try
             {
@@ -312,7 +312,7 @@ namespace Facebook.Extensions
             return false;
         }
 
-        public static bool TryReadCache<T>(string cacheKey, string userId, out List<T> results, out DateTime expirationDate) where T : IBinarySerializable, new()
+        public static bool TryReadCache<T>(this string cacheKey, string userId, out List<T> results, out DateTime expirationDate) where T : IBinarySerializable, new()
         {
             try
             {
@@ -349,7 +349,7 @@ namespace Facebook.Extensions
             return false;
         }
 
-        public static bool TryReadCache<T>(string cacheKey, string userId, out List<T> results, out DateTime expirationDate, out bool expired) where T : IBinarySerializable, new()
+        public static bool TryReadCache<T>(this string cacheKey, string userId, out List<T> results, out DateTime expirationDate, out bool expired) where T : IBinarySerializable, new()
         {
             try
             {
@@ -392,7 +392,7 @@ namespace Facebook.Extensions
             return false;
         }
         #endregion ReadFromIsoStorage
-        public static void DeleteCache(string cacheKey, string userId)
+        public static void DeleteCache(this string cacheKey, string userId)
         {
             try
             {
@@ -440,7 +440,7 @@ namespace Facebook.Extensions
             }
         }
 #pragma warning disable 1998
-        public static Stream ReadStream(string fullPath)
+        public static Stream ReadStream(this string fullPath)
         {
             try
             {
@@ -639,7 +639,7 @@ namespace Facebook.Extensions
         #endregion Isolated Storage Management Methods
 
         #region ApplicationSettings
-        public static bool TryGetApplicationSettingsValue<T>(string key, out T value)
+        public static bool TryGetApplicationSettingsValue<T>(this string key, out T value)
         {
             try
             {
@@ -666,7 +666,7 @@ namespace Facebook.Extensions
             return false;
         }
 
-        public static void SetApplicationSettingsValue(string key, object value)
+        public static void SetApplicationSettingsValue(this string key, object value)
         {
             try
             {
@@ -762,7 +762,7 @@ namespace Facebook.Extensions
             }
         }
 
-        public static void SaveFile(string filePath, string fileContent)
+        public static void SaveFile(this string filePath, string fileContent)
         {
             try
             {
@@ -940,7 +940,7 @@ namespace Facebook.Extensions
             return null;
         }
 
-        internal static string LoadFile(string filePath)
+        internal static string LoadFile(this string filePath)
         {
             try
             {
@@ -966,7 +966,7 @@ namespace Facebook.Extensions
             return string.Empty;
         }
 
-        internal static void DeleteFile(string path)
+        internal static void DeleteFile(this string path)
         {
             try
             {

@@ -19,7 +19,7 @@ namespace Facebook.Helpers
         /// <summary>
         /// Converts a DateTime to unix time.
         /// </summary>
-        public static string ConvertToUnixTime(DateTime date)
+        public static string ConvertToUnixTime(this DateTime date)
         {
             return ((ulong)(date.ToUniversalTime() - UnixEpoch).TotalSeconds).ToString();
         }

@@ -14,6 +14,7 @@ using Facebook.Services;
 
 namespace Facebook.ViewModels
 {
+    using Notification = Facebook.Models.Notification;
     public class NotificationListVm : LoadableViewModel
     {
         private List<Notification> notifications = new List<Notification>();

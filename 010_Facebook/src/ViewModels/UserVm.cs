@@ -18,6 +18,7 @@ using Facebook.Utils;
 
 namespace Facebook.ViewModels
 {
+    using Notification = Facebook.Models.Notification;
     public class UserVm : LoadableViewModel
     {
         const int MinSearchChars = 2;

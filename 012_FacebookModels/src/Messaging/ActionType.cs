@@ -13,6 +13,11 @@ namespace Facebook.Models.Messaging
         /// <summary>
         /// Unsubscribed
         /// </summary>
-        Unsubscribe
+        Unsubscribe,
+
+        /// <summary>
+        /// Participants were added; the same value as Subscribe
+        /// </summary>
+        Participant_Added_By_Authenticated_User = Subscribe
     }
 }

@@ -18,6 +18,16 @@ namespace Facebook.Models.Messaging
         /// <summary>
         /// The folder is spam.
         /// </summary>
-        Spam
+        Spam,
+
+        /// <summary>
+        /// All folders.
+        /// </summary>
+        All,
+
+        /// <summary>
+        /// The folder is group.
+        /// </summary>
+        Group
     }
 }

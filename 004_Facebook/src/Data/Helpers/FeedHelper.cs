@@ -19,7 +19,7 @@ namespace Facebook.Data.Helpers
         /// <param name="showAttachmentAndThumbnail">if set to true, show attachment and thumbnail.</param>
         /// <param name="isSocialAgent">if set to <c>true</c> is social agent.</param>
         /// <returns>A complete list of posts returned from an RPC query.</returns>
-        public static List<Post> JoinQueryResults(List<object> results, FeedType feedType, string userId,
+        public static List<Post> JoinQueryResults(this List<object> results, FeedType feedType, string userId,
             bool showAttachmentAndThumbnail, bool isSocialAgent)
         {
             var posts = (List<Post>)results[0];

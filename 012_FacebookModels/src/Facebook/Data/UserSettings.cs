@@ -206,6 +206,11 @@ namespace Facebook.Data
         public bool StartupFeedOptionsSet { get; set; }
 
         /// <summary>
+        /// Gets or sets a value indicating whether the users startup feed options were set in the 8.1 version of the app.
+        /// </summary>
+        public bool StartupFeedOptionsSet81 { get; set; }
+
+        /// <summary>
         /// Gets a value indicating whether user tagging is enabled for the current user.
         /// </summary>
         public bool TaggingOptInEnabled
@@ -283,6 +288,28 @@ namespace Facebook.Data
         /// Gets or sets a value indicating when the application was last updated
         /// </summary>
         public string LastUpdated { get; set; }
+
+        #endregion
+
+        #region Public Methods
+
+        /// <summary>
+        /// Sets whether to get Social Intergration updates.
+        /// </summary>
+        /// <param name="value">The new value.</param>
+        public void SetSocialIntegration(bool value)
+        {
+            this.SocialIntegration = value;
+        }
+
+        /// <summary>
+        /// Sets the Date and Time the Last Sync Ran.
+        /// </summary>
+        /// <param name="value">The new value.</param>
+        public void SetLastSyncDateTime(DateTime value)
+        {
+            this.LastSyncDateTime = value;
+        }
 
         #endregion
 

@@ -1,0 +1,36 @@
+// Stand-in for the phone's storage root: every setting and file the phone stand-in keeps lives under one
+// data folder, taken from the PHONE_DATA_DIR environment variable (default: ./phone-data).
+using System;
+using System.IO;
+
+namespace Phone.Stubs
+{
+    public static class PhoneData
+    {
+        private static string folder;
+
+        public static string Folder
+        {
+            get
+            {
+                if (folder == null)
+                {
+                    Folder = Environment.GetEnvironmentVariable("PHONE_DATA_DIR") ?? Path.Combine(Environment.CurrentDirectory, "phone-data");
+                }
+                return folder;
+            }
+            set
+            {
+                folder = Path.GetFullPath(value);
+                Directory.CreateDirectory(folder);
+                // IsolatedStorageFile keeps its files under the user's local application data folder.
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+            }
+        }
+
+        public static string PathOf(string name)
+        {
+            return Path.Combine(Folder, name);
+        }
+    }
+}
