@@ -1,7 +1,6 @@
 // Stand-in for the WinRT application data store: local settings kept as JSON in the data folder,
 // written through on every change so they survive a restart.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -37,7 +36,7 @@ namespace Windows.Storage
     }
 
     /// <summary>A string-keyed set of simple values saved with their type names.</summary>
-    public class PropertySet : IDictionary<string, object>
+    public class PropertySet
     {
         private readonly string path;
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
@@ -62,44 +61,9 @@ namespace Windows.Storage
             set { lock (padlock) { values[key] = value; Save(); } }
         }
 
-        public ICollection<string> Keys
-        {
-            get { lock (padlock) { return new List<string>(values.Keys); } }
-        }
-
-        public ICollection<object> Values
-        {
-            get { lock (padlock) { return new List<object>(values.Values); } }
-        }
-
-        public int Count
-        {
-            get { lock (padlock) { return values.Count; } }
-        }
-
-        public bool IsReadOnly
-        {
-            get { return false; }
-        }
-
-        public void Add(string key, object value)
-        {
-            lock (padlock) { values.Add(key, value); Save(); }
-        }
-
         public void Add(KeyValuePair<string, object> item)
         {
-            Add(item.Key, item.Value);
-        }
-
-        public void Clear()
-        {
-            lock (padlock) { values.Clear(); Save(); }
-        }
-
-        public bool Contains(KeyValuePair<string, object> item)
-        {
-            lock (padlock) { return ((ICollection<KeyValuePair<string, object>>)values).Contains(item); }
+            lock (padlock) { values.Add(item.Key, item.Value); Save(); }
         }
 
         public bool ContainsKey(string key)
@@ -107,39 +71,9 @@ namespace Windows.Storage
             lock (padlock) { return values.ContainsKey(key); }
         }
 
-        public void CopyTo(KeyValuePair<string, object>[] array, int arrayIndex)
-        {
-            lock (padlock) { ((ICollection<KeyValuePair<string, object>>)values).CopyTo(array, arrayIndex); }
-        }
-
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
-        {
-            lock (padlock) { return new List<KeyValuePair<string, object>>(values).GetEnumerator(); }
-        }
-
-        public bool Remove(string key)
-        {
-            lock (padlock)
-            {
-                bool removed = values.Remove(key);
-                Save();
-                return removed;
-            }
-        }
-
-        public bool Remove(KeyValuePair<string, object> item)
-        {
-            return Remove(item.Key);
-        }
-
         public bool TryGetValue(string key, out object value)
         {
             lock (padlock) { return values.TryGetValue(key, out value); }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
 
         private void Save()

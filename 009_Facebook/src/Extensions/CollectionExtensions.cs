@@ -29,7 +29,7 @@ namespace Facebook.Extensions
         /// <returns>A new observable collection holding the elements in the same order.</returns>
         public static ObservableCollection<T> CopyToObservableCollection<T>(this IEnumerable<T> source)
         {
-            return new ObservableCollection<T>(source);
+            return source.ToObservableCollection();
         }
 
         /// <summary>
@@ -41,11 +41,7 @@ namespace Facebook.Extensions
         public static LLSObservableCollection<T> ToLLSObservableCollection<T>(this IEnumerable<T> source)
         {
             var collection = new LLSObservableCollection<T>();
-            foreach (T item in source)
-            {
-                collection.Add(item);
-            }
-
+            collection.AddRange(source);
             return collection;
         }
 
