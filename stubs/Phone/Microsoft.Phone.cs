@@ -1,4 +1,5 @@
-// Stand-in for the phone's Microsoft.Phone namespaces the app uses: page orientation and device properties.
+// Stand-in for the phone's Microsoft.Phone namespaces the app uses: page orientation, device properties and the
+// application bar's buttons and menu items.
 using System;
 using System.Diagnostics;
 
@@ -67,6 +68,17 @@ namespace Microsoft.Phone.Tasks
 {
     // The app imports this namespace in parts that use no type of it yet; the marker keeps the namespace in the assembly.
     internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Microsoft.Phone.Shell
+{
+    public class ApplicationBarIconButton
+    {
+    }
+
+    public class ApplicationBarMenuItem
     {
     }
 }

@@ -365,3 +365,11 @@ namespace System.Windows.Threading
         public Exception Exception { get; private set; }
     }
 }
+
+namespace System.Windows.Controls
+{
+    // The app imports this namespace in parts that use no type of it yet; the marker keeps the namespace in the assembly.
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -1,5 +1,5 @@
-// Stand-in for the WinRT application data store: local settings kept as JSON in the data folder,
-// written through on every change so they survive a restart.
+// Stand-in for the WinRT storage namespaces: local settings kept as JSON in the data folder, written through on
+// every change so they survive a restart; files on this machine's disk; the input-stream type.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -87,6 +87,69 @@ namespace Windows.Storage
                 }
             }
             File.WriteAllText(path, JsonSerializer.Serialize(saved));
+        }
+    }
+}
+
+namespace Windows.Storage
+{
+    /// <summary>A file on this machine's disk.</summary>
+    public sealed class StorageFile
+    {
+        private StorageFile(string path)
+        {
+            Path = System.IO.Path.GetFullPath(path);
+        }
+
+        public string Path { get; private set; }
+
+        public string Name
+        {
+            get { return System.IO.Path.GetFileName(Path); }
+        }
+
+        public string ContentType
+        {
+            get
+            {
+                switch (System.IO.Path.GetExtension(Path).ToLowerInvariant())
+                {
+                    case ".jpg":
+                    case ".jpeg":
+                        return "image/jpeg";
+                    case ".png":
+                        return "image/png";
+                    case ".mov":
+                        return "video/quicktime";
+                    case ".wmv":
+                        return "video/x-ms-wmv";
+                    default:
+                        return "video/mp4";
+                }
+            }
+        }
+
+        public static Windows.Foundation.IAsyncOperation<StorageFile> GetFileFromPathAsync(string path)
+        {
+            return new Windows.Foundation.AsyncOperation<StorageFile>(System.Threading.Tasks.Task.FromResult(new StorageFile(path)));
+        }
+    }
+}
+
+namespace Windows.Storage.Streams
+{
+    public interface IInputStream
+    {
+    }
+}
+
+namespace System.IO
+{
+    public static class WindowsRuntimeStorageExtensions
+    {
+        public static System.Threading.Tasks.Task<Stream> OpenStreamForReadAsync(this global::Windows.Storage.StorageFile file)
+        {
+            return System.Threading.Tasks.Task.FromResult<Stream>(File.OpenRead(file.Path));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Facebook.Data.Helpers
         {
             var request = (HttpWebRequest)WebRequest.Create(uri);
             var response = await Task.Factory.FromAsync<WebResponse>(request.BeginGetResponse, request.EndGetResponse, null);
-            return streamConverter.Convert(response.GetResponseStream());
+            return streamConverter.ConvertStreamToInputStream(response.GetResponseStream());
         }
     }
 }
