@@ -103,6 +103,11 @@ namespace Facebook.Tests
             var read = Assert.Single((List<Comment>)results[0], c => c.Id == id);
             Assert.Equal(text, read.Fql_Text);
             Assert.Contains((List<User>)results[2], u => u.UserId == Me);
+
+            // A like is answered with a bare true, which reaches the caller as a BooleanResponse.
+            var liked = new TaskCompletionSource<BooleanResponse>();
+            Data.Post<BooleanResponse>(id + "/likes", (r, error, handled) => liked.SetResult(r));
+            Assert.True((await liked.Task).Result);
         }
 
         [Fact]
@@ -142,14 +147,16 @@ namespace Facebook.Tests
         {
             await SignIn("alex.morgan@example.com", "trailmix42");
 
+            // The second is the multiquery a scheduled request sends: its queries hold quotes.
+            var feedQueries = FqlQueries.GetFeed(FeedType.HomeNews, Me, 3);
             var responses = (await Data.BatchQuery(
-                new[] { new BatchRequest("GET", string.Empty, Me, string.Empty), new BatchRequest("SELECT uid FROM friend WHERE uid1 = me()") },
+                new[] { new BatchRequest("GET", string.Empty, Me, string.Empty), new BatchRequest(feedQueries, new Dictionary<string, string>()) },
                 new Dictionary<string, string>())).ToList();
 
             Assert.Equal(2, responses.Count);
             Assert.All(responses, r => Assert.Equal(200, r.Code));
             Assert.Contains("Alex Morgan", responses[0].Body);
-            Assert.NotEmpty(JSONHelper.DeserializeResponse<List<Friend>>(responses[1].Body));
+            Assert.Equal(3, ((List<Post>)JSONHelper.DeserializeFqlMultiquery(responses[1].Body, feedQueries)[0]).Count);
         }
 
         /// <summary>The app's sign-in: a machine id for this device first, then auth.login.</summary>

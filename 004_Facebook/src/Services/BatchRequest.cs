@@ -91,14 +91,14 @@ namespace Facebook.Services
             // gives {"method":"GET", "relative_url":"me", "body":""}.
             StringBuilder requestData = new StringBuilder();
             requestData.Append("{");
-            requestData.AppendFormat("\"method\":\"{0}\"", Method);
+            requestData.AppendFormat("\"method\":{0}", JsonConvert.ToString(Method));
             if (!String.IsNullOrEmpty(Name))
             {
-                requestData.AppendFormat(@", ""name"":""{0}""", Name);
+                requestData.AppendFormat(@", ""name"":{0}", JsonConvert.ToString(Name));
             }
 
-            requestData.AppendFormat(@", ""relative_url"":""{0}""", RelativeUrl);
-            requestData.AppendFormat(@", ""body"":""{0}""", Body);
+            requestData.AppendFormat(@", ""relative_url"":{0}", JsonConvert.ToString(RelativeUrl ?? string.Empty));
+            requestData.AppendFormat(@", ""body"":{0}", JsonConvert.ToString(Body ?? string.Empty));
             requestData.Append("}");
             return requestData.ToString();
         }
