@@ -63,12 +63,7 @@ namespace Facebook.WebRequestQueue
                 while (this.activeRequests.Count < MaxActiveRequests && this.scheduler.TryDequeue(out next))
                 {
                     var request = next;
-                    var active = new ActiveQueueRequest
-                    {
-                        QueueRequest = request,
-                        ExpectedEndTime = DateTime.UtcNow.AddMilliseconds(request.Timeout),
-                        ItemCompletedHandle = new ManualResetEvent(false)
-                    };
+                    var active = new ActiveQueueRequest { QueueRequest = request };
                     this.activeRequests.Add(active);
                     Task.Run(() => this.Send(request, active));
                 }
@@ -107,7 +102,6 @@ namespace Facebook.WebRequestQueue
             {
                 this.activeRequests.Remove(active);
             }
-            active.ItemCompletedHandle.Set();
             this.StartWaitingRequests();
 
             if (!request.IsCanceled)
