@@ -48,7 +48,7 @@ namespace ApiStandIn
         public JToken Call(string method, string path, Dictionary<string, string> args, List<byte[]> files)
         {
             string Arg(string key) => args.TryGetValue(key, out var v) ? v : null;
-            var me = store.UserForToken(Arg("access_token")) ?? throw new ApiError(190, "Invalid OAuth 2.0 Access Token", "OAuthException");
+            var me = store.UserForToken(Arg("access_token"));
             var parts = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0 && method == "POST" && Arg("batch") != null) return Batch(Arg("batch"), Arg("access_token"));
             if (parts.Length == 0 && method == "POST" && Arg("id") != null)

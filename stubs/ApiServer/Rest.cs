@@ -40,7 +40,7 @@ namespace ApiStandIn
                 string uid = Store.S(account["uid"]), token = Store.TokenFor(account);
                 return new JObject { ["session_key"] = "5." + token, ["uid"] = uid, ["secret"] = Store.Hash(token).Substring(0, 32), ["access_token"] = token };
             }
-            var me = store.UserForToken(Arg("access_token")) ?? throw new ApiError(190, "Invalid OAuth 2.0 Access Token", "OAuthException");
+            var me = store.UserForToken(Arg("access_token"));
             try { return Signed(method, Arg, files, me); }
             catch (FqlException e) { throw new ApiError(e.Code, e.Message); }
             catch (JsonException e) { throw new ApiError(100, "Invalid parameter: " + e.Message); }

@@ -80,8 +80,10 @@ namespace ApiStandIn
         public static string TokenFor(JObject account) =>
             "AT" + S(account["uid"]) + "x" + Hash(S(account["uid"]) + "|" + S(account["email"]) + "|" + S(account["password"])).Substring(0, 20);
 
+        // The signed-in user a signed call's token names; an unknown token is the invalid-token error of both endpoints.
         public string UserForToken(string token) =>
-            string.IsNullOrEmpty(token) ? null : accounts.OfType<JObject>().Where(a => TokenFor(a) == token).Select(a => S(a["uid"])).FirstOrDefault();
+            (string.IsNullOrEmpty(token) ? null : accounts.OfType<JObject>().Where(a => TokenFor(a) == token).Select(a => S(a["uid"])).FirstOrDefault())
+            ?? throw new ApiError(190, "Invalid OAuth 2.0 Access Token", "OAuthException");
 
         public static string Hash(string text) => Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
 
