@@ -199,13 +199,13 @@ namespace Facebook.Services
 
         public void Query<T>(string fql, Action<T, Exception> callback) where T : class
         {
-            this.Get(fql, false, callback);
+            this.RunQuery(fql, false, callback);
         }
 
         public Task<T> Query<T>(string fql, bool isSocialIntegration = false) where T : class
         {
             var completion = new TaskCompletionSource<T>();
-            this.Get<T>(fql, isSocialIntegration, (result, error) => Complete(completion, result, error));
+            this.RunQuery<T>(fql, isSocialIntegration, (result, error) => Complete(completion, result, error));
             return completion.Task;
         }
 
@@ -296,7 +296,7 @@ namespace Facebook.Services
             }
         }
 
-        private void Get<T>(string fql, bool isSocialIntegration, Action<T, Exception> callback) where T : class
+        private void RunQuery<T>(string fql, bool isSocialIntegration, Action<T, Exception> callback) where T : class
         {
             var tracked = this.Track<T>((result, error, handled) => callback(result, error));
             this.restApi.Get<T>("fql.query", new Dictionary<string, string> { { "query", fql } }, (result, requestId, error) => tracked(result, error), isSocialIntegration);
