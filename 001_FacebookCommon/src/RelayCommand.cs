@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 namespace Facebook.Common
 {
-    public class RelayCommand<T> : ICommand
+    public partial class RelayCommand<T> : ICommand
     {
         private Action<T> execute;
         private Func<T, bool> canExecute;

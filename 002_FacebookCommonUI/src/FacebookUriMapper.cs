@@ -11,7 +11,6 @@ using Facebook.Services;
 using System.Windows.Navigation;
 using Windows.ApplicationModel.Activation;
 using Facebook.Models;
-using Facebook.Common.UI.Helpers;
 using Windows.ApplicationModel.Core;
 using Windows.Foundation.Collections;
 using Microsoft.Phone.Shell;

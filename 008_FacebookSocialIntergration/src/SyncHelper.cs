@@ -8,7 +8,7 @@ using Windows.UI.Notifications;
 using Facebook.Helpers;
 using Windows.Storage;
 using Facebook.Services;
-using Facebook.Services.AppAndUserSettings;
+using static Facebook.Services.AppAndUserSettings;
 using Facebook.Models;
 using Facebook.SocialIntergration.Sync;
 using Windows.UI.Popups;

@@ -91,9 +91,9 @@ namespace Facebook.Models
         Home,
 
         /// <summary>
-        /// Represents the news feed read through the newsfeed stream filter
+        /// The home page's news feed under the name the feed queries use: read through the newsfeed stream filter
         /// </summary>
-        HomeNews,
+        HomeNews = NewsFeed,
 
         /// <summary>
         /// Represents the recent activity feed

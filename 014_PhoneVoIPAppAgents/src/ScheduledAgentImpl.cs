@@ -4,15 +4,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Facebook.Common.Helpers;
-using Facebook.ComponentModel;
 using Facebook.Data;
 using Facebook.Localization;
 using Facebook.Models;
 using Facebook.Notification.BackgroundSupport;
 using Facebook.Services;
 using Facebook.Utils;
-using Facebook.Utils.Collections;
-using Facebook.Utils.PhoneExtensions;
 using Facebook.ViewModels;
 using Microsoft.Phone.Info;
 using Microsoft.Phone.Net.NetworkInformation;
@@ -194,7 +191,7 @@ namespace PhoneVoIPApp.Agents
             }
             catch (Exception ex)
             {
-                Log.LogPushNotificationException(ex, fatal: true);
+                Log.LogPushNotificationException(ex, true);
                 Log.LogFatalException("ScheduledAgent", ex, string.Empty);
             }
         }

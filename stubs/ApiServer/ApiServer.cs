@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -42,6 +43,10 @@ namespace ApiStandIn
         readonly List<JObject> pushSubscriptions = new List<JObject>();
 
         public string BaseUrl { get; }
+
+        /// <summary>Requests answered so far; the phone host waits until it stops changing.</summary>
+        public int Answered => answered;
+        int answered;
 
         ApiServer(Store store, int port)
         {
@@ -117,6 +122,7 @@ namespace ApiStandIn
                 response.Close();
             }
             catch (Exception) { }
+            Interlocked.Increment(ref answered);
         }
 
         (int, JToken, byte[], string) Dispatch(Req req, string json)

@@ -2,6 +2,7 @@
 // data folder, taken from the PHONE_DATA_DIR environment variable (default: ./phone-data).
 using System;
 using System.IO;
+using System.Text.Json;
 
 namespace Phone.Stubs
 {
@@ -31,6 +32,18 @@ namespace Phone.Stubs
         public static string PathOf(string name)
         {
             return Path.Combine(Folder, name);
+        }
+
+        /// <summary>Reads a JSON file of the data folder; a missing file gives a new T.</summary>
+        internal static T Load<T>(string name) where T : new()
+        {
+            string path = PathOf(name);
+            return File.Exists(path) ? JsonSerializer.Deserialize<T>(File.ReadAllText(path)) : new T();
+        }
+
+        internal static void Save<T>(string name, T value)
+        {
+            File.WriteAllText(PathOf(name), JsonSerializer.Serialize(value));
         }
     }
 }

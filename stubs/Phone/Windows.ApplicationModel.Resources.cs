@@ -26,7 +26,7 @@ namespace Windows.ApplicationModel.Resources.Core
 
     public sealed class ResourceMap
     {
-        private readonly Dictionary<string, System.Resources.ResourceManager> libraries = new Dictionary<string, System.Resources.ResourceManager>();
+        private readonly Dictionary<string, global::System.Resources.ResourceManager> libraries = new Dictionary<string, global::System.Resources.ResourceManager>();
 
         public ResourceCandidate GetValue(string resource, ResourceContext context)
         {
@@ -36,17 +36,17 @@ namespace Windows.ApplicationModel.Resources.Core
                 return null;
             }
 
-            System.Resources.ResourceManager library = FindLibrary(segments[segments.Length - 2]);
+            global::System.Resources.ResourceManager library = FindLibrary(segments[segments.Length - 2]);
             string value = library != null ? library.GetString(segments[segments.Length - 1]) : null;
 
             return value != null ? new ResourceCandidate(value) : null;
         }
 
-        private System.Resources.ResourceManager FindLibrary(string name)
+        private global::System.Resources.ResourceManager FindLibrary(string name)
         {
             lock (libraries)
             {
-                System.Resources.ResourceManager library;
+                global::System.Resources.ResourceManager library;
                 if (libraries.TryGetValue(name, out library))
                 {
                     return library;
@@ -58,7 +58,7 @@ namespace Windows.ApplicationModel.Resources.Core
                     string resourceName = assembly.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith(suffix, StringComparison.Ordinal));
                     if (resourceName != null)
                     {
-                        library = new System.Resources.ResourceManager(resourceName.Substring(0, resourceName.Length - ".resources".Length), assembly);
+                        library = new global::System.Resources.ResourceManager(resourceName.Substring(0, resourceName.Length - ".resources".Length), assembly);
                         libraries[name] = library;
                         return library;
                     }

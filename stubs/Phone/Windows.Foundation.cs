@@ -16,6 +16,8 @@ namespace Windows.Foundation
         Task<TResult> Task { get; }
     }
 
+    public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
+
     public class AsyncAction : IAsyncAction
     {
         public AsyncAction(Task task)
@@ -59,6 +61,49 @@ namespace System
         public static TaskAwaiter<TResult> GetAwaiter<TResult>(this IAsyncOperation<TResult> source)
         {
             return source.Task.GetAwaiter();
+        }
+    }
+}
+
+namespace Phone.Stubs
+{
+    /// <summary>Shorthands for the stand-ins' WinRT results, done at once.</summary>
+    internal static class Async
+    {
+        public static IAsyncAction Done()
+        {
+            return new AsyncAction(Task.CompletedTask);
+        }
+
+        /// <summary>Runs the action now; an exception it throws comes out where the result is awaited.</summary>
+        public static IAsyncAction Do(Action action)
+        {
+            try
+            {
+                action();
+                return Done();
+            }
+            catch (Exception e)
+            {
+                return new AsyncAction(Task.FromException(e));
+            }
+        }
+
+        public static IAsyncOperation<T> Result<T>(T value)
+        {
+            return new AsyncOperation<T>(Task.FromResult(value));
+        }
+
+        public static IAsyncOperation<T> Result<T>(Func<T> value)
+        {
+            try
+            {
+                return new AsyncOperation<T>(Task.FromResult(value()));
+            }
+            catch (Exception e)
+            {
+                return new AsyncOperation<T>(Task.FromException<T>(e));
+            }
         }
     }
 }

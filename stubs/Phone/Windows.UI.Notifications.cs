@@ -9,7 +9,7 @@ namespace Windows.Data.Xml.Dom
 {
     public class XmlDocument
     {
-        private readonly System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+        private readonly global::System.Xml.XmlDocument document = new global::System.Xml.XmlDocument();
 
         public void LoadXml(string xml)
         {

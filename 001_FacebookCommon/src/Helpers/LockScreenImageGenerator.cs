@@ -17,7 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using WPCommon.Extensions;
 using Facebook.Services;
 using Facebook.Extensions;
 

@@ -773,7 +773,7 @@ namespace Facebook.Common.UI.Controls
         private void MainLayout_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (Content is BasePage)
-                (Content as BasePage).OnMainLayoutPositionChanged();
+                (Content as BasePage).OnMainLayoutPositionChanged(MainLayout.IsContentPanelInViewPort);
         }
     }
 }

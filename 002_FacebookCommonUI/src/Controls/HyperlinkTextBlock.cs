@@ -797,7 +797,7 @@ namespace Facebook.Common.UI.Controls
             Run run = new Run();
 
             // add space unless it's the last word in a line
-            run.Text = System.Net.HttpUtility.HtmlDecode(linkWords[i] + (!isLastWord ? " " : string.Empty));
+            run.Text = HttpUtility.HtmlDecode(linkWords[i] + (!isLastWord ? " " : string.Empty));
             run.TextDecorations = null;
 
             test.Add(run);
@@ -818,7 +818,7 @@ namespace Facebook.Common.UI.Controls
                 {
                     Run run = new Run()
                     {
-                        Text = System.Net.HttpUtility.HtmlDecode(lines[j]),                        
+                        Text = HttpUtility.HtmlDecode(lines[j]),                        
                     };
 
                     currentParagraph.Inlines.Add(run);

@@ -9,7 +9,6 @@
  */
 using Facebook.Common.Helpers;
 using Facebook.Common.UI.Transitions;
-using Facebook.Config.Controls.Pivot;
 using Facebook.Data;
 using Facebook.Extensions;
 using Facebook.Helpers;
@@ -282,7 +281,7 @@ namespace Facebook.Common.UI.Services
             var currentUserVm = ViewModelLocator.CurrentUserViewModel;
             if (currentUserVm != null)
             {
-                currentUserVm.Load();
+                currentUserVm.Load(false);
             }
         }
 

@@ -222,7 +222,7 @@ namespace Facebook.Common.UI.Services
                 Log.Write("Error showing task: " + ex);
             }
 
-            new Helpers.Timeout(() => taskIsOpen = false, TimeSpan.FromSeconds(0.5));
+            new Facebook.Helpers.Timeout(() => taskIsOpen = false, TimeSpan.FromSeconds(0.5));
         }
 
         public void ShowTask(WebBrowserTask task)
@@ -241,7 +241,7 @@ namespace Facebook.Common.UI.Services
                 Log.Write("Error showing task: " + ex);
             }
 
-            new Helpers.Timeout(() => taskIsOpen = false, TimeSpan.FromSeconds(0.5));
+            new Facebook.Helpers.Timeout(() => taskIsOpen = false, TimeSpan.FromSeconds(0.5));
         }
 
         public void ShowTask(CustomPhotoChooserTask task)

@@ -140,7 +140,7 @@ namespace Facebook.Common.UI.Services
 
         public void Update()
         {
-            ViewModelLocator.CurrentUserViewModel.LoadJewelsData(forceReload:true);
+            ViewModelLocator.CurrentUserViewModel.LoadJewelsData(refresh:true);
         }
 
         #endregion
@@ -157,7 +157,7 @@ namespace Facebook.Common.UI.Services
                     var refreshResult = page.CurrentViewModel as IRefreshOnNotification;
                     if (refreshResult != null && refreshResult.IsRelevantNotification(message))
                     {
-                        page.CurrentViewModel.Load(forceReload:true);
+                        page.CurrentViewModel.Load(isRefresh:true);
                     }
                 }
             }
@@ -244,7 +244,7 @@ namespace Facebook.Common.UI.Services
             if (!hasNavigated)
             {
                 hasNavigated = true;
-                ThreadActionHelper.Instance.StartAction(() => notifications.Load(), 4000);
+                ThreadActionHelper.Instance.StartAction(() => notifications.Load(false), 4000);
             }
             AttachProgressIndicator();
         }

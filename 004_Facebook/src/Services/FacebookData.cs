@@ -98,6 +98,17 @@ namespace Facebook.Services
             });
         }
 
+        /// <summary>
+        /// Signs the user out: the LoggedOut handlers tear the session down.
+        /// </summary>
+        public void Logout()
+        {
+            if (this.LoggedOut != null)
+            {
+                this.LoggedOut(this, EventArgs.Empty);
+            }
+        }
+
         public void GetMachineId(string uniqueDeviceId, Action<string, Exception> callback)
         {
             this.restApi.GetMachineId(uniqueDeviceId, (response, error) => callback(response != null ? response.UniqueMachineId : null, error));

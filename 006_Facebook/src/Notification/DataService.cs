@@ -88,7 +88,7 @@ namespace Facebook.Notification
 
                                                                              try
                                                                              {
-                                                                                 var wallJoined = FeedHelper.JoinQueryResults(results, FeedType.EventWall, userId);
+                                                                                 var wallJoined = FeedHelper.JoinQueryResults(results, FeedType.EventWall, userId, true, false);
                                                                                  wall = wallJoined.FirstOrDefault();
                                                                              }
                                                                              catch (Exception e)
@@ -387,7 +387,7 @@ namespace Facebook.Notification
                 Post groupWall = null;
                 try
                 {
-                    groupWall = FeedHelper.JoinQueryResults(result, FeedType.GroupWall, userId).FirstOrDefault();
+                    groupWall = FeedHelper.JoinQueryResults(result, FeedType.GroupWall, userId, true, false).FirstOrDefault();
                 }
                 catch (Exception e)
                 {

@@ -8,7 +8,6 @@ using System;
 using Facebook.Data;
 using Facebook.Models;
 using Facebook.Utils;
-using Facebook.Notification.BackgroundSupport.Services;
 
 namespace Facebook.Services
 {

@@ -23,7 +23,6 @@ namespace Facebook.Services
     using Facebook.Notification.BackgroundSupport.Models;
     using Facebook.Notification.Controls;
     using Facebook.Notification.Services;
-    using Facebook.PCL.Models;
     using Facebook.Utils;
     using Facebook.Views;
 

@@ -12,7 +12,7 @@ namespace Facebook.SocialIntergration.Sync
     using Facebook.Models;
     using Helpers;
     using Services;
-    using Services.AppAndUserSettings;
+    using static Facebook.Services.AppAndUserSettings;
     using System.IO;
     using Windows.Phone.PersonalInformation;
     using Windows.Phone.PersonalInformation.Provisioning;

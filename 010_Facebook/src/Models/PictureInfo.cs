@@ -138,7 +138,7 @@ namespace Facebook.Models
 
         public string FbId { get; set; }
 
-        public Picture Picture { get; set; }
+        public Microsoft.Xna.Framework.Media.Picture Picture { get; set; }
         
         private byte[] imageData;
 

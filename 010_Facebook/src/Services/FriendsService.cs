@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using Facebook.Common.Constants;
+using Facebook.Common;
 using Facebook.Data;
 using Facebook.Data.Scheduling;
 using Facebook.Extensions;

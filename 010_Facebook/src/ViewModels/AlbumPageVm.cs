@@ -404,17 +404,17 @@ namespace Facebook.ViewModels
                         if (UserId != null)
                         {
                             // Photos of the user, when a user id is set.
-                            FacebookData.Current.Query(FqlQueries.GetPhotosOfX(UserId), UpdatePhotosOfX);
+                            FacebookData.Current.Query<List<Photo>>(FqlQueries.GetPhotosOfX(UserId), UpdatePhotosOfX);
                         }
                         else if (GroupId != null)
                         {
-                            FacebookData.Current.Query(FqlQueries.GetPhotosForGroup(GroupId), UpdatePhotosOfX);
+                            FacebookData.Current.Query<List<Photo>>(FqlQueries.GetPhotosForGroup(GroupId), UpdatePhotosOfX);
                         }
                         else
                         {
                             // With neither a user nor a group, PageId is passed to the group
                             // photos query.
-                            FacebookData.Current.Query(FqlQueries.GetPhotosForGroup(PageId), UpdatePhotosOfX);
+                            FacebookData.Current.Query<List<Photo>>(FqlQueries.GetPhotosForGroup(PageId), UpdatePhotosOfX);
                         }
                     }
                     else

@@ -328,7 +328,7 @@ namespace Facebook.ViewModels
                 if (!IsMovingToNextPage)
                 {
                     var overrideParameter = new KeyValuePair<string, string>("migrations_override", "{\"events_timezone\":true}");
-                    FacebookData.Current.Multiquery(Helpers.FqlQueries.GetEvent(EventId), (results, error) =>
+                    FacebookData.Current.Multiquery(FqlQueries.GetEvent(EventId), (results, error) =>
                     {
                         IsLoading = false;
                         if (error == null)

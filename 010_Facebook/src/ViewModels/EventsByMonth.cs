@@ -8,6 +8,14 @@ namespace Facebook.ViewModels
 {
     public class EventsByMonth : List<EventsInGroup>
     {
+        private enum Group
+        {
+            EventsToday,
+            EventsTomorrow,
+            EventsThisMonth,
+            EventsInFuture
+        }
+
         public EventsByMonth(IEnumerable<Event> events)
         {
             var nextMonthDate = DateTime.Now.AddMonths(1);

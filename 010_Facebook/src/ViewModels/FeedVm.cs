@@ -8,9 +8,7 @@
  * results are merged. After a load, a scheduled request for the signed-in user's Home or
  * RecentActivity feed keeps checking for new posts, and its results go through the same merge.
  */
-using Coding4Fun.Toolkit.Controls.Common;
 using Facebook.Api;
-using Facebook.Application.Extensions;
 using Facebook.Common;
 using Facebook.Common.Instrumentation;
 using Facebook.Data;
@@ -21,7 +19,6 @@ using Facebook.Helpers;
 using Facebook.Localization;
 using Facebook.Models;
 using Facebook.Services;
-using Facebook.Services.Notifications;
 using Facebook.Utils;
 using ImageTools;
 using Microsoft.Xna.Framework.Media;
@@ -864,7 +861,7 @@ namespace Facebook.ViewModels
         {
             if (autoRefreshArgs.Data != null && autoRefreshArgs.Error == null)
             {
-                await ProcessNewPosts(autoRefreshArgs.Data, autoRefreshArgs.Error);
+                await ProcessNewPosts(autoRefreshArgs.Data as List<object>, autoRefreshArgs.Error);
             }
 
             base.OnScheduledResultsReady(sender, autoRefreshArgs);

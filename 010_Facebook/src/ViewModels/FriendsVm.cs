@@ -1,8 +1,6 @@
-using Facebook.Client.Controls;
 using Facebook.Models;
 using Facebook.Services;
 using System.Collections.Generic;
-using Facebook.Client.Services;
 using Facebook.Common;
 using Facebook.Extensions;
 using System;

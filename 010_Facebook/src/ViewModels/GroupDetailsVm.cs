@@ -1,5 +1,4 @@
 using Facebook.Api;
-using Facebook.Client.Controls;
 using Facebook.Extensions;
 using Facebook.Helpers;
 using Facebook.Localization;

@@ -10,7 +10,7 @@ namespace Facebook.ViewModels
     using Common;
     using Common.Instrumentation;
     using Extensions;
-    using Helpers;
+    using Facebook.Helpers;
     using Localization;
     using Models;
     using Services;

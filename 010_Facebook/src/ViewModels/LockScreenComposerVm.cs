@@ -16,6 +16,7 @@ using Facebook.Models;
 using Facebook.Services;
 using Windows.Phone.System.UserProfile;
 using Windows.System;
+using LockScreen = Facebook.Models.LockScreen;
 
 #endregion
 

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using Facebook.DynamicGrid;
 using Facebook.Localization;
 using Facebook.Models.Messaging;
 using Facebook.Services;
-using Facebook.Services.Contracts;
-using Facebook.Services.PlatformServices;
 using Facebook.Utils;
-using Facebook.Utils.Extensions;
 using Facebook.ViewModels.Messaging;
 using Microsoft.Phone.Controls;
 

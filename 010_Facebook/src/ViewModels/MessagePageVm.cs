@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using Facebook.Api;
 using Facebook.Common;
-using Facebook.Common.Constants;
+using static Facebook.Common.Constants;
 using Facebook.Common.Instrumentation;
 using Facebook.Data.Helpers;
 using Facebook.Extensions;

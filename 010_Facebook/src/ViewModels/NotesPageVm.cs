@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Facebook.Common.Constants;
+using static Facebook.Common.Constants;
 using Facebook.Data;
 using Facebook.Extensions;
 using Facebook.Helpers;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Facebook.Api;
-using Facebook.Common.Constants;
+using static Facebook.Common.Constants;
 using Facebook.Common.Instrumentation;
 using Facebook.Data;
 using Facebook.Extensions;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Facebook.Common.Constants;
+using static Facebook.Common.Constants;
 using Facebook.Data;
 using Facebook.Extensions;
 using Facebook.Helpers;

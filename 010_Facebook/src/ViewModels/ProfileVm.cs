@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Facebook.Api;
 using Facebook.Common;
-using Facebook.Common.Constants;
+using static Facebook.Common.Constants;
 using Facebook.Common.Helpers;
 using Facebook.Data;
 using Facebook.Extensions;

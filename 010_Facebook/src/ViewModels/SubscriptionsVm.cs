@@ -1,4 +1,5 @@
 using Facebook.Api;
+using Facebook.Common;
 using Facebook.Extensions;
 using Facebook.Helpers;
 using Facebook.Localization;

@@ -16,7 +16,7 @@ namespace Facebook.ViewModels
     using Extensions;
     using Facebook.Models;
     using Facebook.Models.Messaging;
-    using Helpers;
+    using Facebook.Helpers;
     using Localization;
     using Models;
     using Services;

@@ -10,7 +10,7 @@ namespace Facebook.ViewModels
     using Models;
     using Services;
     using Utils;
-    using Helpers;
+    using Facebook.Helpers;
     using Extensions;
     using Data.Helpers;
 
@@ -437,7 +437,7 @@ namespace Facebook.ViewModels
             }
 
             // Save to isolated storage
-            string.Format(this.CacheKey).WriteCache(feed, TimeSpan.FromMinutes(AppAndUserSettings.UserSettings.CacheExpirationInMinutes), this.LoggedInUserId);
+            string.Format(this.CacheKey).WriteCache((IBinarySerializable)feed, TimeSpan.FromMinutes(AppAndUserSettings.UserSettings.CacheExpirationInMinutes), this.LoggedInUserId);
 
             // Save to memory
             Cache.Current.Set(this.CacheKey, feed);

@@ -13,11 +13,11 @@ namespace Facebook.ViewModels
     using Common;
     using Common.Instrumentation;
     using Extensions;
-    using Helpers;
+    using Facebook.Helpers;
     using Localization;
     using Models;
     using Services;
-    using Services.AppAndUserSettings;
+    using static Facebook.Services.AppAndUserSettings;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,5 +1,4 @@
 using System;
-using System.Data.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading;
 using System.Threading.Tasks;

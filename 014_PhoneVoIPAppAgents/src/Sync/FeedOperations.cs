@@ -17,6 +17,7 @@ using Facebook.Utils;
 using System.Collections.ObjectModel;
 using Windows.Phone.PersonalInformation;
 using Newtonsoft.Json;
+using FeedType = Facebook.Models.FeedType;
 
 namespace PhoneVoIPApp.Agents.Sync
 {

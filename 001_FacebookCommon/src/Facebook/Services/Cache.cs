@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using Facebook.Config;
 using Facebook.Data;
 
 namespace Facebook.Services

@@ -1,0 +1,9 @@
+using System;
+
+namespace Facebook.Common.UI.Controls
+{
+    public class PositionEventArgs : EventArgs
+    {
+        public Drawer.Position Position { get; set; }
+    }
+}

@@ -1,0 +1,43 @@
+namespace Facebook.Notification.Controls
+{
+    public partial class GroupFlipTileControl : System.Windows.Controls.UserControl
+    {
+        internal System.Windows.Controls.Grid LayoutRoot;
+
+        internal System.Windows.Controls.Grid Front;
+
+        internal System.Windows.Controls.Image CoverPhotoImage;
+
+        internal System.Windows.Controls.TextBlock FrontTitle;
+
+        internal System.Windows.Controls.Image FrontIcon;
+
+        internal System.Windows.Controls.Grid Back;
+
+        internal System.Windows.Controls.Image ProfilePhotoImage;
+
+        internal System.Windows.Controls.Image BackIcon;
+
+        private bool _contentLoaded;
+
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+            {
+                return;
+            }
+
+            _contentLoaded = true;
+            System.Windows.Application.LoadComponent(this, new System.Uri("/Facebook;component/Notification/Controls/GroupFlipTileControl.xaml", System.UriKind.Relative));
+            this.LayoutRoot = ((System.Windows.Controls.Grid)(this.FindName("LayoutRoot")));
+            this.Front = ((System.Windows.Controls.Grid)(this.FindName("Front")));
+            this.CoverPhotoImage = ((System.Windows.Controls.Image)(this.FindName("CoverPhotoImage")));
+            this.FrontTitle = ((System.Windows.Controls.TextBlock)(this.FindName("FrontTitle")));
+            this.FrontIcon = ((System.Windows.Controls.Image)(this.FindName("FrontIcon")));
+            this.Back = ((System.Windows.Controls.Grid)(this.FindName("Back")));
+            this.ProfilePhotoImage = ((System.Windows.Controls.Image)(this.FindName("ProfilePhotoImage")));
+            this.BackIcon = ((System.Windows.Controls.Image)(this.FindName("BackIcon")));
+        }
+    }
+}

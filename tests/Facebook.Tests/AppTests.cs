@@ -1,0 +1,109 @@
+using System;
+using System.Linq;
+using Facebook.Common.UI;
+using Facebook.Common.UI.Services;
+using Facebook.Common.UI.Views;
+using Facebook.Extensions;
+using Facebook.Models;
+using Facebook.Services;
+using Facebook.ViewModels;
+using Facebook.Views;
+using Microsoft.Phone.Shell;
+using Phone.Stubs;
+using PhoneHost;
+using Xunit;
+
+// The app's services are process-wide singletons: tests that drive them run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Facebook.Tests
+{
+    /// <summary>The phone host's phone: the App launched once for the run, as the phone launches it, on the seeded stand-in.</summary>
+    internal static class TestPhone
+    {
+        private static readonly Lazy<Handset> Launched = new Lazy<Handset>(() =>
+        {
+            var phone = Handset.Start();
+            PageAtLaunch = phone.Page;
+            return phone;
+        });
+
+        public static object PageAtLaunch { get; private set; }
+
+        public static Handset Launch()
+        {
+            return Launched.Value;
+        }
+
+        /// <summary>
+        /// The user switches away and back: the app saves and reloads its own settings, so what other tests did
+        /// to the data layer directly is gone.
+        /// </summary>
+        public static Handset Resume()
+        {
+            var phone = Launch();
+            Network.Server = phone.Server.BaseUrl;
+            Handset.Dispatcher.Invoke(() =>
+            {
+                PhoneApplicationService.Current.RaiseDeactivated();
+                PhoneApplicationService.Current.RaiseActivated(true);
+            });
+            phone.Settle();
+            return phone;
+        }
+
+        public static void SignIn(Handset phone)
+        {
+            if (phone.Page is Home)
+            {
+                return;
+            }
+            phone.Open(Home.LoginPageUri);
+            phone.Call("Login", "alex.morgan@example.com", "trailmix42");
+        }
+    }
+
+    public class AppTests
+    {
+        [Fact]
+        public void LaunchSignedOutShowsLoginAndSignInShowsHomeWithTheFriendsFeed()
+        {
+            var phone = TestPhone.Resume();
+            Assert.IsType<Login>(TestPhone.PageAtLaunch);
+            if (phone.Page is Home)
+            {
+                phone.Menu("Logout");
+            }
+
+            phone.Call("Login", "alex.morgan@example.com", "wrong");
+            Assert.IsType<Login>(phone.Page);
+            Assert.Equal(LoginState.IncorrectCredentials, ((LoginVm)phone.ViewModel).LoginStatus);
+
+            phone.Call("Login", "alex.morgan@example.com", "trailmix42");
+            Assert.IsType<Home>(phone.Page);
+            var feed = ((HomePageVm)phone.ViewModel).Feed.Feed.ToList();
+            Assert.Contains(feed, post => post.PostId == "100002_300001" && post.Message.StartsWith("Finally finished the bookshelf"));
+            Assert.Equal(feed.OrderByDescending(post => post.CreatedTime).Select(post => post.PostId), feed.Select(post => post.PostId));
+        }
+
+        [Fact]
+        public void SignOutTearsTheSessionDownAndReturnsToLogin()
+        {
+            var phone = TestPhone.Resume();
+            TestPhone.SignIn(phone);
+            Assert.IsType<Home>(phone.Page);
+            Assert.True(Cache.Current.TryGet("Feed_HomeNews_100001", out System.Collections.ObjectModel.ObservableCollection<Post> cached, out _));
+
+            phone.Menu("Logout");
+
+            Assert.IsType<Login>(phone.Page);
+            Assert.False(AuthenticationService.Instance.HasUserLoggedIn);
+            Assert.True(string.IsNullOrEmpty(AppAndUserSettings.AppSettings.CurrentUserId));
+            Assert.True(string.IsNullOrEmpty(AppAndUserSettings.UserSettings.DecryptedAccessToken));
+            Assert.True(IsoStorageFileExtensions.TryGetApplicationSettingsValue("LastLoggedInUserId", out string lastUser));
+            Assert.Equal(string.Empty, lastUser);
+            Assert.False(Cache.Current.TryGet("Feed_HomeNews_100001", out cached, out _));
+            Assert.Empty(ViewModelLocator.HomePageViewModel.Feed.Feed);
+        }
+    }
+}
