@@ -46,7 +46,11 @@ namespace PhoneHost
             Network.Server = phone.Server.BaseUrl;
             Dispatcher.Invoke(() =>
             {
-                new App();
+                var app = new App();
+                foreach (var service in app.ApplicationLifetimeObjects.OfType<IApplicationService>())
+                {
+                    service.StartService(new ApplicationServiceContext());
+                }
                 PhoneApplicationService.Current.RaiseLaunching();
             });
             phone.Open(launchUri);

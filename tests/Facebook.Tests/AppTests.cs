@@ -105,5 +105,19 @@ namespace Facebook.Tests
             Assert.False(Cache.Current.TryGet("Feed_HomeNews_100001", out cached, out _));
             Assert.Empty(ViewModelLocator.HomePageViewModel.Feed.Feed);
         }
+
+        [Fact]
+        public void ARevokedTokenSignsTheUserOutToLogin()
+        {
+            var phone = TestPhone.Resume();
+            TestPhone.SignIn(phone);
+            AppAndUserSettings.UserSettings.DecryptedAccessToken = "revoked";
+            FacebookData.Current.StartService(AppAndUserSettings.UserSettings, AppAndUserSettings.AppSettings, ServiceLocator.HeaderService);
+
+            phone.Call("Load", "true");
+
+            Assert.IsType<Login>(phone.Page);
+            Assert.False(AuthenticationService.Instance.HasUserLoggedIn);
+        }
     }
 }
