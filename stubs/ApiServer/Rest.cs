@@ -37,6 +37,7 @@ namespace ApiStandIn
             {
                 var account = store.Account(Arg("email"));
                 if (account == null || Store.S(account["password"]) != Arg("password")) throw new ApiError(401, "Invalid username or password");
+                if (account["login_error"] != null) throw new ApiError((int)account["login_error"], Store.S(account["login_error_msg"]));
                 string uid = Store.S(account["uid"]), token = Store.TokenFor(account);
                 return new JObject { ["session_key"] = "5." + token, ["uid"] = uid, ["secret"] = Store.Hash(token).Substring(0, 32), ["access_token"] = token };
             }

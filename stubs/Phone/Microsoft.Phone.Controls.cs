@@ -16,24 +16,16 @@ namespace Microsoft.Phone.Controls
 {
     public enum SupportedPageOrientation
     {
-        Portrait = 1,
-        Landscape = 2,
-        PortraitOrLandscape = 3
+        Portrait = 1
     }
 
     public class OrientationChangedEventArgs : EventArgs
     {
-        public OrientationChangedEventArgs(PageOrientation orientation)
-        {
-            Orientation = orientation;
-        }
-
         public PageOrientation Orientation { get; private set; }
     }
 
     public sealed class ObscuredEventArgs : EventArgs
     {
-        public bool IsLocked { get; internal set; }
     }
 
     public class PhoneApplicationPage : Page
@@ -61,14 +53,6 @@ namespace Microsoft.Phone.Controls
             }
         }
 
-        protected virtual void OnOrientationChanged(OrientationChangedEventArgs e)
-        {
-            if (OrientationChanged != null)
-            {
-                OrientationChanged(this, e);
-            }
-        }
-
         internal void RaiseBackKeyPress(CancelEventArgs e)
         {
             OnBackKeyPress(e);
@@ -77,11 +61,8 @@ namespace Microsoft.Phone.Controls
 
     public class PhoneApplicationFrame : Frame
     {
-        public PageOrientation Orientation { get; internal set; } = PageOrientation.PortraitUp;
-
         public event EventHandler<ObscuredEventArgs> Obscured;
         public event EventHandler Unobscured;
-        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
         public event EventHandler<CancelEventArgs> BackKeyPress;
 
         /// <summary>Presses the hardware back key as the phone does (on the dispatcher): the page's OnBackKeyPress and the
@@ -114,61 +95,17 @@ namespace Microsoft.Phone.Controls
 
     public class PivotItem : ContentControl
     {
-        public object Header { get; set; }
     }
 
     public class PivotItemEventArgs : EventArgs
     {
-        public PivotItemEventArgs(PivotItem item)
-        {
-            Item = item;
-        }
-
         public PivotItem Item { get; private set; }
     }
 
-    /// <summary>A pivot: selecting an item (the first one when it loads) raises LoadingPivotItem and LoadedPivotItem for it.</summary>
+    /// <summary>The pivot the pages refer to (no page here builds one).</summary>
     public class Pivot : System.Windows.Controls.Primitives.Selector
     {
-        public Pivot()
-        {
-            SelectionChanged += (s, e) =>
-            {
-                var item = SelectedItem as PivotItem;
-                if (item != null)
-                {
-                    if (LoadingPivotItem != null)
-                    {
-                        LoadingPivotItem(this, new PivotItemEventArgs(item));
-                    }
-                    if (LoadedPivotItem != null)
-                    {
-                        LoadedPivotItem(this, new PivotItemEventArgs(item));
-                    }
-                }
-            };
-            Loaded += (s, e) =>
-            {
-                if (SelectedIndex < 0 && Items.Count > 0)
-                {
-                    SelectedIndex = 0;
-                }
-            };
-        }
-
-        public object Title { get; set; }
-
         public event EventHandler<PivotItemEventArgs> LoadingPivotItem;
-        public event EventHandler<PivotItemEventArgs> LoadedPivotItem;
-    }
-
-    public class MenuItem : ItemsControl
-    {
-        public object Header { get; set; }
-        public System.Windows.Input.ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
-
-        public event RoutedEventHandler Click;
     }
 
     /// <summary>The phone toolkit's context menu (nobody holds a finger on anything here, so it opens only when told).</summary>
@@ -245,20 +182,12 @@ namespace Microsoft.Phone.Shell
 {
     public enum ApplicationBarMode
     {
-        Default,
-        Minimized
+        Default
     }
 
     public interface IApplicationBar
     {
         bool IsVisible { get; set; }
-        double Opacity { get; set; }
-        bool IsMenuEnabled { get; set; }
-        ApplicationBarMode Mode { get; set; }
-        IList Buttons { get; }
-        IList MenuItems { get; }
-        Color BackgroundColor { get; set; }
-        Color ForegroundColor { get; set; }
     }
 
     public class ApplicationBar : IApplicationBar
@@ -287,7 +216,6 @@ namespace Microsoft.Phone.Shell
         public bool IsIndeterminate { get; set; }
         public bool IsVisible { get; set; }
         public string Text { get; set; }
-        public double Value { get; set; }
     }
 
     /// <summary>The system tray's settings per page (attached properties).</summary>
@@ -315,11 +243,6 @@ namespace Microsoft.Phone.Shell
         public static double GetOpacity(DependencyObject element)
         {
             return (double)element.GetValue(OpacityProperty);
-        }
-
-        public static void SetOpacity(DependencyObject element, double opacity)
-        {
-            element.SetValue(OpacityProperty, opacity);
         }
 
         public static ProgressIndicator GetProgressIndicator(DependencyObject element)

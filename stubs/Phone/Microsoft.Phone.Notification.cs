@@ -1,5 +1,5 @@
 // Stand-in for the phone's push channel: a channel opened gets a stand-in URI (kept in the data folder,
-// push-channels.json, so Find sees it after a restart); the host delivers pushes with Receive and ReceiveToast.
+// push-channels.json, so Find sees it after a restart).
 using System;
 using System.Collections.Generic;
 using Phone.Stubs;
@@ -8,11 +8,6 @@ namespace Microsoft.Phone.Notification
 {
     public enum ChannelErrorType
     {
-        ChannelOpenFailed,
-        PayloadFormatError,
-        MessageBadContent,
-        NotificationRateTooHigh,
-        PowerLevelChanged
     }
 
     public class NotificationChannelUriEventArgs : EventArgs
@@ -33,27 +28,10 @@ namespace Microsoft.Phone.Notification
 
     public class NotificationEventArgs : EventArgs
     {
-        public NotificationEventArgs(IDictionary<string, string> collection)
-        {
-            Collection = collection;
-        }
-
-        public IDictionary<string, string> Collection { get; private set; }
-    }
-
-    public class HttpNotification
-    {
-        public byte[] Body { get; set; }
     }
 
     public class HttpNotificationEventArgs : EventArgs
     {
-        public HttpNotificationEventArgs(HttpNotification notification)
-        {
-            Notification = notification;
-        }
-
-        public HttpNotification Notification { get; private set; }
     }
 
     public class HttpNotificationChannel
@@ -145,26 +123,6 @@ namespace Microsoft.Phone.Notification
         {
             IsShellToastBound = false;
             Save();
-        }
-
-        /// <summary>The host's entry: a raw push arrives while the app runs.</summary>
-        public void Receive(byte[] body)
-        {
-            var handler = HttpNotificationReceived;
-            if (handler != null)
-            {
-                handler(this, new HttpNotificationEventArgs(new HttpNotification { Body = body }));
-            }
-        }
-
-        /// <summary>The host's entry: a toast push arrives while the app runs (keys wp:Text1, wp:Text2, wp:Param).</summary>
-        public void ReceiveToast(IDictionary<string, string> collection)
-        {
-            var handler = ShellToastNotificationReceived;
-            if (handler != null)
-            {
-                handler(this, new NotificationEventArgs(collection));
-            }
         }
 
         private void Save()

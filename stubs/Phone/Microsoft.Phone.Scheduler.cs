@@ -36,9 +36,6 @@ namespace Microsoft.Phone.Scheduler
 
     public class SchedulerServiceException : Exception
     {
-        public SchedulerServiceException(string message) : base(message)
-        {
-        }
     }
 
     public static class ScheduledActionService
@@ -120,12 +117,7 @@ namespace Microsoft.Phone.Scheduler
             completion.TrySetResult(true);
         }
 
-        protected void Abort()
-        {
-            completion.TrySetResult(false);
-        }
-
-        /// <summary>Completes when the agent calls NotifyComplete (true) or Abort (false).</summary>
+        /// <summary>Completes (true) when the agent calls NotifyComplete.</summary>
         public Task<bool> Completion
         {
             get { return completion.Task; }
@@ -156,12 +148,6 @@ namespace Microsoft.Phone.Scheduler
             OnInvoke(task);
             return Completion;
         }
-
-        /// <summary>The host's entry: tells a running agent that its time is up.</summary>
-        public void Cancel()
-        {
-            OnCancel();
-        }
     }
 }
 
@@ -175,14 +161,7 @@ namespace Microsoft.Phone.Networking.Voip
         {
         }
 
-        public VoipHttpIncomingCallTask(string name, string channelName) : base(name)
-        {
-            ChannelName = channelName;
-        }
-
-        public string ChannelName { get; private set; }
-
-        /// <summary>The push notification's body, set by the host before it runs the agent.</summary>
+        /// <summary>The push notification's body.</summary>
         public byte[] MessageBody { get; set; }
     }
 

@@ -27,9 +27,6 @@ namespace Microsoft.Phone.Shell
     {
         public int? Count { get; set; }
         public Uri BackgroundImage { get; set; }
-        public string BackTitle { get; set; }
-        public string BackContent { get; set; }
-        public Uri BackBackgroundImage { get; set; }
     }
 
     public class FlipTileData : ShellTileData

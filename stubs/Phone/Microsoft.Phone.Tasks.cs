@@ -9,17 +9,12 @@ namespace Microsoft.Phone.Tasks
 {
     public enum TaskResult
     {
-        None,
-        OK,
+        OK = 1,
         Cancel
     }
 
     public class TaskEventArgs : EventArgs
     {
-        public TaskEventArgs()
-        {
-        }
-
         public TaskEventArgs(TaskResult taskResult)
         {
             TaskResult = taskResult;
@@ -32,10 +27,6 @@ namespace Microsoft.Phone.Tasks
 
     public class PhotoResult : TaskEventArgs
     {
-        public PhotoResult()
-        {
-        }
-
         public PhotoResult(TaskResult taskResult) : base(taskResult)
         {
         }
@@ -81,16 +72,6 @@ namespace Microsoft.Phone.Tasks
 
     public sealed class LabeledMapLocation
     {
-        public LabeledMapLocation()
-        {
-        }
-
-        public LabeledMapLocation(string label, GeoCoordinate location)
-        {
-            Label = label;
-            Location = location;
-        }
-
         public string Label { get; set; }
         public GeoCoordinate Location { get; set; }
 
@@ -114,21 +95,11 @@ namespace Microsoft.Phone.Tasks
     [Flags]
     public enum MediaPlaybackControls
     {
-        None = 0,
-        Pause = 1,
-        Stop = 2,
-        Seek = 4,
-        FastForward = 8,
-        Rewind = 16,
-        Skip = 32,
-        All = 63
+        None = 0
     }
 
     public enum MediaLocationType
     {
-        None,
-        Install,
-        Data
     }
 
     public sealed class MediaPlayerLauncher

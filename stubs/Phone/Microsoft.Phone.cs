@@ -9,11 +9,7 @@ namespace Microsoft.Phone.Controls
 {
     public enum PageOrientation
     {
-        None = 0,
-        Portrait = 1,
-        Landscape = 2,
         PortraitUp = 5,
-        PortraitDown = 9,
         LandscapeLeft = 18,
         LandscapeRight = 34
     }
@@ -94,10 +90,7 @@ namespace Microsoft.Phone.Net.NetworkInformation
     public enum NetworkInterfaceType
     {
         None = 0,
-        Ethernet = 6,
-        Wireless80211 = 71,
-        MobileBroadbandGsm = 145,
-        MobileBroadbandCdma = 146
+        Wireless80211 = 71
     }
 
     /// <summary>This machine's connection counts as wireless LAN (the app then uploads videos at once).</summary>

@@ -18,10 +18,5 @@ namespace Microsoft.Xna.Framework.Media
         {
             return File.OpenRead(path);
         }
-
-        public void Dispose()
-        {
-            IsDisposed = true;
-        }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the phone's System.Device.Location: a coordinate with its great-circle distance, and a position watcher
-// that reports a stand-in position (GeoCoordinateWatcher.StandInLocation, or PHONE_LOCATION="lat,lon").
+// Stand-in for the phone's System.Device.Location: a coordinate, and a position watcher that reports a stand-in
+// position (GeoCoordinateWatcher.StandInLocation, or PHONE_LOCATION="lat,lon").
 using System;
 
 namespace System.Device.Location
@@ -22,22 +22,10 @@ namespace System.Device.Location
 
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public double Altitude { get; set; }
-        public double HorizontalAccuracy { get; set; }
 
         public bool IsUnknown
         {
             get { return double.IsNaN(Latitude) || double.IsNaN(Longitude); }
-        }
-
-        /// <summary>Distance in metres to the other coordinate (haversine on a sphere of the earth's mean radius).</summary>
-        public double GetDistanceTo(GeoCoordinate other)
-        {
-            const double EarthRadius = 6376500.0;
-            double lat1 = Latitude * Math.PI / 180, lat2 = other.Latitude * Math.PI / 180;
-            double dLat = lat2 - lat1, dLon = (other.Longitude - Longitude) * Math.PI / 180;
-            double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
-            return EarthRadius * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
         }
 
         public bool Equals(GeoCoordinate other)
@@ -67,16 +55,12 @@ namespace System.Device.Location
     public enum GeoPositionStatus
     {
         Ready,
-        Initializing,
-        NoData,
-        Disabled
+        Disabled = 3
     }
 
     public enum GeoPositionPermission
     {
-        Unknown,
-        Granted,
-        Denied
+        Granted = 1
     }
 
     public class GeoPosition<T>

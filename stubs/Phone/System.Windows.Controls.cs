@@ -14,12 +14,6 @@ using System.Windows.Media;
 
 namespace System.Windows.Controls
 {
-    public enum Orientation
-    {
-        Vertical,
-        Horizontal
-    }
-
     public sealed class ControlTemplate : FrameworkTemplate
     {
         public Type TargetType { get; set; }
@@ -32,17 +26,9 @@ namespace System.Windows.Controls
         public ControlTemplate Template { get; set; }
         protected object DefaultStyleKey { get; set; }
         public Brush Foreground { get; set; }
-        public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
-        public Thickness Padding { get; set; }
         public FontFamily FontFamily { get; set; }
-        public double FontSize { get; set; }
-        public FontWeight FontWeight { get; set; } = FontWeights.Normal;
         public bool IsEnabled { get; set; } = true;
         public bool IsTabStop { get; set; } = true;
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
 
         internal bool HasTemplateRoot
         {
@@ -76,11 +62,6 @@ namespace System.Windows.Controls
             return templateRoot == null ? null : templateRoot.FindName(childName) as DependencyObject;
         }
 
-        public bool Focus()
-        {
-            return true;
-        }
-
         internal override void EnterLiveTree()
         {
             ApplyTemplate();
@@ -105,8 +86,6 @@ namespace System.Windows.Controls
     public class ContentControl : Control
     {
         private object content;
-
-        public DataTemplate ContentTemplate { get; set; }
 
         public object Content
         {
@@ -141,8 +120,6 @@ namespace System.Windows.Controls
     public class ContentPresenter : FrameworkElement
     {
         private object content;
-
-        public DataTemplate ContentTemplate { get; set; }
 
         public object Content
         {
@@ -234,7 +211,6 @@ namespace System.Windows.Controls
 
     public class StackPanel : Panel
     {
-        public Orientation Orientation { get; set; }
     }
 
     public class Canvas : Panel
@@ -243,31 +219,21 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), null);
         public static readonly DependencyProperty ZIndexProperty = DependencyProperty.RegisterAttached("ZIndex", typeof(int), typeof(Canvas), null);
 
-        public static double GetLeft(UIElement element) { return (double)element.GetValue(LeftProperty); }
         public static void SetLeft(UIElement element, double length) { element.SetValue(LeftProperty, length); }
-        public static double GetTop(UIElement element) { return (double)element.GetValue(TopProperty); }
         public static void SetTop(UIElement element, double length) { element.SetValue(TopProperty, length); }
-        public static int GetZIndex(UIElement element) { return (int)element.GetValue(ZIndexProperty); }
         public static void SetZIndex(UIElement element, int value) { element.SetValue(ZIndexProperty, value); }
     }
 
     public sealed class RowDefinition : DependencyObject
     {
-        public GridLength Height { get; set; } = new GridLength(1, GridUnitType.Star);
     }
 
     public sealed class ColumnDefinition : DependencyObject
     {
-        public GridLength Width { get; set; } = new GridLength(1, GridUnitType.Star);
     }
 
     public class Grid : Panel
     {
-        public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), null);
-        public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), null);
-        public static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
-        public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
-
         public Grid()
         {
             RowDefinitions = new List<RowDefinition>();
@@ -276,39 +242,10 @@ namespace System.Windows.Controls
 
         public IList<RowDefinition> RowDefinitions { get; private set; }
         public IList<ColumnDefinition> ColumnDefinitions { get; private set; }
-
-        public static int GetRow(FrameworkElement element) { return (int)element.GetValue(RowProperty); }
-        public static void SetRow(FrameworkElement element, int value) { element.SetValue(RowProperty, value); }
-        public static int GetColumn(FrameworkElement element) { return (int)element.GetValue(ColumnProperty); }
-        public static void SetColumn(FrameworkElement element, int value) { element.SetValue(ColumnProperty, value); }
-        public static void SetRowSpan(FrameworkElement element, int value) { element.SetValue(RowSpanProperty, value); }
-        public static void SetColumnSpan(FrameworkElement element, int value) { element.SetValue(ColumnSpanProperty, value); }
     }
 
-    [ContentProperty("Child")]
     public sealed class Border : FrameworkElement
     {
-        private UIElement child;
-
-        public UIElement Child
-        {
-            get
-            {
-                return child;
-            }
-            set
-            {
-                DetachVisualChild(child);
-                child = value;
-                AttachVisualChild(value);
-            }
-        }
-
-        public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
-        public CornerRadius CornerRadius { get; set; }
-        public Thickness Padding { get; set; }
     }
 
     public sealed class Image : FrameworkElement
@@ -327,13 +264,6 @@ namespace System.Windows.Controls
 
         public string Text { get; set; } = string.Empty;
         public InlineCollection Inlines { get; private set; }
-        public Brush Foreground { get; set; }
-        public double FontSize { get; set; }
-        public FontWeight FontWeight { get; set; } = FontWeights.Normal;
-        public FontFamily FontFamily { get; set; }
-        public TextWrapping TextWrapping { get; set; } = TextWrapping.NoWrap;
-        public TextTrimming TextTrimming { get; set; }
-        public TextAlignment TextAlignment { get; set; } = TextAlignment.Left;
     }
 
     public class TextChangedEventArgs : RoutedEventArgs
@@ -362,20 +292,7 @@ namespace System.Windows.Controls
             }
         }
 
-        public bool AcceptsReturn { get; set; }
-        public bool IsReadOnly { get; set; }
-        public int MaxLength { get; set; }
-        public int SelectionStart { get; set; }
-        public int SelectionLength { get; set; }
-        public TextWrapping TextWrapping { get; set; } = TextWrapping.NoWrap;
-
         public event TextChangedEventHandler TextChanged;
-
-        public void Select(int start, int length)
-        {
-            SelectionStart = start;
-            SelectionLength = length;
-        }
     }
 
     [ContentProperty("Blocks")]
@@ -391,7 +308,6 @@ namespace System.Windows.Controls
 
         public BlockCollection Blocks { get; private set; }
         public bool IsReadOnly { get; set; }
-        public TextWrapping TextWrapping { get; set; } = TextWrapping.Wrap;
 
         public TextPointer ContentStart
         {
@@ -421,14 +337,7 @@ namespace System.Windows.Controls
     [ContentProperty("Items")]
     public class ItemsControl : Control
     {
-        public ItemsControl()
-        {
-            Items = new ItemCollection();
-        }
-
         public ItemCollection Items { get; private set; }
-        public IEnumerable ItemsSource { get; set; }
-        public DataTemplate ItemTemplate { get; set; }
     }
 
     public class SelectionChangedEventArgs : RoutedEventArgs
@@ -450,17 +359,12 @@ namespace System.Windows.Controls.Primitives
 {
     public abstract class RangeBase : Control
     {
-        public double Minimum { get; set; }
-        public double Maximum { get; set; } = 1.0;
         public double Value { get; set; }
     }
 
     /// <summary>A button (nothing presses it here).</summary>
     public abstract class ButtonBase : ContentControl
     {
-        public ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
-
         public event RoutedEventHandler Click;
     }
 
@@ -516,9 +420,6 @@ namespace System.Windows.Controls.Primitives
                 AttachVisualChild(value);
             }
         }
-
-        public double HorizontalOffset { get; set; }
-        public double VerticalOffset { get; set; }
 
         public bool IsOpen
         {

@@ -15,10 +15,7 @@ namespace System.Windows.Documents
 
     public abstract class TextElement : DependencyObject
     {
-        public string Name { get; set; }
         public FontWeight FontWeight { get; set; } = FontWeights.Normal;
-        public FontFamily FontFamily { get; set; }
-        public double FontSize { get; set; }
         public Brush Foreground { get; set; }
     }
 
@@ -83,7 +80,6 @@ namespace System.Windows.Documents
         }
 
         public InlineCollection Inlines { get; private set; }
-        public TextAlignment TextAlignment { get; set; }
     }
 
     /// <summary>A position in a RichTextBox's content; with nothing laid out, every character rectangle is empty.</summary>
@@ -109,11 +105,6 @@ namespace System.Windows.Documents
         public TextPointer GetPositionAtOffset(int offset, LogicalDirection direction)
         {
             return new TextPointer(this.offset + offset);
-        }
-
-        public int CompareTo(TextPointer position)
-        {
-            return offset.CompareTo(position.offset);
         }
     }
 }

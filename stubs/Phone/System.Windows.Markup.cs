@@ -51,7 +51,6 @@ namespace System.Windows.Markup
 
     public static class XamlReader
     {
-        private const string PresentationNamespace = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
         private const string XamlNamespace = "http://schemas.microsoft.com/winfx/2006/xaml";
 
         private static readonly string[] PresentationClrNamespaces =

@@ -9,62 +9,16 @@ using System.Windows.Markup;
 
 namespace System.Windows.Media.Animation
 {
-    public enum EasingMode { EaseOut, EaseIn, EaseInOut }
-
-    public enum FillBehavior { HoldEnd, Stop }
-
     public interface IEasingFunction
     {
-        double Ease(double normalizedTime);
     }
 
     public abstract class EasingFunctionBase : DependencyObject, IEasingFunction
     {
-        public EasingMode EasingMode { get; set; }
-
-        public double Ease(double normalizedTime)
-        {
-            return normalizedTime;
-        }
     }
 
     public sealed class ExponentialEase : EasingFunctionBase
     {
-        public double Exponent { get; set; } = 2.0;
-    }
-
-    public sealed class BackEase : EasingFunctionBase
-    {
-        public double Amplitude { get; set; } = 1.0;
-    }
-
-    public sealed class CubicEase : EasingFunctionBase
-    {
-    }
-
-    public sealed class QuadraticEase : EasingFunctionBase
-    {
-    }
-
-    public sealed class QuarticEase : EasingFunctionBase
-    {
-    }
-
-    public sealed class QuinticEase : EasingFunctionBase
-    {
-    }
-
-    public sealed class SineEase : EasingFunctionBase
-    {
-    }
-
-    public sealed class CircleEase : EasingFunctionBase
-    {
-    }
-
-    public sealed class PowerEase : EasingFunctionBase
-    {
-        public double Power { get; set; } = 2.0;
     }
 
     public struct KeyTime
@@ -80,9 +34,6 @@ namespace System.Windows.Media.Animation
     public abstract class Timeline : DependencyObject
     {
         public Duration Duration { get; set; }
-        public TimeSpan? BeginTime { get; set; } = TimeSpan.Zero;
-        public bool AutoReverse { get; set; }
-        public FillBehavior FillBehavior { get; set; }
 
         public event EventHandler Completed;
 
@@ -111,68 +62,6 @@ namespace System.Windows.Media.Animation
         internal override object EndValue
         {
             get { return To ?? (From.HasValue && By.HasValue ? From + By : null); }
-        }
-    }
-
-    public abstract class DoubleKeyFrame : DependencyObject
-    {
-        public KeyTime KeyTime { get; set; }
-        public double Value { get; set; }
-    }
-
-    public sealed class EasingDoubleKeyFrame : DoubleKeyFrame
-    {
-        public IEasingFunction EasingFunction { get; set; }
-    }
-
-    public sealed class LinearDoubleKeyFrame : DoubleKeyFrame
-    {
-    }
-
-    public sealed class DiscreteDoubleKeyFrame : DoubleKeyFrame
-    {
-    }
-
-    [ContentProperty("KeyFrames")]
-    public sealed class DoubleAnimationUsingKeyFrames : Timeline
-    {
-        public DoubleAnimationUsingKeyFrames()
-        {
-            KeyFrames = new List<DoubleKeyFrame>();
-        }
-
-        public IList<DoubleKeyFrame> KeyFrames { get; private set; }
-
-        internal override object EndValue
-        {
-            get { return KeyFrames.Count == 0 ? null : (object)KeyFrames.OrderBy(k => k.KeyTime.TimeSpan).Last().Value; }
-        }
-    }
-
-    [ContentProperty("Value")]
-    public abstract class ObjectKeyFrame : DependencyObject
-    {
-        public KeyTime KeyTime { get; set; }
-        public object Value { get; set; }
-    }
-
-    public sealed class DiscreteObjectKeyFrame : ObjectKeyFrame
-    {
-    }
-
-    [ContentProperty("KeyFrames")]
-    public sealed class ObjectAnimationUsingKeyFrames : Timeline
-    {
-        public ObjectAnimationUsingKeyFrames()
-        {
-            KeyFrames = new List<ObjectKeyFrame>();
-        }
-
-        public IList<ObjectKeyFrame> KeyFrames { get; private set; }
-
-        internal override object EndValue
-        {
-            get { return KeyFrames.Count == 0 ? null : KeyFrames.OrderBy(k => k.KeyTime.TimeSpan).Last().Value; }
         }
     }
 
@@ -247,18 +136,6 @@ namespace System.Windows.Media.Animation
         public void Stop()
         {
             generation++;
-        }
-
-        public void Pause()
-        {
-        }
-
-        public void Resume()
-        {
-        }
-
-        public void Seek(TimeSpan offset)
-        {
         }
 
         public void SeekAlignedToLastTick(TimeSpan offset)

@@ -17,11 +17,6 @@ namespace System.Windows
     public sealed class TextDecorationCollection
     {
     }
-
-    public static class TextDecorations
-    {
-        public static TextDecorationCollection Underline { get { return new TextDecorationCollection(); } }
-    }
 }
 
 namespace System.Windows.Media
@@ -62,11 +57,6 @@ namespace System.Windows.Media
     {
         public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
         public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
-        public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
-        public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
-        public static Color Red { get { return Color.FromArgb(255, 255, 0, 0); } }
-        public static Color Green { get { return Color.FromArgb(255, 0, 128, 0); } }
-        public static Color Blue { get { return Color.FromArgb(255, 0, 0, 255); } }
 
         /// <summary>A colour by its XAML name or "#AARRGGBB"/"#RRGGBB" text.</summary>
         internal static Color Parse(string text)
@@ -99,7 +89,6 @@ namespace System.Windows.Media
 
     public abstract class Brush : DependencyObject
     {
-        public double Opacity { get; set; } = 1.0;
     }
 
     public sealed class SolidColorBrush : Brush
@@ -114,12 +103,6 @@ namespace System.Windows.Media
         }
 
         public Color Color { get; set; }
-    }
-
-    public sealed class ImageBrush : Brush
-    {
-        public ImageSource ImageSource { get; set; }
-        public Stretch Stretch { get; set; }
     }
 
     public class FontFamily
@@ -172,32 +155,11 @@ namespace System.Windows.Media
         }
     }
 
-    public sealed class ScaleTransform : Transform
-    {
-        public double ScaleX { get; set; } = 1.0;
-        public double ScaleY { get; set; } = 1.0;
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-    }
-
-    public sealed class RotateTransform : Transform
-    {
-        public double Angle { get; set; }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-    }
-
     public sealed class CompositeTransform : Transform
     {
         public double TranslateX { get; set; }
         public double TranslateY { get; set; }
-        public double ScaleX { get; set; } = 1.0;
-        public double ScaleY { get; set; } = 1.0;
         public double Rotation { get; set; }
-        public double SkewX { get; set; }
-        public double SkewY { get; set; }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
     }
 
     [System.Windows.Markup.ContentProperty("Children")]
@@ -217,11 +179,7 @@ namespace System.Windows.Media
 
     public sealed class PlaneProjection : Projection
     {
-        public double RotationX { get; set; }
         public double RotationY { get; set; }
-        public double RotationZ { get; set; }
-        public double CenterOfRotationX { get; set; } = 0.5;
-        public double CenterOfRotationY { get; set; } = 0.5;
     }
 
     /// <summary>Raises Rendering on the dispatcher about 30 times a second while anyone listens (the frame clock).</summary>
@@ -286,7 +244,6 @@ namespace System.Windows.Media.Imaging
     {
         None = 0,
         DelayCreation = 2,
-        IgnoreImageCache = 8,
         BackgroundCreation = 16
     }
 
@@ -353,8 +310,6 @@ namespace System.Windows.Media.Imaging
         }
 
         public BitmapCreateOptions CreateOptions { get; set; }
-        public int DecodePixelWidth { get; set; }
-        public int DecodePixelHeight { get; set; }
 
         public event EventHandler<RoutedEventArgs> ImageOpened;
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;

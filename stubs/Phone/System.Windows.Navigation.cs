@@ -60,7 +60,6 @@ namespace System.Windows.Navigation
 
         public Uri Uri { get; private set; }
         public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
@@ -110,37 +109,13 @@ namespace System.Windows.Navigation
         }
 
         public bool CanGoBack { get { return frame.CanGoBack; } }
-        public bool CanGoForward { get { return frame.CanGoForward; } }
         public Uri CurrentSource { get { return frame.CurrentSource; } }
-        public Uri Source { get { return frame.Source; } }
-        public IEnumerable<JournalEntry> BackStack { get { return frame.BackStack; } }
         public bool PauseOnBack { get; set; }
 
         public event NavigatedEventHandler Navigated
         {
             add { frame.Navigated += value; }
             remove { frame.Navigated -= value; }
-        }
-
-        public event NavigatingCancelEventHandler Navigating
-        {
-            add { frame.Navigating += value; }
-            remove { frame.Navigating -= value; }
-        }
-
-        public bool Navigate(Uri source)
-        {
-            return frame.Navigate(source);
-        }
-
-        public void GoBack()
-        {
-            frame.GoBack();
-        }
-
-        public void GoForward()
-        {
-            frame.GoForward();
         }
 
         public JournalEntry RemoveBackEntry()
@@ -156,7 +131,6 @@ namespace System.Windows.Controls
     {
         public NavigationService NavigationService { get; internal set; }
         public NavigationContext NavigationContext { get; internal set; }
-        public string Title { get; set; }
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e)
         {
@@ -211,12 +185,6 @@ namespace System.Windows.Controls
         public Uri CurrentSource { get; private set; }
         public bool CanGoBack { get { return backStack.Count > 0; } }
         public bool CanGoForward { get { return forwardStack.Count > 0; } }
-
-        /// <summary>The pages to go back to, the most recent first.</summary>
-        public IEnumerable<JournalEntry> BackStack
-        {
-            get { return backStack.ToList(); }
-        }
 
         public event NavigatedEventHandler Navigated;
         public event NavigatingCancelEventHandler Navigating;

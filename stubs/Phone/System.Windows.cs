@@ -30,17 +30,9 @@ namespace System.Windows
         RightToLeft
     }
 
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
+    public enum HorizontalAlignment { Left, Right = 2 }
 
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
-
-    public enum TextWrapping { Wrap = 1, NoWrap = 2 }
-
-    public enum TextTrimming { None, WordEllipsis }
-
-    public enum TextAlignment { Center, Left, Right, Justify }
-
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+    public enum MessageBoxResult { OK = 1 }
 
     public enum MessageBoxButton { OK = 0, OKCancel = 1 }
 
@@ -115,9 +107,7 @@ namespace System.Windows
         public double Y { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public double Left { get { return X; } }
         public double Top { get { return Y; } }
-        public double Right { get { return X + Width; } }
         public double Bottom { get { return Y + Height; } }
     }
 
@@ -162,21 +152,14 @@ namespace System.Windows
 
         internal int Weight { get; private set; }
 
-        public static bool operator ==(FontWeight left, FontWeight right) { return left.Weight == right.Weight; }
-        public static bool operator !=(FontWeight left, FontWeight right) { return left.Weight != right.Weight; }
         public override bool Equals(object obj) { return obj is FontWeight && ((FontWeight)obj).Weight == Weight; }
         public override int GetHashCode() { return Weight; }
     }
 
     public static class FontWeights
     {
-        public static FontWeight Thin { get { return new FontWeight(100); } }
-        public static FontWeight Light { get { return new FontWeight(300); } }
         public static FontWeight Normal { get { return new FontWeight(400); } }
-        public static FontWeight Medium { get { return new FontWeight(500); } }
-        public static FontWeight SemiBold { get { return new FontWeight(600); } }
         public static FontWeight Bold { get { return new FontWeight(700); } }
-        public static FontWeight Black { get { return new FontWeight(900); } }
     }
 
     public delegate void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e);
@@ -217,8 +200,6 @@ namespace System.Windows
 
     public class DependencyProperty
     {
-        public static readonly object UnsetValue = new object();
-
         private DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
         {
             Name = name;
@@ -278,26 +259,12 @@ namespace System.Windows
             Changed(dp, oldValue, value);
         }
 
-        public void ClearValue(DependencyProperty dp)
-        {
-            object oldValue = GetValue(dp);
-            if (values.Remove(dp))
-            {
-                Changed(dp, oldValue, dp.DefaultValue);
-            }
-        }
-
         private void Changed(DependencyProperty dp, object oldValue, object newValue)
         {
             if (!Equals(oldValue, newValue) && dp.Metadata.PropertyChangedCallback != null)
             {
                 dp.Metadata.PropertyChangedCallback(this, new DependencyPropertyChangedEventArgs(dp, oldValue, newValue));
             }
-        }
-
-        public bool CheckAccess()
-        {
-            return Dispatcher.CheckAccess();
         }
     }
 
@@ -310,12 +277,9 @@ namespace System.Windows
 
     public sealed class RoutedEvent
     {
-        internal RoutedEvent(string name)
+        internal RoutedEvent()
         {
-            Name = name;
         }
-
-        internal string Name { get; private set; }
     }
 
     public class ExceptionRoutedEventArgs : RoutedEventArgs
@@ -330,14 +294,6 @@ namespace System.Windows
 
     public class SizeChangedEventArgs : RoutedEventArgs
     {
-        public SizeChangedEventArgs(Size previousSize, Size newSize)
-        {
-            PreviousSize = previousSize;
-            NewSize = newSize;
-        }
-
-        public Size PreviousSize { get; private set; }
-        public Size NewSize { get; private set; }
     }
 
     public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
@@ -346,7 +302,7 @@ namespace System.Windows
     /// or an open popup; elements entering a live tree get their templates applied and Loaded raised (on the dispatcher).</summary>
     public class UIElement : DependencyObject
     {
-        public static readonly RoutedEvent ManipulationCompletedEvent = new RoutedEvent("ManipulationCompleted");
+        public static readonly RoutedEvent ManipulationCompletedEvent = new RoutedEvent();
 
         internal readonly List<UIElement> visualChildren = new List<UIElement>();
         private readonly Dictionary<RoutedEvent, Delegate> handlers = new Dictionary<RoutedEvent, Delegate>();
@@ -477,15 +433,12 @@ namespace System.Windows
         private ResourceDictionary resources;
 
         public string Name { get; set; }
-        public object Tag { get; set; }
         public double Width { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
         public double MaxHeight { get; set; } = double.PositiveInfinity;
         public double ActualWidth { get { return double.IsNaN(Width) ? 0 : Width; } }
         public double ActualHeight { get { return double.IsNaN(Height) ? 0 : Height; } }
         public Thickness Margin { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
-        public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public FlowDirection FlowDirection { get; set; }
         public XmlLanguage Language { get; set; }
         public Style Style { get; set; }
@@ -495,11 +448,6 @@ namespace System.Windows
 
         internal override double LayoutWidth { get { return ActualWidth; } }
         internal override double LayoutHeight { get { return ActualHeight; } }
-
-        public DependencyObject Parent
-        {
-            get { return VisualParent; }
-        }
 
         /// <summary>The local DataContext, or the nearest ancestor's.</summary>
         public object DataContext
@@ -615,35 +563,12 @@ namespace System.Windows
         }
     }
 
-    public abstract class SetterBase : DependencyObject
-    {
-    }
-
-    public sealed class Setter : SetterBase
-    {
-        public string Property { get; set; }
-        public object Value { get; set; }
-    }
-
-    [ContentProperty("Setters")]
     public sealed class Style : DependencyObject
     {
-        public Style()
-        {
-            Setters = new List<SetterBase>();
-        }
-
-        public Style(Type targetType) : this()
-        {
-            TargetType = targetType;
-        }
-
         public Type TargetType { get; set; }
-        public Style BasedOn { get; set; }
-        public IList<SetterBase> Setters { get; private set; }
     }
 
-    /// <summary>A template keeps a factory made by the XAML reader; LoadContent builds a fresh element tree.</summary>
+    /// <summary>A template keeps a factory made by the XAML reader; Build makes a fresh element tree.</summary>
     public abstract class FrameworkTemplate : DependencyObject
     {
         internal Func<FrameworkElement> Factory { get; set; }
@@ -656,10 +581,6 @@ namespace System.Windows
 
     public class DataTemplate : FrameworkTemplate
     {
-        public DependencyObject LoadContent()
-        {
-            return Build();
-        }
     }
 
     public sealed class PropertyPath : DependencyObject
@@ -689,11 +610,6 @@ namespace System.Windows
     [ContentProperty("States")]
     public sealed class VisualStateGroup : DependencyObject
     {
-        public VisualStateGroup()
-        {
-            States = new List<VisualState>();
-        }
-
         public string Name { get; set; }
         public IList States { get; private set; }
         public VisualState CurrentState { get; internal set; }
@@ -779,23 +695,11 @@ namespace System.Windows
         }
     }
 
+    /// <summary>Nothing here reads the clipboard, so the text set is not kept.</summary>
     public static class Clipboard
     {
-        private static string text = string.Empty;
-
         public static void SetText(string value)
         {
-            text = value ?? string.Empty;
-        }
-
-        public static string GetText()
-        {
-            return text;
-        }
-
-        public static bool ContainsText()
-        {
-            return text.Length > 0;
         }
     }
 
@@ -897,7 +801,6 @@ namespace System.Windows.Interop
     public class Content
     {
         public int ScaleFactor { get; set; } = 100;
-        public double ActualWidth { get; set; } = 480;
         public double ActualHeight { get; set; } = 800;
     }
 }
@@ -926,11 +829,6 @@ namespace System.Windows.Threading
             queue.Add(action);
         }
 
-        public void BeginInvoke(Delegate method, params object[] args)
-        {
-            queue.Add(() => method.DynamicInvoke(args));
-        }
-
         /// <summary>Runs the action on the UI thread and waits for it (the host's way to act as a tap would).</summary>
         public void Invoke(Action action)
         {
@@ -954,12 +852,6 @@ namespace System.Windows.Threading
             {
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
             }
-        }
-
-        /// <summary>Waits until every action queued so far has run.</summary>
-        public void Flush()
-        {
-            Invoke(() => { });
         }
 
         /// <summary>Raised with the exception when queued work throws; the work goes on.</summary>

@@ -12,8 +12,7 @@ namespace Windows.ApplicationModel.Appointments
 {
     public enum AppointmentStoreAccessType
     {
-        AppCalendarsReadWrite = 0,
-        AllCalendarsReadOnly = 1
+        AppCalendarsReadWrite = 0
     }
 
     [Flags]
@@ -25,13 +24,11 @@ namespace Windows.ApplicationModel.Appointments
 
     public enum AppointmentCalendarOtherAppWriteAccess
     {
-        None = 0,
-        SystemOnly = 1
+        None = 0
     }
 
     public enum AppointmentSummaryCardView
     {
-        System = 0,
         App = 1
     }
 
@@ -39,9 +36,7 @@ namespace Windows.ApplicationModel.Appointments
     {
         Busy = 0,
         Tentative = 1,
-        Free = 2,
-        OutOfOffice = 3,
-        WorkingElsewhere = 4
+        Free = 2
     }
 
     public enum AppointmentParticipantResponse
@@ -55,19 +50,12 @@ namespace Windows.ApplicationModel.Appointments
 
     public enum AppointmentRecurrenceUnit
     {
-        Daily = 0,
-        Weekly = 1,
-        Monthly = 2,
-        MonthlyOnDay = 3,
-        Yearly = 4,
-        YearlyOnDay = 5
+        Yearly = 4
     }
 
     public enum RecurrenceType
     {
-        Master = 0,
-        Instance = 1,
-        ExceptionInstance = 2
+        Master = 0
     }
 
     public sealed class AppointmentOrganizer

@@ -20,33 +20,17 @@ namespace Windows.ApplicationModel.Background
 
     public interface IBackgroundTaskRegistration
     {
-        Guid TaskId { get; }
         string Name { get; }
-        void Unregister(bool cancelTask);
     }
 
     public enum BackgroundTaskCancellationReason
     {
-        Abort = 0,
-        Terminating = 1,
-        LoggingOff = 2,
-        ServicingUpdate = 3,
-        IdleTask = 4,
-        Uninstall = 5,
-        ConditionLoss = 6,
-        SystemPolicy = 7,
-        QuietHoursEntered = 8,
-        ExecutionTimeExceeded = 9,
-        ResourceRevocation = 10,
-        EnergySaver = 11
+        Abort = 0
     }
 
     public enum BackgroundAccessStatus
     {
-        Unspecified = 0,
-        AllowedWithAlwaysOnRealTimeConnectivity = 1,
-        AllowedMayUseActiveRealTimeConnectivity = 2,
-        Denied = 3
+        AllowedMayUseActiveRealTimeConnectivity = 2
     }
 
     public enum ApplicationTriggerResult
@@ -65,8 +49,6 @@ namespace Windows.ApplicationModel.Background
 
     public interface IBackgroundTaskInstance
     {
-        Guid InstanceId { get; }
-        BackgroundTaskRegistration Task { get; }
         uint Progress { get; set; }
         object TriggerDetails { get; }
         event BackgroundTaskCanceledEventHandler Canceled;

@@ -25,7 +25,6 @@ namespace Windows.ApplicationModel.DataTransfer
     public sealed class DataPackagePropertySet
     {
         public string Title { get; set; }
-        public string Description { get; set; }
     }
 
     public sealed class DataPackage
@@ -68,11 +67,6 @@ namespace Windows.ApplicationModel.DataTransfer
         internal DataPackageView(DataPackage package)
         {
             this.package = package;
-        }
-
-        public DataPackagePropertySet Properties
-        {
-            get { return package.Properties; }
         }
 
         public bool Contains(string formatId)

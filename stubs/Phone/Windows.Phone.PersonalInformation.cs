@@ -13,9 +13,6 @@ namespace Windows.Phone.PersonalInformation
 {
     public static class KnownContactProperties
     {
-        public const string DisplayName = "DisplayName";
-        public const string GivenName = "GivenName";
-        public const string FamilyName = "FamilyName";
         public const string AdditionalName = "AdditionalName";
         public const string Email = "Email";
         public const string Birthdate = "Birthdate";
@@ -29,9 +26,6 @@ namespace Windows.Phone.PersonalInformation
     {
         public string StreetAddress { get; set; }
         public string Locality { get; set; }
-        public string Region { get; set; }
-        public string PostalCode { get; set; }
-        public string Country { get; set; }
     }
 
     public sealed class ContactQueryOptions
@@ -189,11 +183,6 @@ namespace Windows.Phone.PersonalInformation
         {
             this.store = store;
             this.data = data;
-        }
-
-        public ContactStore Store
-        {
-            get { return store; }
         }
 
         public string Id

@@ -1,6 +1,6 @@
-// Stand-in for the phone's People Hub integration: SocialManager hands the agent the operations the host queued
-// (SocialManager.Enqueue) and keeps the feeds and dashboards the agent saves (SocialManager.Feeds, .Dashboards);
-// the online media manager keeps the photo albums and pictures the agent saves, in memory.
+// Stand-in for the phone's People Hub integration: SocialManager's operation queue stays empty (nothing here queues
+// one) and it keeps the feeds and dashboards the agent opens; the online media manager keeps the photo albums and
+// pictures the agent saves, in memory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,7 +24,6 @@ namespace Windows.Phone.SocialInformation
         DownloadFeed = 0,
         DownloadDashboard = 1,
         DownloadHomeFeed = 2,
-        DownloadContactFeed = 3,
         DownloadRichConnectData = 4,
         DownloadAlbumItems = 5,
         DownloadAlbumCover = 6,
@@ -34,21 +33,16 @@ namespace Windows.Phone.SocialInformation
     public enum ImageType
     {
         Content = 0,
-        ThumbnailLarge = 1,
-        ThumbnailSmall = 2
+        ThumbnailLarge = 1
     }
 
     public enum ReactionDisplayKind
     {
-        Default = 0,
-        Comments = 1,
-        Likes = 2
+        Comments = 1
     }
 
     public enum FeedItemStyle
     {
-        Default = 0,
-        Photo = 1,
         MediaPreview = 2
     }
 
@@ -59,22 +53,12 @@ namespace Windows.Phone.SocialInformation
         void NotifyCompletion(bool success);
     }
 
-    /// <summary>An operation the phone asks of the app; Completion ends when the app notifies completion.</summary>
+    /// <summary>An operation the phone asks of the app; the app notifies its completion once.</summary>
     public abstract class SocialOperation : ISocialOperation
     {
         private readonly TaskCompletionSource<bool> completion = new TaskCompletionSource<bool>();
 
-        protected SocialOperation(SocialOperationType type)
-        {
-            Type = type;
-        }
-
         public SocialOperationType Type { get; private set; }
-
-        public Task<bool> Completion
-        {
-            get { return completion.Task; }
-        }
 
         public void NotifyCompletion()
         {
@@ -98,102 +82,52 @@ namespace Windows.Phone.SocialInformation
     public sealed class FeedOperationDetails
     {
         public string OwnerRemoteId { get; set; }
-        public FeedType FeedType { get; set; }
         public DateTimeOffset FeedItemTimestamp { get; set; }
         public int ItemCount { get; set; }
     }
 
     public sealed class DownloadHomeFeedOperation : SocialOperation
     {
-        public DownloadHomeFeedOperation(FeedOperationDetails details) : base(SocialOperationType.DownloadHomeFeed)
-        {
-            FeedOperationDetails = details;
-        }
-
         public FeedOperationDetails FeedOperationDetails { get; private set; }
     }
 
     public sealed class DownloadFeedOperation : SocialOperation
     {
-        public DownloadFeedOperation(IList<FeedOperationDetails> details) : base(SocialOperationType.DownloadFeed)
-        {
-            FeedOperationDetails = details;
-        }
-
         public IList<FeedOperationDetails> FeedOperationDetails { get; private set; }
     }
 
     public sealed class DownloadDashboardFeedOperation : SocialOperation
     {
-        public DownloadDashboardFeedOperation(IList<FeedOperationDetails> details) : base(SocialOperationType.DownloadDashboard)
-        {
-            FeedOperationDetails = details;
-        }
-
         public IList<FeedOperationDetails> FeedOperationDetails { get; private set; }
     }
 
     public sealed class DownloadRichConnectDataOperation : SocialOperation
     {
-        public DownloadRichConnectDataOperation(IList<string> ids) : base(SocialOperationType.DownloadRichConnectData)
-        {
-            Ids = ids;
-        }
-
         public IList<string> Ids { get; private set; }
     }
 
     public sealed class DownloadAlbumItemsOperation : SocialOperation
     {
-        public DownloadAlbumItemsOperation(string parentAlbumId) : base(SocialOperationType.DownloadAlbumItems)
-        {
-            ParentAlbumId = parentAlbumId;
-        }
-
         public string ParentAlbumId { get; private set; }
     }
 
     public sealed class DownloadAlbumCoverOperation : SocialOperation
     {
-        public DownloadAlbumCoverOperation(string albumId) : base(SocialOperationType.DownloadAlbumCover)
-        {
-            AlbumId = albumId;
-        }
-
         public string AlbumId { get; private set; }
     }
 
     public sealed class DownloadImageOperation : SocialOperation
     {
-        public DownloadImageOperation(string photoId, ImageType desiredImageType) : base(SocialOperationType.DownloadImage)
-        {
-            PhotoId = photoId;
-            DesiredImageType = desiredImageType;
-        }
-
         public string PhotoId { get; private set; }
         public ImageType DesiredImageType { get; private set; }
     }
 
     public sealed class SocialOperationQueue
     {
-        private readonly Queue<ISocialOperation> operations = new Queue<ISocialOperation>();
-
-        internal void Enqueue(ISocialOperation operation)
-        {
-            lock (operations)
-            {
-                operations.Enqueue(operation);
-            }
-        }
-
-        /// <summary>The next queued operation, or null when there is none.</summary>
+        /// <summary>The next queued operation: none is ever queued here, so null.</summary>
         public IAsyncOperation<ISocialOperation> GetNextOperationAsync()
         {
-            lock (operations)
-            {
-                return Async.Result(operations.Count > 0 ? operations.Dequeue() : null);
-            }
+            return Async.Result((ISocialOperation)null);
         }
     }
 
@@ -273,7 +207,6 @@ namespace Windows.Phone.SocialInformation
         public FeedContent PrimaryContent { get; private set; }
         public FeedContent SecondaryContent { get; private set; }
         public FeedItemSharedStory SharedStory { get; set; }
-        public FeedChildItem ChildItem { get; set; }
         public IList<FeedMediaThumbnail> Thumbnails { get; private set; }
     }
 
@@ -326,36 +259,6 @@ namespace Windows.Phone.SocialInformation
         private static readonly SocialOperationQueue queue = new SocialOperationQueue();
         private static readonly Dictionary<string, Feed> feeds = new Dictionary<string, Feed>();
         private static readonly Dictionary<string, DashboardItem> dashboards = new Dictionary<string, DashboardItem>();
-        private static readonly List<string> staleFeeds = new List<string>();
-        private static readonly Dictionary<string, int> reactionCounts = new Dictionary<string, int>();
-
-        /// <summary>The host's entry: queues an operation for the next agent run.</summary>
-        public static void Enqueue(ISocialOperation operation)
-        {
-            queue.Enqueue(operation);
-        }
-
-        /// <summary>The feeds the app opened, as "home:owner" or "contact:owner".</summary>
-        public static IReadOnlyDictionary<string, Feed> Feeds
-        {
-            get { lock (feeds) { return new Dictionary<string, Feed>(feeds); } }
-        }
-
-        public static IReadOnlyDictionary<string, DashboardItem> Dashboards
-        {
-            get { lock (dashboards) { return new Dictionary<string, DashboardItem>(dashboards); } }
-        }
-
-        /// <summary>The feeds the app marked stale, as "Type:owner".</summary>
-        public static IReadOnlyList<string> StaleFeeds
-        {
-            get { lock (staleFeeds) { return staleFeeds.ToList(); } }
-        }
-
-        public static IReadOnlyDictionary<string, int> ReactionCounts
-        {
-            get { lock (reactionCounts) { return new Dictionary<string, int>(reactionCounts); } }
-        }
 
         public static IAsyncOperation<SocialOperationQueue> GetOperationQueueAsync()
         {
@@ -387,12 +290,12 @@ namespace Windows.Phone.SocialInformation
 
         public static IAsyncAction MarkFeedAsStaleAsync(string ownerRemoteId, FeedType kind)
         {
-            return Async.Do(() => { lock (staleFeeds) { staleFeeds.Add(kind + ":" + ownerRemoteId); } });
+            return Async.Done();
         }
 
         public static IAsyncAction UpdateReactionDisplayCountAsync(string itemRemoteId, int reactionDisplayCount)
         {
-            return Async.Do(() => { lock (reactionCounts) { reactionCounts[itemRemoteId] = reactionDisplayCount; } });
+            return Async.Done();
         }
 
         public static IAsyncAction ProvisionAsync()
@@ -536,12 +439,6 @@ namespace Windows.Phone.SocialInformation.OnlineMedia
         public static IAsyncOperation<OnlineMediaManager> RequestMediaManagerAsync()
         {
             return Async.Result(instance);
-        }
-
-        /// <summary>The albums and pictures saved.</summary>
-        public IReadOnlyList<IOnlineMediaItem> SavedItems
-        {
-            get { lock (saved) { return saved.ToList(); } }
         }
 
         public IAsyncAction ProvisionAsync()

@@ -103,7 +103,6 @@ namespace Windows.Storage
 {
     public interface IStorageItem
     {
-        string Name { get; }
         string Path { get; }
     }
 
@@ -190,11 +189,6 @@ namespace Windows.Storage
 
         public string Path { get; private set; }
 
-        public string Name
-        {
-            get { return global::System.IO.Path.GetFileName(Path); }
-        }
-
         public IAsyncOperation<IReadOnlyList<StorageFile>> GetFilesAsync()
         {
             return Async.Result<IReadOnlyList<StorageFile>>(() => Directory.GetFiles(Path).OrderBy(f => f).Select(f => new StorageFile(f)).ToList());
@@ -231,23 +225,14 @@ namespace Windows.Storage.FileProperties
     public enum ThumbnailMode
     {
         PicturesView = 0,
-        VideosView = 1,
-        MusicView = 2,
-        DocumentsView = 3,
-        ListView = 4,
         SingleItem = 5
     }
 
     public enum PhotoOrientation
     {
         Unspecified = 0,
-        Normal = 1,
-        FlipHorizontal = 2,
         Rotate180 = 3,
-        FlipVertical = 4,
-        Transpose = 5,
         Rotate270 = 6,
-        Transverse = 7,
         Rotate90 = 8
     }
 

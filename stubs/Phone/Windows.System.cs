@@ -30,7 +30,6 @@ namespace Windows.Phone.System.UserProfile
 {
     public enum LockScreenRequestResult
     {
-        Denied = 0,
         Granted = 1
     }
 

@@ -37,11 +37,8 @@ namespace Windows.UI.Notifications
 
     public class ToastNotifier
     {
-        private readonly string applicationId;
-
-        internal ToastNotifier(string applicationId)
+        internal ToastNotifier()
         {
-            this.applicationId = applicationId;
         }
 
         public void Show(ToastNotification notification)
@@ -72,7 +69,7 @@ namespace Windows.UI.Notifications
 
         public static ToastNotifier CreateToastNotifier(string applicationId)
         {
-            return new ToastNotifier(applicationId);
+            return new ToastNotifier();
         }
     }
 }

@@ -11,8 +11,7 @@ namespace Windows.Web.Http
 {
     public enum HttpCompletionOption
     {
-        ResponseContentRead = 0,
-        ResponseHeadersRead = 1
+        ResponseContentRead = 0
     }
 
     public enum HttpStatusCode

@@ -78,6 +78,8 @@ namespace Facebook.Tests
             phone.Call("Login", "alex.morgan@example.com", "wrong");
             Assert.IsType<Login>(phone.Page);
             Assert.Equal(LoginState.IncorrectCredentials, ((LoginVm)phone.ViewModel).LoginStatus);
+            phone.Call("Login", "casey.rivera@example.com", "newphone5");
+            Assert.Equal(LoginState.MachineApprovalNeeded, ((LoginVm)phone.ViewModel).LoginStatus);
 
             phone.Call("Login", "alex.morgan@example.com", "trailmix42");
             Assert.IsType<Home>(phone.Page);
