@@ -199,32 +199,12 @@ namespace System.Windows.Controls
 
         public void GoBack()
         {
-            if (!CanGoBack)
-            {
-                throw new InvalidOperationException("There is no page to go back to.");
-            }
-            Dispatcher.BeginInvoke(() =>
-            {
-                if (CanGoBack)
-                {
-                    NavigateCore(backStack.Peek().Source, NavigationMode.Back);
-                }
-            });
+            GoTo(backStack, NavigationMode.Back);
         }
 
         public void GoForward()
         {
-            if (!CanGoForward)
-            {
-                throw new InvalidOperationException("There is no page to go forward to.");
-            }
-            Dispatcher.BeginInvoke(() =>
-            {
-                if (CanGoForward)
-                {
-                    NavigateCore(forwardStack.Peek().Source, NavigationMode.Forward);
-                }
-            });
+            GoTo(forwardStack, NavigationMode.Forward);
         }
 
         public JournalEntry RemoveBackEntry()
@@ -239,6 +219,22 @@ namespace System.Windows.Controls
                 entry.Page.RaiseRemovedFromJournal(entry);
             }
             return entry;
+        }
+
+        /// <summary>Navigates to the top entry of the back or forward journal, on the dispatcher.</summary>
+        private void GoTo(Stack<JournalEntry> journal, NavigationMode mode)
+        {
+            if (journal.Count == 0)
+            {
+                throw new InvalidOperationException("There is no page to go " + mode.ToString().ToLowerInvariant() + " to.");
+            }
+            Dispatcher.BeginInvoke(() =>
+            {
+                if (journal.Count > 0)
+                {
+                    NavigateCore(journal.Peek().Source, mode);
+                }
+            });
         }
 
         private void NavigateCore(Uri uri, NavigationMode mode)

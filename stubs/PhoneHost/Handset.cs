@@ -81,11 +81,16 @@ namespace PhoneHost
             string failure = null;
             System.Windows.Navigation.NavigationFailedEventHandler onFailed = (sender, e) => failure = e.Exception.Message;
             Frame.NavigationFailed += onFailed;
-            var target = uri.StartsWith("/") ? uri : "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString(uri);
-            Dispatcher.Invoke(() => Frame.Navigate(new Uri(target, UriKind.Relative)));
+            Dispatcher.Invoke(() => Frame.Navigate(LaunchUri(uri)));
             Settle();
             Frame.NavigationFailed -= onFailed;
             return failure;
+        }
+
+        /// <summary>The URI the phone hands to the app's frame: a page URI as it is, another scheme's link as a protocol launch.</summary>
+        public static Uri LaunchUri(string uri)
+        {
+            return new Uri(uri.StartsWith("/") ? uri : "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString(uri), UriKind.Relative);
         }
 
         /// <summary>The app is picked as a share target: text, a web link or files (paths on this machine).</summary>

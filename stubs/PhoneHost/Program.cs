@@ -36,7 +36,6 @@ namespace PhoneHost
             string line;
             while ((line = ReadLine()) != null)
             {
-                string failure;
                 var words = Regex.Matches(line, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).ToArray();
                 if (words.Length == 0) continue;
                 try
@@ -46,13 +45,9 @@ namespace PhoneHost
                         case "help": Console.WriteLine(Help); break;
                         case "quit": return;
                         case "open":
-                            failure = phone.Open(words[1]);
-                            if (failure != null) Console.WriteLine("navigation failed: " + failure);
-                            Console.Write(phone.Show());
-                            break;
                         case "share":
                         case "appointment":
-                            failure = words[0] == "share" ? phone.Share(words.Skip(1).ToArray()) : phone.ShowAppointment(words[1]);
+                            var failure = words[0] == "open" ? phone.Open(words[1]) : words[0] == "share" ? phone.Share(words.Skip(1).ToArray()) : phone.ShowAppointment(words[1]);
                             if (failure != null) Console.WriteLine("navigation failed: " + failure);
                             Console.Write(phone.Show());
                             break;

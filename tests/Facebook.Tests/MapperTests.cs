@@ -1,5 +1,6 @@
 using System;
 using Facebook.Common.UI;
+using PhoneHost;
 using Windows.ApplicationModel.Activation;
 using Xunit;
 
@@ -39,9 +40,7 @@ namespace Facebook.Tests
         [InlineData("/peopleextension?action=manage", "/Views/Home.xaml")]
         public void LaunchUrisOpenTheirMappedRoutes(string launchUri, string route)
         {
-            var uri = launchUri.StartsWith("/") ? launchUri : "/Protocol?encodedLaunchUri=" + Uri.EscapeDataString(launchUri);
-
-            Assert.Equal(route, Mapper.MapUri(new Uri(uri, UriKind.Relative)).OriginalString);
+            Assert.Equal(route, Mapper.MapUri(Handset.LaunchUri(launchUri)).OriginalString);
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 namespace Facebook.Services
 {
     using System;
-    using System.Globalization;
     using System.Linq;
 
     using Microsoft.Phone.Shell;
@@ -32,7 +31,7 @@ namespace Facebook.Services
                 return;
             }
 
-            TileSupportService.WideTileImagePath = CoverPhotoPath(userId);
+            TileSupportService.WideTileImagePath = TileSupportService.CoverPhotoPath(userId);
             var tileData = new FlipTileData
             {
                 Title = DefaultTitle,
@@ -108,11 +107,6 @@ namespace Facebook.Services
                     Log.Write("Error when removing a secondary tile " + ex);
                 }
             }
-        }
-
-        private static string CoverPhotoPath(string userId)
-        {
-            return string.Format(CultureInfo.InvariantCulture, "Shared/ShellContent/{0}_CoverPhoto.jpg", userId);
         }
     }
 }

@@ -435,7 +435,7 @@ namespace Facebook.Services
             coverImage.Source = downloader;
         }
 
-        private static string CoverPhotoPath(string userId)
+        internal static string CoverPhotoPath(string userId)
         {
             return string.Format("Shared/ShellContent/{0}_CoverPhoto.jpg", userId);
         }

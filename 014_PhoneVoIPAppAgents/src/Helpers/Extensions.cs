@@ -16,14 +16,7 @@ namespace PhoneVoIPApp.Agents.Helpers
 	{
 		internal static void AddOrUpdateKey(this IDictionary<string, object> dictionary, string key, object value)
 		{
-			if (dictionary.ContainsKey(key))
-			{
-				dictionary[key] = value;
-			}
-			else
-			{
-				dictionary.Add(key, value);
-			}
+			dictionary[key] = value;
 		}
 
 		internal static Appointment GetAppointment(this IList<Appointment> list, string itemId)
