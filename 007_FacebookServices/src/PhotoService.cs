@@ -225,8 +225,10 @@ namespace Facebook.Services
             return Task.Factory.StartNew(() =>
             {
                 AutoResetEvent resetEvent = new AutoResetEvent(false);
-                //Read the photo tag information
-                FacebookData.Current.Multiquery(GetTagAndPhotoInfo(photoId), (results, error) =>
+                //Read the comments, likes and tags, then the photo's comment and like info
+                var queries = Facebook.Helpers.FqlQueries.GetPhotoInfo(photoId);
+                queries.Add(new FqlMultiQueryInfo() { Key = "PhotoInfo", Query = string.Format("SELECT owner,comment_info,like_info FROM photo WHERE object_id = '{0}'", Facebook.Helpers.FqlQueries.EscapeFqlString(photoId)), Type = typeof(List<Photo>) });
+                FacebookData.Current.Multiquery(queries, (results, error) =>
                 {
                     if (error == null)
                     {

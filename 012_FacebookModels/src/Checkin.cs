@@ -141,6 +141,7 @@ namespace Facebook.Models
             writer.Write(ActorThumbnail);
             writer.Write(TargetID);
             writer.WriteSafeString(TargetType);
+            writer.WriteSafeString(Message);
         }
 
         public void Read(BinaryReader reader)
@@ -159,6 +160,7 @@ namespace Facebook.Models
             ActorThumbnail = reader.ReadUri();
             TargetID = reader.ReadInt64();
             TargetType = reader.ReadString();
+            Message = reader.ReadString();
         }
     }
 }

@@ -195,6 +195,8 @@ namespace Facebook.Models
             this.OffsetX = reader.ReadDouble();
             this.OffsetY = reader.ReadDouble();
             this.CanRespond = reader.ReadBoolean();
+            this.Location = reader.ReadString();
+            this.Rsvp = (RsvpType)reader.ReadInt32();
         }
 
         void IBinarySerializable.Write(BinaryWriter writer)
@@ -216,6 +218,8 @@ namespace Facebook.Models
             writer.Write(this.OffsetX);
             writer.Write(this.OffsetY);
             writer.Write(this.CanRespond);
+            writer.WriteSafeString(this.Location);
+            writer.Write((int)this.Rsvp);
         }
     }
 }

@@ -65,6 +65,13 @@ namespace PhoneVoIPApp.Agents
 
                 Log.LogImmediateMessage(string.Format("[ScheduledAgentImpl] ScheduledAgentImpl has been invoked with argument of type {0}.",
                                                                                                                                           taskTypeString));
+                // sign in from the stored settings
+                AppAndUserSettings.Load();
+                if (HeadlessAuthenticationService.Instance.HasUserLoggedIn)
+                {
+                    HeadlessAuthenticationService.Instance.StartService(new HeadlessApiTracker());
+                }
+
                 if (task.Name != "ExtensibilityTaskAgent")
                 {
                     if (AppAndUserSettings.UserSettings.SocialIntegration && !AppAndUserSettings.UserSettings.FirstIntegrateSync && !AppAndUserSettings.UserSettings.FirstIntegrateSyncCompleted && !AppAndUserSettings.UserSettings.ContactsSyncing)

@@ -44,6 +44,9 @@ namespace ApiStandIn
 
         public string BaseUrl { get; }
 
+        /// <summary>The push service's subscription calls received so far (method, path, args).</summary>
+        public List<JObject> PushSubscriptions { get { lock (pushSubscriptions) return pushSubscriptions.ToList(); } }
+
         /// <summary>Requests answered so far; the phone host waits until it stops changing.</summary>
         public int Answered => answered;
         int answered;

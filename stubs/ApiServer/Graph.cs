@@ -338,6 +338,8 @@ namespace ApiStandIn
                     return true;
                 case "feed":
                     var link = arg("link");
+                    if (string.IsNullOrWhiteSpace(arg("message")) && link == null && string.IsNullOrEmpty(arg("place")) && string.IsNullOrWhiteSpace(arg("tags")))
+                        throw new ApiError(100, "(#100) Missing message or attachment");
                     var attachment = link == null ? null : new JObject
                     {
                         ["name"] = arg("name") ?? link, ["href"] = link, ["caption"] = arg("caption"), ["description"] = arg("description"),

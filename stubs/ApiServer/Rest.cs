@@ -114,14 +114,14 @@ namespace ApiStandIn
                     foreach (var t in Threads())
                     {
                         t["is_subscribed"] = false;
-                        s.AddAction(t, me, 1, new[] { me });
+                        s.AddAction(t, me, 0, new[] { me });
                     }
                     return 1;
                 case "messaging.subscribe":
                     var thread = s.Find(arg("tid")).row ?? throw new ApiError(100, "Invalid thread id");
                     var added = Ids("recipients").Where(u => thread["participants"].All(p => Store.S(p["user_id"]) != u)).ToList();
                     foreach (var u in added) ((JArray)thread["participants"]).Add(s.Participant(u));
-                    if (added.Count > 0) s.AddAction(thread, me, 0, added);
+                    if (added.Count > 0) s.AddAction(thread, me, 1, added);
                     return 1;
                 case "messaging.delete":
                     foreach (var t in Threads().ToList()) s.DeleteObject("thread", t);

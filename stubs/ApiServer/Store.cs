@@ -371,10 +371,11 @@ namespace ApiStandIn
             foreach (var file in files)
             {
                 string att = NewId();
+                // The preview goes into the attachment viewer's page URI, where the app's URI mapper takes "?type=" for a toast link.
                 attachments[att] = new JObject
                 {
                     ["id"] = att, ["type"] = "image", ["mime_type"] = "image/jpeg", ["filename"] = "image-" + att + ".jpg",
-                    ["image_data"] = new JObject { ["width"] = 960, ["height"] = 720, ["url"] = Pic(att, "normal"), ["preview_url"] = Pic(att, "thumbnail") },
+                    ["image_data"] = new JObject { ["width"] = 960, ["height"] = 720, ["url"] = Pic(att, "normal"), ["preview_url"] = "https://graph.facebook.com/" + att + "/picture" },
                 };
             }
             var message = new JObject

@@ -65,6 +65,19 @@ namespace Microsoft.Phone.Controls
         public event EventHandler Unobscured;
         public event EventHandler<CancelEventArgs> BackKeyPress;
 
+        /// <summary>The lock screen (or a call) covers the app (true) or leaves it again (false), as the phone raises it.</summary>
+        public void Obscure(bool obscured)
+        {
+            if (obscured && Obscured != null)
+            {
+                Obscured(this, new ObscuredEventArgs());
+            }
+            else if (!obscured && Unobscured != null)
+            {
+                Unobscured(this, EventArgs.Empty);
+            }
+        }
+
         /// <summary>Presses the hardware back key as the phone does (on the dispatcher): the page's OnBackKeyPress and the
         /// frame's BackKeyPress may cancel; otherwise the frame goes back. False when nothing is left to go back to
         /// (the phone would close the app).</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the phone's push channel: a channel opened gets a stand-in URI (kept in the data folder,
-// push-channels.json, so Find sees it after a restart).
+// push-channels.json, so Find sees it after a restart); the host delivers toast or raw pushes to an open channel.
 using System;
 using System.Collections.Generic;
 using Phone.Stubs;
@@ -104,6 +104,27 @@ namespace Microsoft.Phone.Notification
                 var saved = PhoneData.Load<Dictionary<string, string[]>>(FileName);
                 saved.Remove(ChannelName);
                 PhoneData.Save(FileName, saved);
+            }
+        }
+
+        /// <summary>The push service delivers to this channel while the app runs (the host's part): a toast or a raw notification.</summary>
+        public void RaiseReceived(bool toast)
+        {
+            if (toast)
+            {
+                var handler = ShellToastNotificationReceived;
+                if (handler != null)
+                {
+                    handler(this, new NotificationEventArgs());
+                }
+            }
+            else
+            {
+                var handler = HttpNotificationReceived;
+                if (handler != null)
+                {
+                    handler(this, new HttpNotificationEventArgs());
+                }
             }
         }
 

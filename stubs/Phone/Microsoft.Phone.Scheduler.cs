@@ -1,5 +1,5 @@
 // Stand-in for the phone's scheduler: ScheduledActionService keeps the registered actions (saved in the data folder),
-// and ScheduledTaskAgent.Invoke lets the host run the agent as the phone would. Also the VoIP task types.
+// and ScheduledTaskAgent.Invoke lets the host run the agent as the phone would. Also the extensibility and VoIP task types.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,6 +30,14 @@ namespace Microsoft.Phone.Scheduler
     public sealed class PeriodicTask : ScheduledTask
     {
         public PeriodicTask(string name) : base(name)
+        {
+        }
+    }
+
+    /// <summary>The task the phone hands the agent to answer the hubs' queued operations (named as the manifest's agent).</summary>
+    public sealed class ExtensibilityTask : ScheduledTask
+    {
+        public ExtensibilityTask(string name) : base(name)
         {
         }
     }

@@ -18,7 +18,7 @@ namespace Microsoft.Phone.Shell
             var parts = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Select(p => new { p.Name, Value = p.GetValue(this) })
                 .Where(p => p.Value != null)
-                .Select(p => p.Name + "=" + p.Value);
+                .Select(p => p.Name + "=" + (p.Value is IEnumerable<Uri> uris ? string.Join(", ", uris) : p.Value));
             return GetType().Name + ": " + string.Join("; ", parts);
         }
     }
@@ -79,6 +79,20 @@ namespace Microsoft.Phone.Shell
 
         /// <summary>The data last given to Update.</summary>
         public ShellTileData Data { get; private set; }
+
+        /// <summary>Pins a secondary tile with that navigation URI (one tile per URI).</summary>
+        public static void Create(Uri navigationUri, ShellTileData initialData, bool supportsWideTile)
+        {
+            lock (tiles)
+            {
+                if (tiles.Any(t => t.NavigationUri.OriginalString == navigationUri.OriginalString))
+                {
+                    throw new InvalidOperationException("A tile with this navigation URI is already pinned.");
+                }
+                tiles.Add(new ShellTile(navigationUri) { Data = initialData });
+            }
+            PhoneStore.Record(PhoneStore.Tiles, navigationUri.OriginalString + " | pinned " + initialData);
+        }
 
         /// <summary>Unpins a secondary tile; the primary tile cannot be unpinned.</summary>
         public void Delete()

@@ -157,6 +157,11 @@ namespace System.Device.Location
         public void Stop()
         {
             Status = GeoPositionStatus.Disabled;
+            var statusHandler = StatusChanged;
+            if (statusHandler != null)
+            {
+                statusHandler(this, new GeoPositionStatusChangedEventArgs(Status));
+            }
         }
     }
 }

@@ -357,7 +357,7 @@ namespace System.Windows.Media.Imaging
         {
             if (uri.IsAbsoluteUri && (uri.Scheme == "http" || uri.Scheme == "https"))
             {
-                return await Client.GetByteArrayAsync(uri);
+                return await Client.GetByteArrayAsync(global::Phone.Stubs.Network.Resolve(uri));
             }
             if (uri.IsAbsoluteUri && uri.Scheme == "isostore")
             {

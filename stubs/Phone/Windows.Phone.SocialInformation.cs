@@ -1,6 +1,6 @@
-// Stand-in for the phone's People Hub integration: SocialManager's operation queue stays empty (nothing here queues
-// one) and it keeps the feeds and dashboards the agent opens; the online media manager keeps the photo albums and
-// pictures the agent saves, in memory.
+// Stand-in for the phone's People Hub integration: SocialManager's operation queue holds the operations the host queues
+// (as the hub would ask for them) and it keeps the feeds and dashboards the agent opens; the online media manager keeps
+// the photo albums and pictures the agent saves, in memory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,7 +58,18 @@ namespace Windows.Phone.SocialInformation
     {
         private readonly TaskCompletionSource<bool> completion = new TaskCompletionSource<bool>();
 
+        protected SocialOperation(SocialOperationType type)
+        {
+            Type = type;
+        }
+
         public SocialOperationType Type { get; private set; }
+
+        /// <summary>Completes with the success the app notified.</summary>
+        public Task<bool> Completion
+        {
+            get { return completion.Task; }
+        }
 
         public void NotifyCompletion()
         {
@@ -88,46 +99,90 @@ namespace Windows.Phone.SocialInformation
 
     public sealed class DownloadHomeFeedOperation : SocialOperation
     {
+        public DownloadHomeFeedOperation(FeedOperationDetails details) : base(SocialOperationType.DownloadHomeFeed)
+        {
+            FeedOperationDetails = details;
+        }
+
         public FeedOperationDetails FeedOperationDetails { get; private set; }
     }
 
     public sealed class DownloadFeedOperation : SocialOperation
     {
+        public DownloadFeedOperation(IList<FeedOperationDetails> details) : base(SocialOperationType.DownloadFeed)
+        {
+            FeedOperationDetails = details;
+        }
+
         public IList<FeedOperationDetails> FeedOperationDetails { get; private set; }
     }
 
     public sealed class DownloadDashboardFeedOperation : SocialOperation
     {
+        public DownloadDashboardFeedOperation(IList<FeedOperationDetails> details) : base(SocialOperationType.DownloadDashboard)
+        {
+            FeedOperationDetails = details;
+        }
+
         public IList<FeedOperationDetails> FeedOperationDetails { get; private set; }
     }
 
     public sealed class DownloadRichConnectDataOperation : SocialOperation
     {
+        public DownloadRichConnectDataOperation(IList<string> ids) : base(SocialOperationType.DownloadRichConnectData)
+        {
+            Ids = ids;
+        }
+
         public IList<string> Ids { get; private set; }
     }
 
     public sealed class DownloadAlbumItemsOperation : SocialOperation
     {
+        public DownloadAlbumItemsOperation(string parentAlbumId) : base(SocialOperationType.DownloadAlbumItems)
+        {
+            ParentAlbumId = parentAlbumId;
+        }
+
         public string ParentAlbumId { get; private set; }
     }
 
     public sealed class DownloadAlbumCoverOperation : SocialOperation
     {
+        public DownloadAlbumCoverOperation(string albumId) : base(SocialOperationType.DownloadAlbumCover)
+        {
+            AlbumId = albumId;
+        }
+
         public string AlbumId { get; private set; }
     }
 
     public sealed class DownloadImageOperation : SocialOperation
     {
+        public DownloadImageOperation(string photoId, ImageType desiredImageType) : base(SocialOperationType.DownloadImage)
+        {
+            PhotoId = photoId;
+            DesiredImageType = desiredImageType;
+        }
+
         public string PhotoId { get; private set; }
         public ImageType DesiredImageType { get; private set; }
     }
 
     public sealed class SocialOperationQueue
     {
-        /// <summary>The next queued operation: none is ever queued here, so null.</summary>
+        private readonly Queue<ISocialOperation> operations = new Queue<ISocialOperation>();
+
+        /// <summary>The hub asks the app for an operation (the host queues it).</summary>
+        public void Enqueue(ISocialOperation operation)
+        {
+            lock (operations) { operations.Enqueue(operation); }
+        }
+
+        /// <summary>The next queued operation, or null when none is left.</summary>
         public IAsyncOperation<ISocialOperation> GetNextOperationAsync()
         {
-            return Async.Result((ISocialOperation)null);
+            lock (operations) { return Async.Result(operations.Count > 0 ? operations.Dequeue() : null); }
         }
     }
 
@@ -263,6 +318,18 @@ namespace Windows.Phone.SocialInformation
         public static IAsyncOperation<SocialOperationQueue> GetOperationQueueAsync()
         {
             return Async.Result(queue);
+        }
+
+        /// <summary>The feeds the app has saved, for the host to show.</summary>
+        public static IList<Feed> SavedFeeds
+        {
+            get { lock (feeds) { return feeds.Values.Where(f => f.SavedOn != null).ToList(); } }
+        }
+
+        /// <summary>The dashboard items the app has saved, for the host to show.</summary>
+        public static IList<DashboardItem> SavedDashboards
+        {
+            get { lock (dashboards) { return dashboards.Values.Where(d => d.SavedOn != null).ToList(); } }
         }
 
         public static IAsyncOperation<Feed> OpenHomeFeedAsync(FeedOperationDetails details)
@@ -449,6 +516,12 @@ namespace Windows.Phone.SocialInformation.OnlineMedia
         public IAsyncAction DeprovisionAsync()
         {
             return Async.Do(() => { lock (saved) { saved.Clear(); } });
+        }
+
+        /// <summary>The albums and pictures the app has saved, for the host to show.</summary>
+        public IList<IOnlineMediaItem> SavedItems
+        {
+            get { lock (saved) { return saved.ToList(); } }
         }
 
         public IAsyncOperation<OnlinePictureAlbum> GetRootPictureAlbumAsync()

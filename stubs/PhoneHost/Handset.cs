@@ -20,6 +20,7 @@ using Windows.ApplicationModel.DataTransfer;
 using Windows.ApplicationModel.DataTransfer.ShareTarget;
 using Windows.ApplicationModel.Background;
 using Windows.Phone.PersonalInformation;
+using Windows.Phone.SocialInformation;
 using Windows.Storage;
 using Facebook;
 using Facebook.Common.UI.Services;
@@ -129,25 +130,36 @@ namespace PhoneHost
             Settle();
         }
 
-        /// <summary>Calls a member of the current page's view model (a dotted path reaches child view models) as a tap would.</summary>
+        /// <summary>The lock screen covers the app (true) or is dismissed (false).</summary>
+        public void Obscure(bool obscured)
+        {
+            Dispatcher.Invoke(() => Frame.Obscure(obscured));
+            Settle();
+        }
+
+        /// <summary>
+        /// Calls a member of the current page's view model (a dotted path reaches child view models) as a tap would;
+        /// a member the view model lacks is the page's own (a control's handler).
+        /// </summary>
         public object Call(string path, params string[] args)
         {
             object result = null;
             Dispatcher.Invoke(() =>
             {
                 var names = path.Split('.');
-                object target = ViewModel;
+                object target = ViewModel != null && ViewModel.GetType().GetMember(names[0]).Length > 0 ? ViewModel : Page;
                 foreach (var name in names.Take(names.Length - 1))
                 {
                     target = target.GetType().GetProperty(name).GetValue(target);
                 }
                 var member = names.Last();
                 var method = target.GetType().GetMethods().FirstOrDefault(m => m.Name == member && m.GetParameters().Length >= args.Length
-                    && m.GetParameters().Skip(args.Length).All(p => p.IsOptional));
+                    && m.GetParameters().Skip(args.Length).All(p => p.IsOptional || typeof(Delegate).IsAssignableFrom(p.ParameterType)));
                 if (method != null)
                 {
                     var parameters = method.GetParameters();
-                    var values = parameters.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+                    // A callback the page would pass (to show the outcome) is left out.
+                    var values = parameters.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.IsOptional ? p.DefaultValue : null).ToArray();
                     result = method.Invoke(target, values);
                     return;
                 }
@@ -190,14 +202,55 @@ namespace PhoneHost
             return text.ToString();
         }
 
-        /// <summary>Runs the scheduled agent as the phone does: the class named by the app's agent, with the registered task of that kind.</summary>
+        /// <summary>The agent name the app's manifest gives the hubs' extensibility task.</summary>
+        public const string ExtensibilityTaskName = "ExtensibilityTaskAgent";
+
+        /// <summary>
+        /// Runs the scheduled agent as the phone does: the class named by the app's agent, with the registered task of that
+        /// kind, or with the extensibility task to answer the operations the hubs queued.
+        /// </summary>
         public string RunAgent(string taskName = null)
         {
-            var task = ScheduledActionService.GetActions<ScheduledTask>().FirstOrDefault(t => taskName == null || t.Name == taskName);
+            var task = taskName == ExtensibilityTaskName ? new ExtensibilityTask(taskName)
+                : ScheduledActionService.GetActions<ScheduledTask>().FirstOrDefault(t => taskName == null || t.Name == taskName);
             if (task == null)
             {
                 return "no scheduled task is registered";
             }
+            return RunAgent(task);
+        }
+
+        /// <summary>A push comes in on the VoIP channel: the phone runs the agent with the incoming-call task carrying its body.</summary>
+        public string Push(string body)
+        {
+            return RunAgent(new Microsoft.Phone.Networking.Voip.VoipHttpIncomingCallTask("IncomingCallAgent") { MessageBody = Encoding.UTF8.GetBytes(body) });
+        }
+
+        /// <summary>
+        /// The People Hub or photo hub asks the app for data: queues the operation (DownloadFeed, DownloadDashboard and
+        /// DownloadRichConnectData take user ids, DownloadHomeFeed none, DownloadAlbumItems an album id or none for the root,
+        /// DownloadAlbumCover an album id, DownloadImage a photo id and Content or ThumbnailLarge); `agent ExtensibilityTaskAgent` answers it.
+        /// </summary>
+        public SocialOperation QueueSocialOperation(string type, params string[] ids)
+        {
+            var details = ids.Select(id => new FeedOperationDetails { OwnerRemoteId = id, FeedItemTimestamp = DateTimeOffset.Now, ItemCount = 10 }).ToList();
+            SocialOperation operation;
+            switch ((SocialOperationType)Enum.Parse(typeof(SocialOperationType), type, true))
+            {
+                case SocialOperationType.DownloadHomeFeed: operation = new DownloadHomeFeedOperation(new FeedOperationDetails { OwnerRemoteId = AppAndUserSettings.AppSettings.CurrentUserId, FeedItemTimestamp = DateTimeOffset.Now, ItemCount = 10 }); break;
+                case SocialOperationType.DownloadFeed: operation = new DownloadFeedOperation(details); break;
+                case SocialOperationType.DownloadDashboard: operation = new DownloadDashboardFeedOperation(details); break;
+                case SocialOperationType.DownloadRichConnectData: operation = new DownloadRichConnectDataOperation(ids); break;
+                case SocialOperationType.DownloadAlbumItems: operation = new DownloadAlbumItemsOperation(ids.FirstOrDefault()); break;
+                case SocialOperationType.DownloadAlbumCover: operation = new DownloadAlbumCoverOperation(ids[0]); break;
+                default: operation = new DownloadImageOperation(ids[0], ids.Length > 1 ? (ImageType)Enum.Parse(typeof(ImageType), ids[1], true) : ImageType.Content); break;
+            }
+            SocialManager.GetOperationQueueAsync().AsTask().Result.Enqueue(operation);
+            return operation;
+        }
+
+        private string RunAgent(ScheduledTask task)
+        {
             var agent = new PhoneVoIPApp.Agents.ScheduledAgentImpl();
             var completed = agent.Invoke(task).Wait(TimeSpan.FromMinutes(1));
             Settle();
@@ -222,11 +275,34 @@ namespace PhoneHost
                     text.AppendLine(registration.Name + ": no class " + registration.TaskEntryPoint);
                     continue;
                 }
-                new BackgroundTaskInstance(registration).Run((IBackgroundTask)Activator.CreateInstance(type)).Wait(TimeSpan.FromMinutes(1));
+                // Started on the app's thread: in one process a named mutex the task takes stays with the thread that took it
+                // (the phone ends the task's process instead), and the app's page checks that mutex on this thread too.
+                System.Threading.Tasks.Task run = null;
+                Dispatcher.Invoke(() => run = new BackgroundTaskInstance(registration).Run((IBackgroundTask)Activator.CreateInstance(type)));
+                run.Wait(TimeSpan.FromMinutes(1));
                 text.AppendLine(registration.Name + ": ran " + registration.TaskEntryPoint);
             }
             Settle();
             return text.Length > 0 ? text.ToString() : "no background task was asked to run";
+        }
+
+        /// <summary>A secondary tile of the app is on the start screen (the first commit has no page that pins one).</summary>
+        public void Pin(string navigationUri)
+        {
+            ShellTile.Create(new Uri(navigationUri, UriKind.Relative), new FlipTileData(), true);
+        }
+
+        /// <summary>The push service delivers a toast or raw notification to the app's open push channel while the app runs.</summary>
+        public string DeliverToChannel(bool toast)
+        {
+            var channel = Microsoft.Phone.Notification.HttpNotificationChannel.Find(Facebook.Common.Constants.App.PushChannelName);
+            if (channel == null)
+            {
+                return "no push channel is open";
+            }
+            System.Threading.Tasks.Task.Run(() => channel.RaiseReceived(toast)).Wait();
+            Settle();
+            return "delivered to " + channel.ChannelUri;
         }
 
         /// <summary>What the phone shows outside the app.</summary>
@@ -246,6 +322,24 @@ namespace PhoneHost
             foreach (var contact in contacts)
             {
                 text.AppendLine("  " + contact.RemoteId + " " + contact.DisplayName);
+            }
+            var feeds = SocialManager.SavedFeeds;
+            text.AppendLine("people hub feeds: " + feeds.Count);
+            foreach (var feed in feeds)
+            {
+                text.AppendLine("  " + feed.FeedType + " " + feed.OwnerRemoteId + ": " + feed.Items.Count + " item(s)" + string.Concat(feed.Items.Take(3).Select(i => " | " + i.Author.DisplayName + ": " + i.PrimaryContent.Message)));
+            }
+            var dashboards = SocialManager.SavedDashboards;
+            text.AppendLine("people hub dashboards: " + dashboards.Count);
+            foreach (var dashboard in dashboards)
+            {
+                text.AppendLine("  " + dashboard.OwnerRemoteId + " " + dashboard.Content.Title + " " + dashboard.Content.Message + " " + dashboard.DefaultTarget);
+            }
+            var media = Windows.Phone.SocialInformation.OnlineMedia.OnlineMediaManager.RequestMediaManagerAsync().AsTask().Result.SavedItems;
+            text.AppendLine("photo hub: " + media.Count);
+            foreach (var item in media)
+            {
+                text.AppendLine("  " + item.GetType().Name + " " + item.RemoteId);
             }
             var calendars = AppointmentManager.RequestStoreAsync(AppointmentStoreAccessType.AppCalendarsReadWrite).AsTask().Result.FindAppointmentCalendarsAsync().AsTask().Result;
             foreach (var calendar in calendars)
@@ -329,7 +423,7 @@ namespace PhoneHost
         private static string Summary(object entry)
         {
             var type = entry.GetType();
-            var parts = new[] { "Id", "PostId", "UserId", "Name", "Title", "Message", "Text" }
+            var parts = new[] { "Id", "PostId", "UserId", "FromName", "Name", "Title", "Message", "Text", "LikeCount", "CommentCount" }
                 .Select(n => type.GetProperty(n))
                 .Where(p => p != null && p.GetIndexParameters().Length == 0)
                 .Select(p => p.Name + "=" + p.GetValue(entry))

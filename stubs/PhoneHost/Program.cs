@@ -13,12 +13,20 @@ namespace PhoneHost
   share <text|file>...  pick the app as a share target for text, a link or files
   appointment <id>      the calendar opens an appointment the app provided (roaming id, e.g. event:410001)
   back                  the hardware back key
+  lock on|off           the lock screen covers the app (Obscured) or is dismissed (Unobscured)
   show                  the current page, its query string and its view model's state
   call <member> [args]  (""quoted words"" are one argument) call a view-model member (dotted path, e.g. Feed.Load true) as a tap would; a property is read or set
   menu <item>           tap an application bar menu item (AppBarMenuItems name, e.g. Logout)
-  agent [task]          run the scheduled agent as the phone would (periodic or extensibility task)
+  agent [task]          run the scheduled agent as the phone would (a registered periodic task, or ExtensibilityTaskAgent for the queued hub operations)
+  social <op> [ids]     the People Hub or photo hub queues an operation (DownloadFeed|DownloadDashboard|DownloadRichConnectData <user ids>,
+                        DownloadHomeFeed, DownloadAlbumItems [album id], DownloadAlbumCover <album id>, DownloadImage <photo id> [ThumbnailLarge])
+  push <body>           a push arrives on the VoIP channel (the rest of the line is its body, the push XML or plain text):
+                        the agent runs with the incoming-call task carrying it
+  channel toast|raw     a toast or raw push arrives on the app's open push channel while the app runs
+  pin <uri>             a secondary tile of the app with that navigation URI is on the start screen
   task                  run the background task the app asked to start
   stores                list what the phone shows outside the app: tiles, toasts, contacts, appointments, lock screen, tasks
+  photo <file>          the photo the next photo chooser hands back (the user picks it)
   wait                  wait until the app is idle
   quit";
 
@@ -52,6 +60,7 @@ namespace PhoneHost
                             Console.Write(phone.Show());
                             break;
                         case "back": phone.Back(); Console.Write(phone.Show()); break;
+                        case "lock": phone.Obscure(words[1] == "on"); Console.Write(phone.Show()); break;
                         case "show": Console.Write(phone.Show()); break;
                         case "call":
                             var result = phone.Call(words[1], words.Skip(2).ToArray());
@@ -60,8 +69,13 @@ namespace PhoneHost
                             break;
                         case "menu": phone.Menu(words[1]); Console.Write(phone.Show()); break;
                         case "agent": Console.WriteLine(phone.RunAgent(words.Length > 1 ? words[1] : null)); break;
+                        case "social": Console.WriteLine("queued " + phone.QueueSocialOperation(words[1], words.Skip(2).ToArray())); break;
+                        case "push": Console.WriteLine(phone.Push(line.Trim().Substring(4).Trim())); break;
+                        case "channel": Console.WriteLine(phone.DeliverToChannel(words[1] == "toast")); break;
+                        case "pin": phone.Pin(words[1]); Console.Write(phone.Stores()); break;
                         case "task": Console.WriteLine(phone.RunBackgroundTask()); break;
                         case "stores": Console.Write(phone.Stores()); break;
+                        case "photo": Microsoft.Phone.Tasks.PhotoChooserTask.NextPhoto = words[1]; break;
                         case "wait": phone.Settle(); break;
                         default: Console.WriteLine("unknown command; type 'help'"); break;
                     }

@@ -52,6 +52,16 @@ namespace Facebook.Tests
             return phone;
         }
 
+        /// <summary>Loads that chain on worker threads can pause longer than Settle waits: wait for what the user waits for.</summary>
+        public static void Until(Handset phone, Func<bool> done)
+        {
+            for (var i = 0; i < 100 && !done(); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                phone.Settle();
+            }
+        }
+
         public static void SignIn(Handset phone)
         {
             if (phone.Page is Home)
@@ -117,6 +127,7 @@ namespace Facebook.Tests
             FacebookData.Current.StartService(AppAndUserSettings.UserSettings, AppAndUserSettings.AppSettings, ServiceLocator.HeaderService);
 
             phone.Call("Load", "true");
+            TestPhone.Until(phone, () => phone.Page is Login);
 
             Assert.IsType<Login>(phone.Page);
             Assert.False(AuthenticationService.Instance.HasUserLoggedIn);

@@ -85,6 +85,7 @@ namespace Facebook.Helpers
                     existQuery = string.Format("SELECT post_id FROM stream WHERE source_id = {0} AND is_published = 1 AND is_hidden = 0 {2} LIMIT {1}", userId, rowLimit, GetCreatedDateCondition(startTime, endTime));
                     break;
 
+                case FeedType.Timeline:
                 case FeedType.WriteWall:
                     switch (postFilter)
                     {
@@ -122,6 +123,8 @@ namespace Facebook.Helpers
                     feedQuery = string.Format("SELECT {0} FROM stream WHERE source_id = {1} AND is_published = 1 AND is_hidden = 0 {3} ORDER BY created_time DESC LIMIT {2}", isSocialExtensibility ? SocialExtensibilityStreamFieldList : StreamFieldList, userId, rowLimit, GetCreatedDateCondition(startTime, endTime));
                     break;
 
+                case FeedType.Timeline:
+                case FeedType.ProfileFeed:
                 case FeedType.WriteWall:
                     switch (postFilter)
                     {
@@ -140,6 +143,7 @@ namespace Facebook.Helpers
                     break;
 
 				case FeedType.UserPrivatePosts:
+				case FeedType.SelfFeed:
 					feedQuery = string.Format("SELECT {0} FROM stream WHERE source_id = {1} AND actor_id = {1} AND is_published = 1 AND is_hidden = 0 {3} AND message ORDER BY created_time DESC LIMIT {2}", isSocialExtensibility ? SocialExtensibilityStreamFieldList : StreamFieldList, userId, rowLimit, GetCreatedDateCondition(startTime, endTime));
 					break;
 
@@ -1116,7 +1120,7 @@ namespace Facebook.Helpers
             return builder.ToString();
         }
 
-        private static string EscapeFqlString(string value)
+        internal static string EscapeFqlString(string value)
         {
             if (string.IsNullOrEmpty(value))
             {

@@ -265,7 +265,7 @@ namespace Facebook.Notification
             TaskCompletionSource<GraphApiBasicPhoto> taskCompletionSource =
                 new TaskCompletionSource<GraphApiBasicPhoto>();
 
-            string fields = "from.id,source";
+            string fields = "fields=from.id,source";
             FacebookData.Current.GraphGet<GraphApiBasicPhoto>(string.Format("/{0}?{1}", Id, fields),
                 taskCompletionSource);
 

@@ -54,7 +54,7 @@ namespace Facebook.Services
                 // Signed in means both settings objects exist, the user id has a non-whitespace
                 // character and the access token is non-empty.
                 return AppSettings != null && UserSettings != null &&
-                    !string.IsNullOrWhiteSpace(AppSettings.CurrentUserId) && !string.IsNullOrEmpty(UserSettings.AccessToken);
+                    !string.IsNullOrWhiteSpace(AppSettings.CurrentUserId) && !string.IsNullOrEmpty(UserSettings.DecryptedAccessToken);
             }
         }
 

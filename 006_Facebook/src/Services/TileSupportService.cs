@@ -94,7 +94,7 @@ namespace Facebook.Services
                     new StandardTileData
                     {
                         BackgroundImage = new Uri("/Assets/Tiles/ChatTile.png", UriKind.Relative),
-                        Title = "StringLibrary.PleaseUnPinTile",
+                        Title = Facebook.Localization.StringLibrary.PleaseUnPinTile,
                         Count = 0
                     };
 
@@ -1156,7 +1156,7 @@ namespace Facebook.Services
 
         public static string MessageLink()
         {
-            return "/Views/Jewels.xaml?id=2&Messages=FromTile,type=shell_messages";
+            return "/Views/Jewels.xaml?id=2&Messages=FromTile&type=shell_messages";
         }
 
         private static void SetProperty(object instance, string name, object value)

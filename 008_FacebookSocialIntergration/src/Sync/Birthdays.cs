@@ -44,7 +44,9 @@ namespace Facebook.SocialIntergration.Sync
                     {
                         try
                         {
-                            await birthdaysCalendar.DeleteAppointmentAsync(GetRoamingId(userId));
+                            var birthday = (await birthdaysCalendar.FindUnexpandedAppointmentsAsync()).FirstOrDefault(a => a.RoamingId == GetRoamingId(userId));
+                            if (birthday != null)
+                                await birthdaysCalendar.DeleteAppointmentAsync(birthday.LocalId);
                         }
                         catch (Exception ex)
                         {

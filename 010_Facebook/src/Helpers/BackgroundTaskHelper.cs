@@ -14,7 +14,7 @@ namespace Facebook.Helpers
     {
         // Constant string needed for registering background task
         const string BackgroundTaskName = "AppTriggerBackgroundTask";
-        const string BackgroundTaskEntryPoint = "BackgroundTasks.AppTriggerBackgroundTask";
+        const string BackgroundTaskEntryPoint = "BackgroundTasks.SyncBackgroundTask";
 
         static ApplicationTrigger appTrigger = null;
         static BackgroundTaskRegistration backgroundTaskRegistration = null;

@@ -179,8 +179,8 @@ namespace Facebook.Services
             get
             {
                 return
-                    FriendsWithCurrentUser.OrderBy(f => f.IsOnline)
-                        .ThenBy(f => f.IsIdle)
+                    FriendsWithCurrentUser.OrderByDescending(f => f.IsOnline)
+                        .ThenByDescending(f => f.IsIdle)
                         .ThenBy(f => f.IsOffline)
                         .ToList();
             }            

@@ -284,7 +284,7 @@ namespace Facebook.Services
         /// <param name="e">The <see cref="ObscuredEventArgs"/> instance containing the event data.</param>
         private void RootFrameObscured(object sender, ObscuredEventArgs e)
         {
-            this.StopGeoWatcher();
+            if (this.geoWatcher != null) this.geoWatcher.Stop();
         }
 
         /// <summary>

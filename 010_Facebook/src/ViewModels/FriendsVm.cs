@@ -61,7 +61,7 @@ namespace Facebook.ViewModels
             // Attempt to load the list of friends from the cache
             GraphApiFriends cachedData;
             DateTime expiryTime;
-            if (IsoStorageFileExtensions.TryReadCache<GraphApiFriends>(cacheKey, this.UserId, out cachedData, out expiryTime))
+            if (IsoStorageFileExtensions.TryReadCache<GraphApiFriends>(cacheKey, this.LoggedInUserId, out cachedData, out expiryTime))
             {
                 this.UpdateCache(cachedData, false);
 

@@ -36,6 +36,7 @@ namespace Facebook.ViewModels
             UnseenNotificationsCount = reader.ReadInt32();
             UnseenMessagesCount = reader.ReadInt32();
             UnseenFriendRequestCount = reader.ReadInt32();
+            UnreadMessagesCount = reader.ReadInt32();
         }
 
         /// <summary>
@@ -47,6 +48,7 @@ namespace Facebook.ViewModels
             writer.Write(UnseenNotificationsCount);
             writer.Write(UnseenMessagesCount);
             writer.Write(UnseenFriendRequestCount);
+            writer.Write(UnreadMessagesCount);
         }
 
         #endregion

@@ -276,7 +276,7 @@ namespace Facebook.ViewModels
             {
                 return 
                     this.threadVm.MessagesAndActions
-                                .SelectMany(m => m.AttachedImages)
+                                .SelectMany(m => m.AttachedImages ?? Enumerable.Empty<UnifiedMessageAttachment>())
                                 .Where(i => i.IsImage);
             }
 

@@ -420,7 +420,7 @@ namespace Facebook.ViewModels
             // invalidate the cache, we posted a new entry to the user's feed
             IsoStorageFileExtensions.DeleteCache(friendsFeedKey, LoggedInUserId);
             Cache.Current.Invalidate(friendsFeedKey);
-            IsoStorageFileExtensions.DeleteCache(photosKey, UserId);
+            IsoStorageFileExtensions.DeleteCache(photosKey, LoggedInUserId);
             Cache.Current.Invalidate(photosKey);
         }
 
@@ -643,7 +643,7 @@ namespace Facebook.ViewModels
             {
                 PeopleHubHelper.InvalidateFeed(UserId);
                 var responseCodeStatus = false;
-                if ((responses != null && responses.Where(x => x != null).All(x => x.Code == 200)) || exception == null)
+                if ((responses != null && responses.Where(x => x != null).All(x => x.Code == 200)) && exception == null)
                 {
                     responseCodeStatus = true;
                 }

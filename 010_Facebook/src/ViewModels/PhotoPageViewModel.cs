@@ -1116,7 +1116,8 @@ namespace Facebook.ViewModels
 
         public void ReloadPhotoInformation()
         {
-            CurrentPosition = currentPosition;
+            isPastInitialLoad = false;
+            CurrentPosition = Math.Min(currentPosition, Photos.Count - 1);
         }
 
         public void TagPhotoWithText(string text, double x, double y, Action<bool, bool> tagComplete)

@@ -272,7 +272,7 @@ namespace Facebook.ViewModels
 
         private static double GetDistanceFromCheckin(GeoCoordinate currentPosition, Checkin checkin)
         {
-            return currentPosition.GetDistance(checkin.Coordinates.Longitude, checkin.Coordinates.Latitude);
+            return currentPosition.GetDistance(checkin.Coordinates.Latitude, checkin.Coordinates.Longitude);
         }
 
         // join query results together

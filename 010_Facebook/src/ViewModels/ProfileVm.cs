@@ -32,7 +32,7 @@ namespace Facebook.ViewModels
     public class ProfileVm : LoadableViewModel
     {
         /// <summary>
-        /// Set by LoadAsync to "ProfileInfo_" plus UserId; UpdateCache builds the same key on its
+        /// Set by LoadAsync to "Profile_" plus UserId; UpdateCache builds the same key on its
         /// own, so the two formats must stay identical.
         /// </summary>
         private string cacheKey;
@@ -504,7 +504,7 @@ namespace Facebook.ViewModels
             FriendsThumbnailUri = new List<GraphApiFriend>();
             LikesThumbnailUri = new List<Page>();
             PhotosThumbnailUri = new List<Photo>();
-            cacheKey = string.Format("ProfileInfo_{0}", UserId);
+            cacheKey = string.Format("Profile_{0}", UserId);
             var expiration = DateTime.MinValue;
             CachedUserInfo cachedUserInfo;
             bool cachedUserInfoExpired;
@@ -1035,7 +1035,7 @@ namespace Facebook.ViewModels
                 LatestStatus = LatestStatus,
                 ProfilePictureAlbumId = ProfilePictureAlbumId
             };
-            var key = string.Format("ProfileInfo_{0}", UserId);
+            var key = string.Format("Profile_{0}", UserId);
             Cache.Current.Set(key, cachedInfo, DateTime.Now.Add(CacheLifetimes.UserProfile));
             if (UserId == LoggedInUserId)
             {

@@ -925,7 +925,7 @@ namespace Facebook.ViewModels
                         ThreadEventVm existingMEvent = this.MessagesAndActions.FirstOrDefault(ma => ma.MessageId == message.MessageId);
                         if (existingMEvent != null)
                         {
-                            existingMEvent = new ThreadEventVm(message, existingMEvent.Grouped);
+                            this.MessagesAndActions[this.MessagesAndActions.IndexOf(existingMEvent)] = new ThreadEventVm(message, existingMEvent.Grouped);
                             return; // exists, update
                         }
 
@@ -987,7 +987,7 @@ namespace Facebook.ViewModels
                         // Add the item
                         if (existingAction != null)
                         {
-                            existingAction = new ThreadEventVm(action, false);
+                            this.MessagesAndActions[this.MessagesAndActions.IndexOf(existingAction)] = new ThreadEventVm(action, false);
                             return; // exists, update
                         }
 

@@ -90,7 +90,7 @@ namespace Facebook.ViewModels
             var tcs = new TaskCompletionSource<bool>();
             // Load data from cache first
             bool fromCache = this.TryLoadFromCache();
-            if (fromCache)
+            if (!fromCache)
             {
                 // AwaitLoad data from web immediately once read from cache
                 this.GetDataFromWeb(
@@ -364,11 +364,11 @@ namespace Facebook.ViewModels
 
         private bool TryLoadFromCache()
         {
-            bool isFresh = true;
+            bool expired = true;
             GroupedFeed cachedFeed;
 
             // Attempt to get from memory cache
-            if (Cache.Current.TryGet(this.CacheKey, out cachedFeed, out isFresh))
+            if (Cache.Current.TryGet(this.CacheKey, out cachedFeed, out expired))
             {
                 this.Feed = cachedFeed;
                 this.RaisePropertyChanged(() => this.Feed);
@@ -376,7 +376,7 @@ namespace Facebook.ViewModels
             else // Cache didn't contain the data we wanted. Let's query isolated storage
             {
                 DateTime lastModified;
-                if (this.CacheKey.TryReadCache(this.LoggedInUserId, out cachedFeed, out lastModified, out isFresh))
+                if (this.CacheKey.TryReadCache(this.LoggedInUserId, out cachedFeed, out lastModified, out expired))
                 {
                     this.Feed = cachedFeed;
                     // If the cache did have the feed, but it was expired we should still add it to memory cache because it will have new view states
@@ -385,7 +385,7 @@ namespace Facebook.ViewModels
                 }
             }
 
-            return isFresh;
+            return !expired;
         }
 
         private void SetUpGroupsRefresh(IEnumerable<Post> posts)

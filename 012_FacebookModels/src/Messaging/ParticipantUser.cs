@@ -110,6 +110,7 @@ namespace Facebook.Models.Messaging
             name = reader.ReadString();
             thumbnailUri = reader.ReadUri();
             Type = reader.ReadString();
+            FirstName = reader.ReadString();
         }
 
         void IBinarySerializable.Write(BinaryWriter writer)
@@ -119,6 +120,7 @@ namespace Facebook.Models.Messaging
             writer.WriteSafeString(name);
             writer.Write(thumbnailUri);
             writer.WriteSafeString(Type);
+            writer.WriteSafeString(FirstName);
         }
         #endregion
     }

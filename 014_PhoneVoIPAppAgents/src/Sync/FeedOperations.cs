@@ -91,8 +91,6 @@ namespace PhoneVoIPApp.Agents.Sync
                     IsSocialExtensibility = true
                 };
 
-                await feedVm.AwaitLoad(feedOperationDetails.FeedItemTimestamp.UtcDateTime, feedOperationDetails.ItemCount);
-
                 int scaleFactor = 100;
                 AutoResetEvent Wait = new AutoResetEvent(false);
                 
@@ -102,7 +100,10 @@ namespace PhoneVoIPApp.Agents.Sync
                     Wait.Set();
                 });
 
+                // read before the load: the load completes on the UI thread, where waiting for it would block
                 Wait.WaitOne();
+
+                await feedVm.AwaitLoad(feedOperationDetails.FeedItemTimestamp.UtcDateTime, feedOperationDetails.ItemCount);
 
                 await SaveFacebookFeed(localOsHomeFeed, feedVm.Feed, scaleFactor);
             }
@@ -391,7 +392,7 @@ namespace PhoneVoIPApp.Agents.Sync
                             feed_item.Thumbnails.Add(new FeedMediaThumbnail()
                                                         {
                                                             Target = feed_item.PrimaryContent.Target,
-                                                            ImageUrl = post.Place.Coordinates.GetMapImage((int)width, (int)height, true, post.Place.Name).ToString(),
+                                                            ImageUrl = post.Place.Coordinates.GetMapImage((int)height, (int)width, true, post.Place.Name).ToString(),
                                                             Resolution = new ImageResolution()
                                                                             {
                                                                                 Height = (uint)height,

@@ -136,7 +136,7 @@ namespace PhoneVoIPApp.Agents.Sync
                 await SetupFriendContactPictures(contactStore, notAddedProfilePics);
 
 
-                await CleanUpNotFoundFriends(contactStore, phoneContacts);
+                await CleanUpNotFoundFriends(contactStore, phoneContacts?.Where(c => !savedFriends.Contains(c.RemoteId)).ToList());
 
 
                 UserSettings.SavedContacts = new List<string>();

@@ -1,0 +1,214 @@
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading.Tasks;
+using Facebook.Common;
+using Facebook.Common.UI;
+using Facebook.Common.UI.Services;
+using Facebook.Data;
+using Facebook.Extensions;
+using Facebook.Models;
+using Facebook.Notification.Services;
+using Facebook.Services;
+using Facebook.ViewModels;
+using Microsoft.Phone.Notification;
+using Microsoft.Phone.Scheduler;
+using Microsoft.Phone.Shell;
+using Phone.Stubs;
+using PhoneHost;
+using Xunit;
+
+namespace Facebook.Tests
+{
+    public class TilesPushTests
+    {
+        private const string GroupTile = "/Views/Groups/GroupDetail.xaml?id=400001&GroupDetail=FromTile&type=shell_group";
+        private const string EventTile = "/Views/Home.xaml?type=shell_event&amp;id=410001";
+        private const string AlbumTile = "/Views/Album.xaml?type=shell_album&id=510001&UserId=100001";
+
+        /// <summary>Signed in, with the session saved as the phone saves it when the user switches away and back.</summary>
+        private static Handset SignedIn()
+        {
+            var phone = TestPhone.Resume();
+            TestPhone.SignIn(phone);
+            return TestPhone.Resume();
+        }
+
+        private static void Pin(Handset phone, string link)
+        {
+            if (!TileSupportService.HasTile(link))
+            {
+                phone.Pin(link);
+            }
+        }
+
+        private static AlertSetting ServerAlertSettings()
+        {
+            var result = new TaskCompletionSource<AlertSettings>();
+            FacebookData.Current.Get<AlertSettings>("user.getAlertSettings", (settings, error) => result.SetResult(settings));
+            return result.Task.Result.RealTimeApi;
+        }
+
+        private static NotificationSettingsVm SaveOption(Handset phone, PushNotificationStates option, bool wall)
+        {
+            phone.Open("/Views/AppSettings/Notifications.xaml");
+            var vm = (NotificationSettingsVm)phone.ViewModel;
+            vm.Settings.Wall = wall;
+            vm.Settings.Message = true;
+            phone.Call("ChooseOption", option.ToString());
+            phone.Call("CommitChanges", "true");
+            return vm;
+        }
+
+        [Fact]
+        public void NotificationSettingsLoadChangeAndSaveThenOpenTheChannelAndSubscribe()
+        {
+            var phone = SignedIn();
+            AppAndUserSettings.UserSettings.AlertSettings = null;
+            phone.Open("/Views/AppSettings/Notifications.xaml");
+            Assert.NotNull(((NotificationSettingsVm)phone.ViewModel).Settings);
+            var subscriptions = phone.Server.PushSubscriptions.Count;
+
+            SaveOption(phone, PushNotificationStates.PushOptionTileOnly, !ServerAlertSettings().Wall);
+
+            Assert.Equal(AppAndUserSettings.UserSettings.AlertSettings.Wall, ServerAlertSettings().Wall);
+            Assert.Equal(PushNotificationStates.TileOnly, AppAndUserSettings.UserSettings.NotificationPushState);
+            var channel = HttpNotificationChannel.Find(Constants.App.PushChannelName);
+            Assert.True(channel.IsShellTileBound);
+            Assert.False(channel.IsShellToastBound);
+            var subscription = phone.Server.PushSubscriptions.Skip(subscriptions).Last();
+            Assert.Equal("GET", (string)subscription["method"]);
+            Assert.Equal("1", (string)subscription["args"]["tileOnly"]);
+            Assert.Equal(channel.ChannelUri.ToString(), (string)subscription["args"]["uri"]);
+            Assert.True(AppAndUserSettings.UserSettings.IsPushEnabled);
+        }
+
+        [Fact]
+        public void ThePushOptionBindsToastsOrClosesTheChannelAndTurnsEveryAlertOff()
+        {
+            var phone = SignedIn();
+            SaveOption(phone, PushNotificationStates.PushOptionAll, true);
+            var channel = HttpNotificationChannel.Find(Constants.App.PushChannelName);
+            Assert.True(channel.IsShellToastBound);
+            Assert.Equal("0", (string)phone.Server.PushSubscriptions.Last()["args"]["tileOnly"]);
+
+            var vm = SaveOption(phone, PushNotificationStates.PushOptionNone, true);
+
+            Assert.Null(HttpNotificationChannel.Find(Constants.App.PushChannelName));
+            Assert.Equal("DELETE", (string)phone.Server.PushSubscriptions.Last()["method"]);
+            Assert.False(AppAndUserSettings.UserSettings.IsPushEnabled);
+            Assert.False(vm.AreNotificationsEnabled);
+            var server = ServerAlertSettings();
+            Assert.False(server.Wall || server.Message || server.Friend);
+        }
+
+        [Fact]
+        public void LockScreenSaveRegistersTheAgentAndSetsAGeneratedImage()
+        {
+            var phone = SignedIn();
+            phone.Open("/Views/AppSettings/LockScreen.xaml");
+            phone.Call("SetLockScreenCommand.Execute", "tap");
+            phone.Call("SelectedAlbumType", "Individual albums");
+            phone.Call("AllAlbumsSelected", "true");
+
+            ((Task)phone.Call("Save")).Wait();
+            phone.Settle();
+
+            Assert.IsType<PeriodicTask>(ScheduledActionService.Find("IncomingAndKeepAliveAgentAndLockScreen"));
+            var image = PhoneStore.LockScreen.Last();
+            Assert.StartsWith("ms-appdata:///local/LockScreenImages/", image);
+            using (var stream = image.Replace("ms-appdata:///local/", string.Empty).ReadStream())
+            {
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, new[] { (byte)stream.ReadByte(), (byte)stream.ReadByte() });
+            }
+
+            new Facebook.Common.Helpers.LockScreenImageGenerator().UpdateLockScreenImage();
+            Assert.NotEqual(image, PhoneStore.LockScreen.Last());
+        }
+
+        [Fact]
+        public void TilesShowTheStatusTheUnseenCountsAndTheAlbumPhotos()
+        {
+            var phone = SignedIn();
+            foreach (var link in new[] { GroupTile, EventTile, AlbumTile, TileSupportService.MessageLink() })
+            {
+                Pin(phone, link);
+            }
+            var status = ViewModelLocator.CurrentUserViewModel.CurrentUser.Status.Message;
+            // The user view model puts the status on the primary tile a few seconds after it loads.
+            System.Func<bool> shown = () => { lock (PhoneStore.Tiles) return PhoneStore.Tiles.Any(t => t.StartsWith("/ | FlipTileData") && t.Contains("BackContent=" + status + ";")); };
+            for (int i = 0; i < 40 && !shown(); i++)
+            {
+                System.Threading.Thread.Sleep(250);
+            }
+            Assert.True(shown());
+
+            int recorded;
+            lock (PhoneStore.Tiles) recorded = PhoneStore.Tiles.Count;
+            NotificationService.UpdateTileCounts().Wait();
+            Task albums = null;
+            Handset.Dispatcher.Invoke(() => albums = new AlbumTileServices().UpdateAlbumTiles());
+            phone.Settle();
+            albums.Wait();
+
+            lock (PhoneStore.Tiles) Assert.Contains(PhoneStore.Tiles.Skip(recorded), t => t.StartsWith("/ | FlipTileData: Count="));
+            Assert.NotNull(((IconicTileData)TileSupportService.TileWithLink(TileSupportService.MessageLink()).Data).Count);
+            Assert.NotNull(((FlipTileData)TileSupportService.TileWithLink(GroupTile).Data).Count);
+            var cycle = (CycleTileData)TileSupportService.TileWithLink(AlbumTile).Data;
+            Assert.NotEmpty(cycle.CycleImages);
+            Assert.All(cycle.CycleImages, uri => Assert.True(uri.AbsolutePath.TrimStart('/').FileExists()));
+        }
+
+        [Theory]
+        [InlineData("GeneralCount", "/", TileTypes.Primary)]
+        [InlineData("Messages", null, TileTypes.Message)]
+        [InlineData("400001", GroupTile, TileTypes.Group)]
+        [InlineData("410001", EventTile, TileTypes.Event)]
+        [InlineData("510001", AlbumTile, TileTypes.Album)]
+        public void ACountGoesToTheTileItsKeyNames(string key, string link, TileTypes type)
+        {
+            var phone = SignedIn();
+            link = link ?? TileSupportService.MessageLink();
+            if (link != "/")
+            {
+                Pin(phone, link);
+            }
+            var tile = TileSupportService.TileWithLink(link);
+
+            TileSupportService.UpdateTileCountById(new System.Collections.Generic.KeyValuePair<string, int>(key, 7));
+
+            Assert.Equal(type, TileSupportService.TypeOfTile(tile));
+            Assert.Equal(7, (int?)tile.Data.GetType().GetProperty("Count").GetValue(tile.Data));
+        }
+
+        [Fact]
+        public void PushesShowAndClearToastsAndRefreshTheHeader()
+        {
+            var phone = SignedIn();
+            SaveOption(phone, PushNotificationStates.PushOptionAll, true);
+
+            phone.Push("<wp:Notification xmlns:wp=\"WPNotification\"><Name>Blair tagged you</Name><Number>/Views/Jewels.xaml?id=3</Number></wp:Notification>");
+            Assert.Equal("Facebook | Blair tagged you | /Views/Jewels.xaml?id=3", PhoneStore.Toasts.Last());
+            Facebook.Utils.ToastHelper.ShowToast(string.Empty, "Uploading video");
+            Assert.Contains("Uploading video", PhoneStore.Toasts.Last());
+
+            var answered = phone.Server.Answered;
+            Assert.StartsWith("delivered", phone.DeliverToChannel(true));
+            Assert.True(phone.Server.Answered > answered);
+
+            // The messages jewel marks the messages seen, which clears the toasts.
+            phone.Open("/Views/Jewels.xaml?id=2&isRefresh=true");
+            var server = typeof(AuthenticationService).GetField("inApplicationHttpServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AuthenticationService.Instance);
+            var listener = (System.Net.HttpListener)typeof(HttpServer).GetField("listener", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            var messages = (MessagePageVm)phone.ViewModel;
+            messages.Threads.Clear();
+            using (var client = new HttpClient())
+            {
+                client.GetAsync(listener.Prefixes.First() + "msg560001").Wait();
+            }
+            phone.Settle();
+            Assert.NotEmpty(messages.Threads);
+            Assert.Empty(PhoneStore.Toasts);
+        }
+    }
+}
