@@ -62,6 +62,19 @@ namespace Facebook.Tests
             }
         }
 
+        public static Handset SignedIn()
+        {
+            var phone = Resume();
+            SignIn(phone);
+            return phone;
+        }
+
+        /// <summary>Reads the API stand-in's rows back through the app's FQL call.</summary>
+        public static Newtonsoft.Json.Linq.JArray Rows(string fql)
+        {
+            return FacebookData.Current.Query<Newtonsoft.Json.Linq.JArray>(fql).Result;
+        }
+
         public static void SignIn(Handset phone)
         {
             if (phone.Page is Home)

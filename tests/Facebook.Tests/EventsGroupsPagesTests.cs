@@ -9,22 +9,12 @@ using Newtonsoft.Json.Linq;
 using PhoneHost;
 using Xunit;
 
+using static Facebook.Tests.TestPhone;
+
 namespace Facebook.Tests
 {
     public class EventsGroupsPagesTests
     {
-        private static Handset SignedIn()
-        {
-            var phone = TestPhone.Resume();
-            TestPhone.SignIn(phone);
-            return phone;
-        }
-
-        private static JArray Rows(string fql)
-        {
-            return FacebookData.Current.Query<JArray>(fql).Result;
-        }
-
         [Fact]
         public void EventsPageListsUpcomingEventsAndDetailAndSearchShowAnEvent()
         {

@@ -11,23 +11,12 @@ using Newtonsoft.Json.Linq;
 using PhoneHost;
 using Xunit;
 
+using static Facebook.Tests.TestPhone;
+
 namespace Facebook.Tests
 {
     public class MessagesTests
     {
-        private static Handset SignedIn()
-        {
-            var phone = TestPhone.Resume();
-            TestPhone.SignIn(phone);
-            return phone;
-        }
-
-        /// <summary>Reads the API stand-in's rows back through the app's FQL call.</summary>
-        private static JArray Rows(string fql)
-        {
-            return FacebookData.Current.Query<JArray>(fql).Result;
-        }
-
         /// <summary>The header's poll, as its timer ticks.</summary>
         private static void Poll(Handset phone)
         {

@@ -7,6 +7,8 @@ using Newtonsoft.Json.Linq;
 using PhoneHost;
 using Xunit;
 
+using static Facebook.Tests.TestPhone;
+
 namespace Facebook.Tests
 {
     public class PeopleTests
@@ -21,12 +23,6 @@ namespace Facebook.Tests
             }
             TestPhone.SignIn(phone);
             return phone;
-        }
-
-        /// <summary>Reads the API stand-in's rows back through the app's FQL call.</summary>
-        private static JArray Rows(string fql)
-        {
-            return FacebookData.Current.Query<JArray>(fql).Result;
         }
 
         [Fact]

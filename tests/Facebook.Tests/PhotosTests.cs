@@ -11,23 +11,12 @@ using Phone.Stubs;
 using PhoneHost;
 using Xunit;
 
+using static Facebook.Tests.TestPhone;
+
 namespace Facebook.Tests
 {
     public class PhotosTests
     {
-        private static Handset SignedIn()
-        {
-            var phone = TestPhone.Resume();
-            TestPhone.SignIn(phone);
-            return phone;
-        }
-
-        /// <summary>Reads the API stand-in's rows back through the app's FQL call.</summary>
-        private static JArray Rows(string fql)
-        {
-            return FacebookData.Current.Query<JArray>(fql).Result;
-        }
-
         /// <summary>The user creates an album on the new-album page (which opens it) and uploads the chosen photos to it.</summary>
         private static AlbumPageVm NewAlbumWithPhotos(Handset phone, string name, params string[] captions)
         {

@@ -12,6 +12,8 @@ using Newtonsoft.Json.Linq;
 using PhoneHost;
 using Xunit;
 
+using static Facebook.Tests.TestPhone;
+
 namespace Facebook.Tests
 {
     /// <summary>Places (friends' check-ins, search, detail, check-in, new place) and notes on the seeded stand-in.</summary>
@@ -24,11 +26,6 @@ namespace Facebook.Tests
             phone.Open("/Views/AppSettings/LocationServices.xaml");
             phone.Call("AllowLocationAccess", "true");
             return phone;
-        }
-
-        private static JArray Rows(string fql)
-        {
-            return FacebookData.Current.Query<JArray>(fql).Result;
         }
 
         [Fact]
