@@ -105,6 +105,7 @@ namespace Facebook.Common.UI
                 if (IsAppointmentDetail(tempUri))
                 {
                     var appointmentData = AppointmentsProviderShowAppointmentDetailsActivatedEventArgs.RoamingId.ToString();
+                    AppointmentsProviderShowAppointmentDetailsActivatedEventArgs = null;
                     var eventId = GetId(appointmentData);
                     return new Uri(string.Format("{0}?id={1}&{2}=true", "/Views/EventDetail.xaml", eventId, FromExternalString), UriKind.Relative);
                 }
@@ -112,6 +113,7 @@ namespace Facebook.Common.UI
                 if (IsProfile(tempUri))
                 {
                     var appointmentData = AppointmentsProviderShowAppointmentDetailsActivatedEventArgs.RoamingId.ToString();
+                    AppointmentsProviderShowAppointmentDetailsActivatedEventArgs = null;
                     var userId = GetId(appointmentData);
                     return new Uri(string.Format("{0}?id={1}", "/Views/Profile/Profile.xaml", userId), UriKind.Relative);
                 }

@@ -43,6 +43,7 @@ namespace Facebook
             RootFrame.NavigationFailed += OnNavigationFailed;
             ServiceLocator.RootFrame = RootFrame;
             RootVisual = RootFrame;
+            headerService.SetRootFrame(RootFrame);
 
             PhoneApplicationService.Current.Launching += (s, e) => StartServices();
             PhoneApplicationService.Current.Activated += (s, e) => StartServices();

@@ -7,7 +7,9 @@ namespace Facebook.Models
     [JsonObject]
     public class Favourite : IBinarySerializable
     {
+        [JsonProperty(PropertyName = "favorite_id")]
         public string Id { get; set; }
+        [JsonProperty(PropertyName = "ordering")]
         public string Order { get; set; }
 
         public void Read(BinaryReader reader)

@@ -132,6 +132,17 @@ namespace Facebook.Tests
         }
 
         [Fact]
+        public void AShareOpensTheComposerWithItsTextAndTheNextStartOpensHome()
+        {
+            var phone = TestPhone.SignedIn();
+            phone.Share("Sunset from the ferry");
+            Assert.Equal("Sunset from the ferry", Assert.IsType<NewPost>(phone.Page).Text);
+
+            phone.Open(Handset.StartPage);
+            Assert.IsType<Home>(phone.Page);
+        }
+
+        [Fact]
         public void ARevokedTokenSignsTheUserOutToLogin()
         {
             var phone = TestPhone.Resume();

@@ -96,7 +96,6 @@ namespace Facebook.Tests
             var store = ContactStore.CreateOrOpenAsync().AsTask().Result;
             new StoredContact(store) { RemoteId = "100002", GivenName = "Blair", FamilyName = "Chen" }.SaveAsync().AsTask().Wait();
             var settings = AppAndUserSettings.UserSettings;
-            settings.FirstIntegrateSync = false;
             settings.FirstIntegrateSyncCompleted = false;
             settings.ContactsSyncing = false;
             settings.SavedContacts = new List<string> { "100002" };

@@ -34,6 +34,10 @@ namespace Facebook.Tests
             Assert.Equal("Emery Walsh", Assert.Single(detail.NoReply).Name);
             Assert.Equal(5, detail.Summary.Total);
             Assert.Contains(detail.Feed, p => p.PostId == "410001_300008");
+            phone.Call("ShowInvitees");
+            phone.Call("Invitees.LoadMaybe");
+            phone.Call("ShowInvitees");
+            Assert.Equal(RsvpType.Maybe, detail.Event.Rsvp);
 
             phone.Open("/Views/EventSearch.xaml");
             phone.Call("Query", "trail");
@@ -151,6 +155,11 @@ namespace Facebook.Tests
             Assert.True(page.CurrentUserIsFan);
             Assert.True(page.Page.IsLoggedInUserContentAdmin);
             Assert.Contains(page.Feed.SelectMany(g => g), p => p.PostId == "200003_300011");
+            Assert.Equal(System.Windows.Visibility.Collapsed, page.StatusVisibility);
+            phone.Call("TogglePostFilter");
+            phone.Call("TogglePostFilter");
+            Assert.Equal(PostFilter.WallPosts, page.PostFilter);
+            Assert.DoesNotContain(page.Feed.SelectMany(g => g), p => p.PostId == "200003_300011");
 
             phone.Open("/Views/Pages/PageInfo.xaml?id=200001");
             var info = (PageInfoVm)phone.ViewModel;

@@ -73,6 +73,7 @@ namespace Facebook.Tests
             Assert.Equal(1, vm.LikesCount);
             Assert.Equal(new[] { "Lake 22 maybe", "Count me in, I'll drive" }, vm.Post.Comments.Data.Select(c => c.Message));
             Assert.Equal(1, vm.Comments[0].LikeCount);
+            Assert.Equal("Count me in, I'll drive", vm.Comments[1].Message);
 
             phone.Call("DeleteComment", mine);
             phone.Call("ChangeLike");

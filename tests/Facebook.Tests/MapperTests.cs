@@ -51,6 +51,7 @@ namespace Facebook.Tests
 
             Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseContractActivated(new AppointmentsProviderShowAppointmentDetailsActivatedEventArgs("event:410001", "1"));
             Assert.Equal("/Views/EventDetail.xaml?id=410001&FromExternal=true", mapper.MapUri(home).OriginalString);
+            Assert.Equal("/Views/Home.xaml", mapper.MapUri(home).OriginalString);
 
             Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseContractActivated(new AppointmentsProviderShowAppointmentDetailsActivatedEventArgs("user:100003", "2"));
             Assert.Equal("/Views/Profile/Profile.xaml?id=100003", mapper.MapUri(home).OriginalString);

@@ -82,7 +82,7 @@ namespace Facebook.Tests
             phone.Open("/Views/Friends.xaml");
             var friends = (FriendsService)phone.ViewModel;
             Assert.Contains(friends.GroupedFriends.Single(g => g.Key == "b"), u => u.Name == "Blair Chen");
-            Assert.Equal("Blair Chen", friends.OnlineFriends.GetFavourites().First().Name);
+            Assert.Equal("Devon Patel", friends.OnlineFriends.GetFavourites().First().Name);
             Assert.Equal(new[] { "100002", "100003" }, friends.FriendsByStatus.Take(2).Select(u => u.UserId));
 
             Assert.Equal("Casey Rivera", Assert.Single(friends.Search("rIV")).Name);

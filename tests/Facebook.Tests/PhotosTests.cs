@@ -42,10 +42,10 @@ namespace Facebook.Tests
             return info != null && info.CurrentPhoto != null && info.CurrentPhoto.PhotoId == photoId && !viewer.IsLoading && viewer.Photos[viewer.CurrentPosition].PhotoId == photoId;
         }
 
-        private static AlbumListVm AlbumsOf(Handset phone, string userId)
+        private static AlbumListVm AlbumsOf(Handset phone, string userId, bool refresh = true)
         {
             var albums = new AlbumListVm { UserId = userId };
-            Handset.Dispatcher.Invoke(() => albums.Load(true));
+            Handset.Dispatcher.Invoke(() => albums.Load(refresh));
             phone.Settle();
             return albums;
         }
@@ -153,10 +153,11 @@ namespace Facebook.Tests
 
             phone.Back();
             Assert.Equal("Lamp", Assert.Single(((AlbumPageVm)phone.ViewModel).Photos).Caption);
+            Assert.Contains(AlbumsOf(phone, "100001").Albums, a => a.AlbumId == albumId);
             phone.Call("RemoveAlbum");
             Assert.IsNotType<Views.Album>(phone.Page);
             Assert.Empty(Rows("SELECT pid FROM photo WHERE album_object_id = '" + albumId + "'"));
-            Assert.DoesNotContain(AlbumsOf(phone, "100001").Albums, a => a.AlbumId == albumId);
+            Assert.DoesNotContain(AlbumsOf(phone, "100001", false).Albums, a => a.AlbumId == albumId);
         }
 
         [Fact]

@@ -26,14 +26,6 @@ namespace Facebook.Tests
         private const string EventTile = "/Views/Home.xaml?type=shell_event&amp;id=410001";
         private const string AlbumTile = "/Views/Album.xaml?type=shell_album&id=510001&UserId=100001";
 
-        /// <summary>Signed in, with the session saved as the phone saves it when the user switches away and back.</summary>
-        private static Handset SignedIn()
-        {
-            var phone = TestPhone.Resume();
-            TestPhone.SignIn(phone);
-            return TestPhone.Resume();
-        }
-
         private static void Pin(Handset phone, string link)
         {
             if (!TileSupportService.HasTile(link))
@@ -63,7 +55,7 @@ namespace Facebook.Tests
         [Fact]
         public void NotificationSettingsLoadChangeAndSaveThenOpenTheChannelAndSubscribe()
         {
-            var phone = SignedIn();
+            var phone = TestPhone.SignedIn();
             AppAndUserSettings.UserSettings.AlertSettings = null;
             phone.Open("/Views/AppSettings/Notifications.xaml");
             Assert.NotNull(((NotificationSettingsVm)phone.ViewModel).Settings);
@@ -86,7 +78,7 @@ namespace Facebook.Tests
         [Fact]
         public void ThePushOptionBindsToastsOrClosesTheChannelAndTurnsEveryAlertOff()
         {
-            var phone = SignedIn();
+            var phone = TestPhone.SignedIn();
             SaveOption(phone, PushNotificationStates.PushOptionAll, true);
             var channel = HttpNotificationChannel.Find(Constants.App.PushChannelName);
             Assert.True(channel.IsShellToastBound);
@@ -105,7 +97,7 @@ namespace Facebook.Tests
         [Fact]
         public void LockScreenSaveRegistersTheAgentAndSetsAGeneratedImage()
         {
-            var phone = SignedIn();
+            var phone = TestPhone.SignedIn();
             phone.Open("/Views/AppSettings/LockScreen.xaml");
             phone.Call("SetLockScreenCommand.Execute", "tap");
             phone.Call("SelectedAlbumType", "Individual albums");
@@ -129,7 +121,7 @@ namespace Facebook.Tests
         [Fact]
         public void TilesShowTheStatusTheUnseenCountsAndTheAlbumPhotos()
         {
-            var phone = SignedIn();
+            var phone = TestPhone.SignedIn();
             foreach (var link in new[] { GroupTile, EventTile, AlbumTile, TileSupportService.MessageLink() })
             {
                 Pin(phone, link);
@@ -167,7 +159,7 @@ namespace Facebook.Tests
         [InlineData("510001", AlbumTile, TileTypes.Album)]
         public void ACountGoesToTheTileItsKeyNames(string key, string link, TileTypes type)
         {
-            var phone = SignedIn();
+            var phone = TestPhone.SignedIn();
             link = link ?? TileSupportService.MessageLink();
             if (link != "/")
             {
@@ -184,7 +176,7 @@ namespace Facebook.Tests
         [Fact]
         public void PushesShowAndClearToastsAndRefreshTheHeader()
         {
-            var phone = SignedIn();
+            var phone = TestPhone.SignedIn();
             SaveOption(phone, PushNotificationStates.PushOptionAll, true);
 
             phone.Push("<wp:Notification xmlns:wp=\"WPNotification\"><Name>Blair tagged you</Name><Number>/Views/Jewels.xaml?id=3</Number></wp:Notification>");

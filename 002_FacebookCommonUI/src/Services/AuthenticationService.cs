@@ -309,6 +309,7 @@ namespace Facebook.Common.UI.Services
             FacebookData.Current.StartService(UserSettings, e.ApplicationSettings, this.apiCallTrackingService);
 
             InitializePostLogin();
+            Save();
         }
 
         /// <summary>

@@ -90,6 +90,7 @@ namespace Facebook.Helpers
                     switch (postFilter)
                     {
                         case PostFilter.Posts:
+                        case PostFilter.WallPosts:
                             existQuery = string.Format("SELECT post_id FROM stream WHERE source_id = {0} AND actor_id != {3} AND is_published = 1 AND is_hidden = 0 {2}  LIMIT {1}", userId, rowLimit, GetCreatedDateCondition(startTime, endTime), userId);
                             break;
 
@@ -129,6 +130,7 @@ namespace Facebook.Helpers
                     switch (postFilter)
                     {
                         case PostFilter.Posts:
+                        case PostFilter.WallPosts:
                             feedQuery = string.Format("SELECT {0} FROM stream WHERE source_id = {1} AND actor_id != {4} AND is_published = 1 AND is_hidden = 0 {3} ORDER BY created_time DESC LIMIT {2}", isSocialExtensibility ? SocialExtensibilityStreamFieldList : StreamFieldList, userId, rowLimit, GetCreatedDateCondition(startTime, endTime), userId);
                             break;
 

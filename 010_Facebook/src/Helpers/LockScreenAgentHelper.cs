@@ -114,6 +114,10 @@ namespace Facebook.Helpers
 
             switch (lockScreen.AlbumType)
             {
+                case LockScreenAlbumType.LockScreenAllAlbums:
+                case LockScreenAlbumType.LockScreenCustom:
+                case LockScreenAlbumType.FriendPhotos:
+                case LockScreenAlbumType.CustomAlbums:
                 case LockScreenAlbumType.Individual:
                 case LockScreenAlbumType.Group:
                     if (!lockScreen.Albums.Any(a => a.Selected))
@@ -126,6 +130,8 @@ namespace Facebook.Helpers
                     var selectedAlbumIds = lockScreen.Albums.Where(album => album.Selected).Select(a => a.Id).ToList();
                     query = FqlQueries.GetPhotoUris(selectedAlbumIds);
                     break;
+                case LockScreenAlbumType.LockScreenPhotosOfMe:
+                case LockScreenAlbumType.YourPhotos:
                 case LockScreenAlbumType.All:
                     query = FqlQueries.GetPhotoUrisOfX(AppAndUserSettings.AppSettings.CurrentUserId, 500);
                     break;

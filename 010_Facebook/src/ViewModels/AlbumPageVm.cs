@@ -816,9 +816,11 @@ namespace Facebook.ViewModels
             {
                 try
                 {
-                    // Only the user's photo list caches are cleared after deleting an album.
+                    // The user's photo list and album list caches are cleared after deleting an album.
                     Extensions.IsoStorageFileExtensions.DeleteCache(string.Format("PhotosForUser_{0}", LoggedInUserId), LoggedInUserId);
                     Cache.Current.Invalidate(String.Format("PhotosForUser_{0}", UserId));
+                    Extensions.IsoStorageFileExtensions.DeleteCache(String.Format("Albums_{0}", LoggedInUserId), LoggedInUserId);
+                    Cache.Current.Invalidate(String.Format("Albums_{0}", LoggedInUserId));
                     Deployment.Current.Dispatcher.BeginInvoke(() => onComplete(true, handledError));
                 }
                 catch (Exception ex)

@@ -132,7 +132,7 @@ namespace Facebook.ViewModels
                             }
                             else
                             {
-                                bool flag5 = this.comments[i].UserLikes != observableCollection[i].UserLikes || this.comments[i].LikeCount != observableCollection[i].LikeCount || this.comments[i].CanLike != observableCollection[i].CanLike;
+                                bool flag5 = this.comments[i].UserLikes != observableCollection[i].UserLikes || this.comments[i].LikeCount != observableCollection[i].LikeCount || this.comments[i].CanLike != observableCollection[i].CanLike || this.comments[i].Message != observableCollection[i].Message;
                                 if (flag5)
                                 {
                                     this.comments[i] = observableCollection[i];

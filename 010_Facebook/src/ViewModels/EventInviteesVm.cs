@@ -567,9 +567,9 @@ namespace Facebook.ViewModels
                     return RsvpType.Attending;
                 case "declined":
                     return RsvpType.Declined;
-                case "maybe":
+                case "unsure":
                     return RsvpType.Maybe;
-                case "noreply":
+                case "not_replied":
                     return RsvpType.NoReply;
                 default:
                     return RsvpType.Invited;

@@ -255,7 +255,7 @@ namespace Facebook.ViewModels
                     var lsAlbum = new LockScreenAlbum {Id = album.FqlAid, Name = album.Name};
 
                     LockScreenAlbum savedAlbum = Albums.FirstOrDefault(a => a.Id == album.FqlAid);
-                    lsAlbum.Selected = savedAlbum != null ? savedAlbum.Selected : (LockScreenAlbumType == LockScreenAlbumType.FriendPhotos);
+                    lsAlbum.Selected = savedAlbum != null ? savedAlbum.Selected : (LockScreenAlbumType == LockScreenAlbumType.FriendPhotos || LockScreenAlbumType == LockScreenAlbumType.LockScreenAllAlbums);
                     lsAlbum.PropertyChanged += UpdateAllAlbumsSelectedState;
 
                     albums.Add(lsAlbum);

@@ -197,6 +197,8 @@ namespace Facebook.ViewModels
 			{
 				onLoadComplete = (results, error) =>
 				{
+					IsLoading = false;
+					Status = string.Empty;
 					if (error == null)
 					{
 						try

@@ -886,9 +886,9 @@ namespace Facebook.ViewModels
             {
                 try
                 {
-                    Cache.Current.Invalidate("Requests_{0}");
+                    Cache.Current.Invalidate(string.Format("Requests_{0}", LoggedInUserId));
                     Cache.Current.Invalidate("HomePage");
-                    "Requests_{0}".DeleteCache(LoggedInUserId);
+                    string.Format("Requests_{0}", LoggedInUserId).DeleteCache(LoggedInUserId);
                     "HomePage".DeleteCache(LoggedInUserId);
                     InvalidateNotificationsCache(LoggedInUserId);
                     if (confirmed)

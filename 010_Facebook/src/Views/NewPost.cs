@@ -48,7 +48,9 @@ namespace Facebook.Views
             this.Text = this.Query("PostText");
             if (this.Query("Mode") == "share")
             {
-                this.AddShared(new ShareService(((FacebookUriMapper)App.RootFrame.UriMapper).ShareTargetActivatedEventArgs));
+                var mapper = (FacebookUriMapper)App.RootFrame.UriMapper;
+                this.AddShared(new ShareService(mapper.ShareTargetActivatedEventArgs));
+                mapper.ShareTargetActivatedEventArgs = null;
             }
 
             this.DataContext = this.viewModel;

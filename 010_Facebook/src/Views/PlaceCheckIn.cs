@@ -28,6 +28,11 @@ namespace Facebook.Views
         {
             base.OnNavigatedTo(e);
             this.viewModel = ViewModelLocator.PlaceDetailViewModel;
+            if (e.NavigationMode == NavigationMode.New)
+            {
+                this.viewModel.ClearPreviewImages();
+            }
+
             string id;
             if (this.NavigationContext.QueryString.TryGetValue("id", out id) && (id != this.viewModel.PlaceId || this.viewModel.Place == null))
             {

@@ -44,6 +44,7 @@ namespace Facebook.Views.AppSettings
             {
                 await SocialIntegrationHelper.SetOSSocialIntergration();
                 AppAndUserSettings.UserSettings.SetSocialIntegration(true);
+                AppAndUserSettings.UserSettings.FirstIntegrateSync = false;
                 AppAndUserSettings.Save();
                 this.viewModel.IntergrationChecked();
                 BackgroundTaskHelper.StartBackgroundTask();
@@ -59,6 +60,11 @@ namespace Facebook.Views.AppSettings
         /// <summary>The sync button: the foreground sync of calendars, birthdays and contacts.</summary>
         public async void SyncNow()
         {
+            if (!this.viewModel.SyncButtonEnabled)
+            {
+                return;
+            }
+
             this.viewModel.Syncing = true;
             this.viewModel.UpdateUI();
             await new WorkerService().Run(CancellationToken.None);
