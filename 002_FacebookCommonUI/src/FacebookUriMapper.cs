@@ -379,7 +379,7 @@ namespace Facebook.Common.UI
 
             RemapTypeBasedOnParam(finalParamKey, ref type);
             string defaultUri = "/Views/Home.xaml";
-            string deeplinkUri = string.Empty;
+            string deeplinkUri = IsSecondaryTileNavigation(tempUri.OriginalString) ? tempUri.OriginalString : string.Empty;
             deeplinkUri = DeepLinkUriFromType(paramValue, type, deeplinkUri);
 
             if (!string.IsNullOrEmpty(deeplinkUri))
@@ -462,6 +462,9 @@ namespace Facebook.Common.UI
                 case ToastTypes.PhotoComment:
                 case ToastTypes.PageCreated:
                 case ToastTypes.GroupCreated:
+                case ToastTypes.shell_event:
+                case ToastTypes.shell_page:
+                case ToastTypes.shell_album:
                     return new string[]
                     {
                         "id"
@@ -578,6 +581,7 @@ namespace Facebook.Common.UI
             switch (toastType)
             {
                 case ToastTypes.PageCreated:
+                case ToastTypes.shell_page:
                     deeplinkUri = string.Format("/Views/Pages/PageDetail.xaml" + "?id={0}", EncodeQueryValue(toastParam));
                     break;
 
@@ -590,6 +594,7 @@ namespace Facebook.Common.UI
                 case ToastTypes.EventInvitation:
                 case ToastTypes.EventUpdated:
                 case ToastTypes.EventReminder:
+                case ToastTypes.shell_event:
                     deeplinkUri = string.Format("/Views/EventDetail.xaml" + "?id={0}", EncodeQueryValue(toastParam));
                     break;
 

@@ -286,12 +286,6 @@ namespace PhoneHost
             return text.Length > 0 ? text.ToString() : "no background task was asked to run";
         }
 
-        /// <summary>A secondary tile of the app is on the start screen (the first commit has no page that pins one).</summary>
-        public void Pin(string navigationUri)
-        {
-            ShellTile.Create(new Uri(navigationUri, UriKind.Relative), new FlipTileData(), true);
-        }
-
         /// <summary>The push service delivers a toast or raw notification to the app's open push channel while the app runs.</summary>
         public string DeliverToChannel(bool toast)
         {

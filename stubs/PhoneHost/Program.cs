@@ -23,7 +23,6 @@ namespace PhoneHost
   push <body>           a push arrives on the VoIP channel (the rest of the line is its body, the push XML or plain text):
                         the agent runs with the incoming-call task carrying it
   channel toast|raw     a toast or raw push arrives on the app's open push channel while the app runs
-  pin <uri>             a secondary tile of the app with that navigation URI is on the start screen
   task                  run the background task the app asked to start
   stores                list what the phone shows outside the app: tiles, toasts, contacts, appointments, lock screen, tasks
   photo <file>          the photo the next photo chooser hands back (the user picks it)
@@ -72,7 +71,6 @@ namespace PhoneHost
                         case "social": Console.WriteLine("queued " + phone.QueueSocialOperation(words[1], words.Skip(2).ToArray())); break;
                         case "push": Console.WriteLine(phone.Push(line.Trim().Substring(4).Trim())); break;
                         case "channel": Console.WriteLine(phone.DeliverToChannel(words[1] == "toast")); break;
-                        case "pin": phone.Pin(words[1]); Console.Write(phone.Stores()); break;
                         case "task": Console.WriteLine(phone.RunBackgroundTask()); break;
                         case "stores": Console.Write(phone.Stores()); break;
                         case "photo": Microsoft.Phone.Tasks.PhotoChooserTask.NextPhoto = words[1]; break;

@@ -96,6 +96,21 @@ namespace Facebook.Tests
         }
 
         [Fact]
+        public void AFriendListFromHomeShowsItsMembersAndOnlyTheirPosts()
+        {
+            var phone = SignedIn();
+            var list = ((HomePageVm)phone.ViewModel).FriendLists.Single(l => l.Name == "Hiking Crew");
+            phone.Open(string.Format(Facebook.Common.Constants.Pages.FriendListDetail, list.FriendListId));
+            var vm = (FriendListVm)phone.ViewModel;
+            Until(phone, () => vm.Feed.Count > 0);
+
+            Assert.Equal("Hiking Crew", vm.FriendListInfo.Name);
+            var members = vm.Members.Select(m => m.UserId).OrderBy(id => id).ToArray();
+            Assert.Equal(new[] { "100003", "100004", "100005" }, members);
+            Assert.All(vm.Feed, post => Assert.Contains(post.PostId.Split('_')[0], members));
+        }
+
+        [Fact]
         public void BirthdaysPivotGroupsFriendsByMonthStartingThisMonth()
         {
             var phone = SignedIn();

@@ -9,6 +9,7 @@ using Facebook.ViewModels;
 using Facebook.Views;
 using Microsoft.Phone.Tasks;
 using Newtonsoft.Json.Linq;
+using Phone.Stubs;
 using PhoneHost;
 using Xunit;
 
@@ -62,6 +63,21 @@ namespace Facebook.Tests
 
             phone.Call("Flag", "Closed");
             Assert.Contains(Rows("SELECT flag, uid FROM place_flag WHERE page_id = 200011"), r => (string)r["flag"] == "closed" && (string)r["uid"] == "100001");
+        }
+
+        [Fact]
+        public void PlaceMapShowsTheStandInsMapImageAndItsDirectionsLeadToThePlace()
+        {
+            var phone = SignedIn();
+            phone.Open("/Views/PlaceDetail.xaml?id=200011");
+            phone.Open(Facebook.Common.Constants.Pages.PlaceMap);
+            var map = ((PlaceDetailVm)phone.ViewModel).MapImage;
+            Until(phone, () => map.PixelWidth > 0);
+            Assert.Contains("/Road/47.6212,-122.3481/", map.UriSource.ToString());
+
+            phone.Call("Directions");
+
+            Assert.EndsWith(" to Needle Point Diner (47.6212, -122.3481)", PhoneStore.Launched.Last());
         }
 
         [Theory]

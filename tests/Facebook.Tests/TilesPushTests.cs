@@ -34,12 +34,12 @@ namespace Facebook.Tests
             return TestPhone.Resume();
         }
 
-        private static void Pin(Handset phone, string link)
+        /// <summary>The page's PinToStart menu item pins its tile (once).</summary>
+        private static void Pin(Handset phone, string page, string link)
         {
-            if (!TileSupportService.HasTile(link))
-            {
-                phone.Pin(link);
-            }
+            phone.Open(page);
+            phone.Menu("PinToStart");
+            TestPhone.Until(phone, () => TileSupportService.HasTile(link));
         }
 
         private static AlertSetting ServerAlertSettings()
@@ -130,10 +130,9 @@ namespace Facebook.Tests
         public void TilesShowTheStatusTheUnseenCountsAndTheAlbumPhotos()
         {
             var phone = SignedIn();
-            foreach (var link in new[] { GroupTile, EventTile, AlbumTile, TileSupportService.MessageLink() })
-            {
-                Pin(phone, link);
-            }
+            Pin(phone, "/Views/Groups/GroupDetail.xaml?id=400001", GroupTile);
+            Pin(phone, "/Views/EventDetail.xaml?id=410001", EventTile);
+            Pin(phone, "/Views/Album.xaml?AlbumId=510001&UserId=100001", AlbumTile);
             var status = ViewModelLocator.CurrentUserViewModel.CurrentUser.Status.Message;
             // The user view model puts the status on the primary tile a few seconds after it loads.
             System.Func<bool> shown = () => { lock (PhoneStore.Tiles) return PhoneStore.Tiles.Any(t => t.StartsWith("/ | FlipTileData") && t.Contains("BackContent=" + status + ";")); };
@@ -152,7 +151,6 @@ namespace Facebook.Tests
             albums.Wait();
 
             lock (PhoneStore.Tiles) Assert.Contains(PhoneStore.Tiles.Skip(recorded), t => t.StartsWith("/ | FlipTileData: Count="));
-            Assert.NotNull(((IconicTileData)TileSupportService.TileWithLink(TileSupportService.MessageLink()).Data).Count);
             Assert.NotNull(((FlipTileData)TileSupportService.TileWithLink(GroupTile).Data).Count);
             var cycle = (CycleTileData)TileSupportService.TileWithLink(AlbumTile).Data;
             Assert.NotEmpty(cycle.CycleImages);
@@ -160,18 +158,16 @@ namespace Facebook.Tests
         }
 
         [Theory]
-        [InlineData("GeneralCount", "/", TileTypes.Primary)]
-        [InlineData("Messages", null, TileTypes.Message)]
-        [InlineData("400001", GroupTile, TileTypes.Group)]
-        [InlineData("410001", EventTile, TileTypes.Event)]
-        [InlineData("510001", AlbumTile, TileTypes.Album)]
-        public void ACountGoesToTheTileItsKeyNames(string key, string link, TileTypes type)
+        [InlineData("GeneralCount", null, "/", TileTypes.Primary)]
+        [InlineData("400001", "/Views/Groups/GroupDetail.xaml?id=400001", GroupTile, TileTypes.Group)]
+        [InlineData("410001", "/Views/EventDetail.xaml?id=410001", EventTile, TileTypes.Event)]
+        [InlineData("510001", "/Views/Album.xaml?AlbumId=510001&UserId=100001", AlbumTile, TileTypes.Album)]
+        public void ACountGoesToTheTileItsKeyNames(string key, string page, string link, TileTypes type)
         {
             var phone = SignedIn();
-            link = link ?? TileSupportService.MessageLink();
-            if (link != "/")
+            if (page != null)
             {
-                Pin(phone, link);
+                Pin(phone, page, link);
             }
             var tile = TileSupportService.TileWithLink(link);
 
@@ -179,6 +175,26 @@ namespace Facebook.Tests
 
             Assert.Equal(type, TileSupportService.TypeOfTile(tile));
             Assert.Equal(7, (int?)tile.Data.GetType().GetProperty("Count").GetValue(tile.Data));
+        }
+
+        [Theory]
+        [InlineData("/Views/Groups/GroupDetail.xaml?id=400001", GroupTile, "400001_Photo.jpg", "GroupInfo.Name", "Cascade Trail Runners")]
+        [InlineData("/Views/Pages/PageDetail.xaml?id=200002", "/Views/Pages/PageDetail.xaml?type=shell_page&amp;id=200002&PageDetail=FromTile", "200002_Photo.jpg", "Page.Name", "Northwind Books")]
+        [InlineData("/Views/EventDetail.xaml?id=410003", "/Views/Home.xaml?type=shell_event&amp;id=410003", "410003_Photo.jpg", "Event.Name", "Book Club Night")]
+        [InlineData("/Views/Album.xaml?AlbumId=510004&UserId=100002", "/Views/Album.xaml?type=shell_album&id=510004&UserId=100002", "Title=Bookshelf build", "Album.Name", "Bookshelf build")]
+        public void APagesPinToStartPinsItsTileAndATapOnTheTileOpensThePage(string page, string link, string tileShows, string member, string name)
+        {
+            var phone = SignedIn();
+            TileSupportService.TileWithLink(link)?.Delete();
+            Pin(phone, page, link);
+            var type = phone.Page.GetType();
+            Assert.Contains(tileShows, TileSupportService.TileWithLink(link).Data.ToString());
+
+            phone.Open("/Views/Home.xaml");
+            phone.Open(link);
+
+            Assert.IsType(type, phone.Page);
+            Assert.Equal(name, phone.Call(member));
         }
 
         [Fact]

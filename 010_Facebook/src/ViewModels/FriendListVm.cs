@@ -30,7 +30,7 @@ namespace Facebook.ViewModels
                 {
                     UserId = FriendListId,
                     FeedType = FeedType.UserGroupsNewsFeed,
-                    ViewPortCacheKey = "FriendListFeedViewState_{0}_{1}"
+                    ViewPortCacheKey = Common.Constants.CacheKeys.FriendsListFeedViewState
                 });
             }
         }

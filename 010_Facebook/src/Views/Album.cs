@@ -1,5 +1,6 @@
 #region
 
+using System;
 using System.Windows;
 using System.Windows.Navigation;
 using Facebook.Common.UI.Services;
@@ -9,6 +10,7 @@ using Facebook.Models;
 using Facebook.Services;
 using Facebook.Tasks;
 using Facebook.ViewModels;
+using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
 
 #endregion
@@ -18,7 +20,8 @@ namespace Facebook.Views
     /// <summary>
     /// An album's photos (?AlbumId or a tile's id, UserId), or a group's or page's photos (?GroupId, PageId):
     /// AlbumPageVm shows them a page at a time (NextPage for more). AddPhoto uploads the photo chooser's photo to the
-    /// album; RemoveAlbum and RemovePhoto delete, a deleted album going back to the page before.
+    /// album; RemoveAlbum and RemovePhoto delete, a deleted album going back to the page before. PinToStart pins the
+    /// album's tile, which shows its photos in turn.
     /// </summary>
     public class Album : BasePage
     {
@@ -79,6 +82,15 @@ namespace Facebook.Views
                     FbNavService.Current.GoBack(true);
                 }
             });
+        }
+
+        protected override void OnAppBarMenuEventReceived(object sender, AppBarMenuEvent message)
+        {
+            var link = TileSupportService.AlbumLink(this.viewModel.UserId, this.viewModel.AlbumId);
+            if (message.AppBarMenuItem == AppBarMenuItems.PinToStart && !TileSupportService.HasTile(link))
+            {
+                ShellTile.Create(new Uri(link, UriKind.Relative), new CycleTileData { Title = this.viewModel.Album.Name, SmallBackgroundImage = new Uri("/Assets/Icons/Photo/AlbumTile.png", UriKind.Relative) }, true);
+            }
         }
 
         /// <summary>The delete context-menu item of the photo at this place in the list.</summary>
