@@ -381,7 +381,7 @@ namespace Facebook.Common.UI
 
             RemapTypeBasedOnParam(finalParamKey, ref type);
             string defaultUri = "/Views/Home.xaml";
-            string deeplinkUri = string.Empty;
+            string deeplinkUri = IsSecondaryTileNavigation(tempUri.OriginalString) ? tempUri.OriginalString : string.Empty;
             deeplinkUri = DeepLinkUriFromType(paramValue, type, deeplinkUri);
 
             if (!string.IsNullOrEmpty(deeplinkUri))
@@ -464,6 +464,9 @@ namespace Facebook.Common.UI
                 case ToastTypes.PhotoComment:
                 case ToastTypes.PageCreated:
                 case ToastTypes.GroupCreated:
+                case ToastTypes.shell_event:
+                case ToastTypes.shell_page:
+                case ToastTypes.shell_album:
                     return new string[]
                     {
                         "id"
@@ -580,6 +583,7 @@ namespace Facebook.Common.UI
             switch (toastType)
             {
                 case ToastTypes.PageCreated:
+                case ToastTypes.shell_page:
                     deeplinkUri = string.Format("/Views/Pages/PageDetail.xaml" + "?id={0}", EncodeQueryValue(toastParam));
                     break;
 
@@ -592,6 +596,7 @@ namespace Facebook.Common.UI
                 case ToastTypes.EventInvitation:
                 case ToastTypes.EventUpdated:
                 case ToastTypes.EventReminder:
+                case ToastTypes.shell_event:
                     deeplinkUri = string.Format("/Views/EventDetail.xaml" + "?id={0}", EncodeQueryValue(toastParam));
                     break;
 
