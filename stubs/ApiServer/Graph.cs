@@ -400,8 +400,9 @@ namespace ApiStandIn
                 case "attending":
                 case "maybe":
                 case "declined":
-                    store.Remove("event_member", m => S(m["eid"]) == id && S(m["uid"]) == me);
-                    store.T("event_member").Add(new JObject { ["eid"] = id, ["uid"] = me, ["rsvp_status"] = Rsvp[edge] });
+                    var member = store.Where("event_member", "eid", id).FirstOrDefault(m => S(m["uid"]) == me);
+                    if (member == null) store.T("event_member").Add(member = new JObject { ["eid"] = id, ["uid"] = me });
+                    member["rsvp_status"] = Rsvp[edge];
                     return true;
                 case "friendrequests":
                     foreach (var r in store.Where("friend_request", "uid_to", me)) r["unread"] = 0;

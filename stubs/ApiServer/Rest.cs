@@ -137,6 +137,7 @@ namespace ApiStandIn
                         s.T("friend_request").Add(new JObject { ["uid_from"] = me, ["uid_to"] = arg("uid"), ["unread"] = 1, ["time"] = Store.Now });
                     return true;
                 case "friends.confirm":
+                    if (!s.Where("friend_request", "uid_to", me).Any(r => Store.S(r["uid_from"]) == arg("uid"))) throw new ApiError(100, "No friend request from this user");
                     s.Remove("friend_request", r => Store.S(r["uid_from"]) == arg("uid") && Store.S(r["uid_to"]) == me);
                     if (arg("confirm") == "1" && !s.FriendsOf(me).Contains(arg("uid")))
                     {

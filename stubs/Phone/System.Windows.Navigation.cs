@@ -2,7 +2,8 @@
 // a real navigation frame. Navigate maps the URI with the UriMapper, creates the page from the mapped path, calls
 // OnNavigatingFrom/OnNavigatedFrom on the old page and OnNavigatedTo on the new, keeps a back (and forward) stack of
 // pages, fills NavigationContext.QueryString, and raises Navigating/Navigated/NavigationFailed/NavigationStopped.
-// All navigation runs on the application's dispatcher, in the order it was asked for.
+// OnNavigatingFrom and Navigating are raised within Navigate, GoBack and GoForward (a handler can cancel there); the
+// navigation then completes on the application's dispatcher, in the order it was asked for.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -193,6 +194,10 @@ namespace System.Windows.Controls
 
         public bool Navigate(Uri source)
         {
+            if (!RaiseNavigating(source, NavigationMode.New))
+            {
+                return false;
+            }
             Dispatcher.BeginInvoke(() => NavigateCore(source, NavigationMode.New));
             return true;
         }
@@ -221,12 +226,16 @@ namespace System.Windows.Controls
             return entry;
         }
 
-        /// <summary>Navigates to the top entry of the back or forward journal, on the dispatcher.</summary>
+        /// <summary>Navigates to the top entry of the back or forward journal (Navigating in the call, the rest on the dispatcher).</summary>
         private void GoTo(Stack<JournalEntry> journal, NavigationMode mode)
         {
             if (journal.Count == 0)
             {
                 throw new InvalidOperationException("There is no page to go " + mode.ToString().ToLowerInvariant() + " to.");
+            }
+            if (!RaiseNavigating(journal.Peek().Source, mode))
+            {
+                return;
             }
             Dispatcher.BeginInvoke(() =>
             {
@@ -237,7 +246,8 @@ namespace System.Windows.Controls
             });
         }
 
-        private void NavigateCore(Uri uri, NavigationMode mode)
+        /// <summary>Raises the old page's OnNavigatingFrom and Navigating; false (and NavigationStopped) when one cancels.</summary>
+        private bool RaiseNavigating(Uri uri, NavigationMode mode)
         {
             var oldPage = Content as Page;
             var navigating = new NavigatingCancelEventArgs(uri, mode);
@@ -255,9 +265,14 @@ namespace System.Windows.Controls
                 {
                     NavigationStopped(this, new NavigationEventArgs(null, uri) { NavigationMode = mode });
                 }
-                return;
+                return false;
             }
+            return true;
+        }
 
+        private void NavigateCore(Uri uri, NavigationMode mode)
+        {
+            var oldPage = Content as Page;
             var mapped = UriMapper == null ? uri : UriMapper.MapUri(uri) ?? uri;
             var stack = mode == NavigationMode.Back ? backStack : mode == NavigationMode.Forward ? forwardStack : null;
             Page page = stack == null ? null : stack.Peek().Page;

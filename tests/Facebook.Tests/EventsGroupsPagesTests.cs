@@ -116,6 +116,17 @@ namespace Facebook.Tests
         }
 
         [Fact]
+        public void APostFromTheEventsComposerGoesBackToTheEvent()
+        {
+            var phone = SignedIn();
+            phone.Open("/Views/EventDetail.xaml?id=410001");
+            phone.Open("/Views/NewPost.xaml?FeedType=EventFeed&FeedUserId=410001");
+            phone.Call("Send", "Bringing snacks");
+            Assert.IsType<EventDetail>(phone.Page);
+            Assert.Equal("410001", ((EventDetailVm)phone.ViewModel).Event.EventId);
+        }
+
+        [Fact]
         public void AnEventThatIsGoneShowsTheLoadFailure()
         {
             var phone = SignedIn();
