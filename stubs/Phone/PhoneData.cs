@@ -1,7 +1,9 @@
 // Stand-in for the phone's storage root: every setting and file the phone stand-in keeps lives under one
-// data folder, taken from the PHONE_DATA_DIR environment variable (default: ./phone-data).
+// data folder, taken from the PHONE_DATA_DIR environment variable (default: ./phone-data), with isolated storage
+// under it (its Shared/ShellContent folder made, as the phone has it).
 using System;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Text.Json;
 
 namespace Phone.Stubs
@@ -26,6 +28,11 @@ namespace Phone.Stubs
                 Directory.CreateDirectory(folder);
                 // IsolatedStorageFile keeps its files under the user's local application data folder.
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+                // The phone's isolated storage always has the folder the tile images are written to.
+                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    store.CreateDirectory("Shared/ShellContent");
+                }
             }
         }
 

@@ -346,6 +346,12 @@ namespace Windows.Phone.PersonalInformation
             return Async.Do(() => { lock (bindings) { bindings[binding.RemoteId] = binding; } });
         }
 
+        /// <summary>The bindings the People Hub holds, with the connect tile data the app saved, for the host to show.</summary>
+        public IList<ContactBinding> SavedBindings
+        {
+            get { lock (bindings) { return bindings.Values.ToList(); } }
+        }
+
         public IAsyncAction DeleteAllContactBindingsAsync()
         {
             return Async.Do(() => { lock (bindings) { bindings.Clear(); } });

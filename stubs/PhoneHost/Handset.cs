@@ -240,13 +240,24 @@ namespace PhoneHost
                 case SocialOperationType.DownloadHomeFeed: operation = new DownloadHomeFeedOperation(new FeedOperationDetails { OwnerRemoteId = AppAndUserSettings.AppSettings.CurrentUserId, FeedItemTimestamp = DateTimeOffset.Now, ItemCount = 10 }); break;
                 case SocialOperationType.DownloadFeed: operation = new DownloadFeedOperation(details); break;
                 case SocialOperationType.DownloadDashboard: operation = new DownloadDashboardFeedOperation(details); break;
-                case SocialOperationType.DownloadRichConnectData: operation = new DownloadRichConnectDataOperation(ids); break;
+                case SocialOperationType.DownloadRichConnectData: BindContacts(ids); operation = new DownloadRichConnectDataOperation(ids); break;
                 case SocialOperationType.DownloadAlbumItems: operation = new DownloadAlbumItemsOperation(ids.FirstOrDefault()); break;
                 case SocialOperationType.DownloadAlbumCover: operation = new DownloadAlbumCoverOperation(ids[0]); break;
                 default: operation = new DownloadImageOperation(ids[0], ids.Length > 1 ? (ImageType)Enum.Parse(typeof(ImageType), ids[1], true) : ImageType.Content); break;
             }
             SocialManager.GetOperationQueueAsync().AsTask().Result.Enqueue(operation);
             return operation;
+        }
+
+        /// <summary>The People Hub holds a binding for each contact the app saved under its account before it asks for rich connect data.</summary>
+        private static void BindContacts(string[] ids)
+        {
+            var store = ContactStore.CreateOrOpenAsync().AsTask().Result;
+            var manager = ContactBindings.GetAppContactBindingManagerAsync().AsTask().Result;
+            foreach (var contact in ids.Select(id => store.FindContactByRemoteIdAsync(id).AsTask().Result).Where(c => c != null))
+            {
+                manager.SaveContactBindingAsync(new ContactBinding { RemoteId = contact.RemoteId, FirstName = contact.GivenName, LastName = contact.FamilyName }).AsTask().Wait();
+            }
         }
 
         private string RunAgent(ScheduledTask task)
@@ -334,6 +345,12 @@ namespace PhoneHost
             foreach (var dashboard in dashboards)
             {
                 text.AppendLine("  " + dashboard.OwnerRemoteId + " " + dashboard.Content.Title + " " + dashboard.Content.Message + " " + dashboard.DefaultTarget);
+            }
+            var bindings = ContactBindings.GetAppContactBindingManagerAsync().AsTask().Result.SavedBindings;
+            text.AppendLine("people hub contact bindings: " + bindings.Count);
+            foreach (var binding in bindings)
+            {
+                text.AppendLine("  " + binding.RemoteId + (binding.TileData == null ? "" : " connect tile " + binding.TileData.Title + ": " + string.Join(", ", binding.TileData.Images.Select(i => i.ImageUrl))));
             }
             var media = Windows.Phone.SocialInformation.OnlineMedia.OnlineMediaManager.RequestMediaManagerAsync().AsTask().Result.SavedItems;
             text.AppendLine("photo hub: " + media.Count);

@@ -50,12 +50,13 @@ namespace Facebook.Tests
             Assert.Contains("AppTriggerBackgroundTask: ran BackgroundTasks.SyncBackgroundTask", phone.RunBackgroundTask());
 
             Assert.Contains(Contacts(), c => c.RemoteId == "100003" && c.DisplayName == "Casey Rivera");
+            Assert.Contains(Contacts(), c => c.RemoteId == "100001" && c.DisplayName == "Alex Morgan" && System.IO.File.Exists(PhoneData.PathOf("contact-pictures/" + c.Id + ".jpg")));
             Assert.Contains(Appointments("Birthdays"), a => a.RoamingId == "user:100003");
             Assert.Contains(Appointments("Invited").Concat(Appointments("Attending")), a => a.RoamingId == "event:410001");
             Assert.NotEqual(string.Empty, ((PeopleHubSettingsVm)phone.ViewModel).LastSyncDateTime);
         }
 
-        /// <summary>A second sync adds the friend missing from the phone, updates a stale contact and removes what no longer matches.</summary>
+        /// <summary>A second sync adds the friend missing from the phone, updates a stale contact and a changed birthday and removes what no longer matches.</summary>
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -75,6 +76,10 @@ namespace Facebook.Tests
             gone.SaveAsync().AsTask().Wait();
             Calendar("Birthdays").SaveAppointmentAsync(new Appointment { RoamingId = "user:100099", StartTime = DateTimeOffset.Now.AddDays(3), AllDay = true }).AsTask().Wait();
             Calendar("Invited").SaveAppointmentAsync(new Appointment { RoamingId = "event:499999", StartTime = DateTimeOffset.Now.AddDays(3) }).AsTask().Wait();
+            var birthday = Appointments("Birthdays").First(a => a.RoamingId == "user:100002");
+            var day = birthday.StartTime.ToString("MM-dd");
+            birthday.StartTime = birthday.StartTime.AddMonths(-3);
+            Calendar("Birthdays").SaveAppointmentAsync(birthday).AsTask().Wait();
 
             Sync(phone, foreground);
 
@@ -84,6 +89,7 @@ namespace Facebook.Tests
             Assert.DoesNotContain(contacts, c => c.RemoteId == "100099");
             Assert.DoesNotContain(Appointments("Birthdays"), a => a.RoamingId == "user:100099");
             Assert.DoesNotContain(Appointments("Invited"), a => a.RoamingId == "event:499999");
+            Assert.Equal(day, Assert.Single(Appointments("Birthdays"), a => a.RoamingId == "user:100002").StartTime.ToString("MM-dd"));
         }
 
         /// <summary>A first sync cut short after saving some friends: the agent adds the rest and keeps those it saved.</summary>
@@ -163,6 +169,22 @@ namespace Facebook.Tests
             Assert.True(operation.Completion.Result);
             Assert.Equal(signedIn, SocialManager.SavedFeeds.Any(f => f.OwnerRemoteId == "100003" && f.Items.Count > 0));
             Assert.Equal(signedIn, PhoneStore.Toasts.Skip(toasts).Any(t => t.Contains("Casey Rivera poked you.")));
+        }
+
+        /// <summary>The People Hub asks for a synced friend's rich connect data: the agent puts the photos they are tagged in on their connect tile.</summary>
+        [Fact]
+        public void RichConnectDataPutsTheFriendsPhotosOnTheirConnectTile()
+        {
+            var phone = OpenPeopleHub();
+            phone.Call("ToggleIntegration", "true");
+            Sync(phone, false);
+
+            phone.QueueSocialOperation("DownloadRichConnectData", "100003");
+            phone.RunAgent(Handset.ExtensibilityTaskName);
+
+            var binding = ContactBindings.GetAppContactBindingManagerAsync().AsTask().Result.GetContactBindingByRemoteIdAsync("100003").AsTask().Result;
+            Assert.Equal("Casey Rivera", binding.TileData.Title);
+            Assert.Contains(binding.TileData.Images, i => i.ImageUrl.Contains("/520002/"));
         }
 
         [Fact]

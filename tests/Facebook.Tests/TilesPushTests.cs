@@ -159,6 +159,38 @@ namespace Facebook.Tests
             Assert.All(cycle.CycleImages, uri => Assert.True(uri.AbsolutePath.TrimStart('/').FileExists()));
         }
 
+        [Fact]
+        public void TheUsersCoverPhotoIsOnThePrimaryTilesWideFace()
+        {
+            SignedIn();
+            int recorded;
+            lock (PhoneStore.Tiles) recorded = PhoneStore.Tiles.Count;
+
+            // The profile loaded from the web puts the cover photo on the primary tile a few seconds later.
+            ViewModelLocator.CurrentUserViewModel.AwaitLoad().Wait();
+            System.Func<bool> shown = () => { lock (PhoneStore.Tiles) return PhoneStore.Tiles.Skip(recorded).Any(t => t.StartsWith("/ | FlipTileData") && t.Contains("WideBackgroundImage=isostore:/Shared/ShellContent/100001_CoverPhoto.jpg")); };
+            for (int i = 0; i < 40 && !shown(); i++)
+            {
+                System.Threading.Thread.Sleep(250);
+            }
+            Assert.True(shown());
+            Assert.True("Shared/ShellContent/100001_CoverPhoto.jpg".FileExists());
+        }
+
+        [Fact]
+        public void SignedOutTheStatusRefreshLeavesThePrimaryTileAlone()
+        {
+            var phone = SignedIn();
+            phone.Open("/Views/Home.xaml");
+            phone.Menu("Logout");
+            int recorded;
+            lock (PhoneStore.Tiles) recorded = PhoneStore.Tiles.Count;
+
+            TileService.RefreshTileData("Counting down to the picnic.", "100001");
+
+            lock (PhoneStore.Tiles) Assert.DoesNotContain(PhoneStore.Tiles.Skip(recorded), t => t.Contains("Counting down to the picnic."));
+        }
+
         [Theory]
         [InlineData("GeneralCount", "/", TileTypes.Primary)]
         [InlineData("Messages", null, TileTypes.Message)]

@@ -17,6 +17,7 @@ namespace Facebook.Services
         /// </summary>
         public static void UpdatePrimaryTile(string message, string coverPhotoSource, string userId)
         {
+            TileSupportService.WideTileImagePath = TileSupportService.CoverPhotoPath(userId);
             TileSupportService.UpdatePrimaryTile(message, coverPhotoSource, userId, true);
         }
 
@@ -26,7 +27,7 @@ namespace Facebook.Services
         public static void RefreshTileData(string message, string userId)
         {
             ShellTile primaryTile = ShellTile.ActiveTiles.FirstOrDefault();
-            if (primaryTile == null)
+            if (primaryTile == null || !HeadlessAuthenticationService.Instance.HasUserLoggedIn)
             {
                 return;
             }

@@ -55,7 +55,7 @@ namespace Facebook.Services
         {
             get
             {
-                return System.Environment.OSVersion.Version >= TileSupportService.targetedVersion;
+                return global::Phone.Stubs.PhoneOS.OSVersion.Version >= TileSupportService.targetedVersion;
             }
         }
 

@@ -167,7 +167,7 @@ namespace Facebook.SocialIntergration.Sync
             Appointment result = null;
             try
             {
-                var result2 = await birthdaysCalendar.FindAppointmentsAsync(nextBirthday, TimeSpan.FromDays(1), new FindAppointmentsOptions() { IncludeHidden = true });
+                var result2 = await birthdaysCalendar.FindUnexpandedAppointmentsAsync();
                 if (result2 != null && result2.Any())
                 {
                     foreach (Appointment existinglocal in result2)
@@ -211,8 +211,7 @@ namespace Facebook.SocialIntergration.Sync
                 // annual recurrence
                 if (appointment.Recurrence == null || appointment.Recurrence.RecurrenceType == RecurrenceType.Master)
                 {
-                    // if its never been saved...The GetBirthday thing doesn't work to set this up once deleted, as it only searches for appointments in this year
-                    // so this is always called when an event doesnt exist, even if the recurrence is being added for a second time to the same event.
+                    // if its never been saved, or it is the series GetBirthdayAppointment found by its roaming id: the recurrence follows the birthday's day and month.
 
                     appointment.Recurrence = new AppointmentRecurrence()
                     {

@@ -541,6 +541,9 @@ namespace Facebook.ViewModels
         void AssignCurrentUser(User user)
         {
             this.CurrentUser = user;
+            AppAndUserSettings.UserSettings.FirstName = user.FirstName;
+            AppAndUserSettings.UserSettings.LastName = user.LastName;
+            AppAndUserSettings.UserSettings.PictureLarge = user.BestPicture;
             FriendsService.Current.CurrentUser = user;
             FacebookData.Current.SetLocale(user.Locale);
         }
