@@ -149,6 +149,38 @@ namespace Facebook.Tests
             Assert.All(cycle.CycleImages, uri => Assert.True(uri.AbsolutePath.TrimStart('/').FileExists()));
         }
 
+        [Fact]
+        public void TheUsersCoverPhotoIsOnThePrimaryTilesWideFace()
+        {
+            TestPhone.SignedIn();
+            int recorded;
+            lock (PhoneStore.Tiles) recorded = PhoneStore.Tiles.Count;
+
+            // The profile loaded from the web puts the cover photo on the primary tile a few seconds later.
+            ViewModelLocator.CurrentUserViewModel.AwaitLoad().Wait();
+            System.Func<bool> shown = () => { lock (PhoneStore.Tiles) return PhoneStore.Tiles.Skip(recorded).Any(t => t.StartsWith("/ | FlipTileData") && t.Contains("WideBackgroundImage=isostore:/Shared/ShellContent/100001_CoverPhoto.jpg")); };
+            for (int i = 0; i < 40 && !shown(); i++)
+            {
+                System.Threading.Thread.Sleep(250);
+            }
+            Assert.True(shown());
+            Assert.True("Shared/ShellContent/100001_CoverPhoto.jpg".FileExists());
+        }
+
+        [Fact]
+        public void SignedOutTheStatusRefreshLeavesThePrimaryTileAlone()
+        {
+            var phone = TestPhone.SignedIn();
+            phone.Open("/Views/Home.xaml");
+            phone.Menu("Logout");
+            int recorded;
+            lock (PhoneStore.Tiles) recorded = PhoneStore.Tiles.Count;
+
+            TileService.RefreshTileData("Counting down to the picnic.", "100001");
+
+            lock (PhoneStore.Tiles) Assert.DoesNotContain(PhoneStore.Tiles.Skip(recorded), t => t.Contains("Counting down to the picnic."));
+        }
+
         [Theory]
         [InlineData("GeneralCount", null, "/", TileTypes.Primary)]
         [InlineData("400001", "/Views/Groups/GroupDetail.xaml?id=400001", GroupTile, TileTypes.Group)]
