@@ -152,17 +152,14 @@ namespace Facebook.Tests
         [Fact]
         public void TheUsersCoverPhotoIsOnThePrimaryTilesWideFace()
         {
-            TestPhone.SignedIn();
+            var phone = TestPhone.SignedIn();
             int recorded;
             lock (PhoneStore.Tiles) recorded = PhoneStore.Tiles.Count;
 
             // The profile loaded from the web puts the cover photo on the primary tile a few seconds later.
             ViewModelLocator.CurrentUserViewModel.AwaitLoad().Wait();
             System.Func<bool> shown = () => { lock (PhoneStore.Tiles) return PhoneStore.Tiles.Skip(recorded).Any(t => t.StartsWith("/ | FlipTileData") && t.Contains("WideBackgroundImage=isostore:/Shared/ShellContent/100001_CoverPhoto.jpg")); };
-            for (int i = 0; i < 40 && !shown(); i++)
-            {
-                System.Threading.Thread.Sleep(250);
-            }
+            TestPhone.Until(phone, shown);
             Assert.True(shown());
             Assert.True("Shared/ShellContent/100001_CoverPhoto.jpg".FileExists());
         }
