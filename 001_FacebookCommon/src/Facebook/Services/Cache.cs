@@ -59,12 +59,12 @@ namespace Facebook.Services
             }
         }
 
-        private static Cache cacheInstance;
+        private static readonly Lazy<Cache> cacheInstance = new Lazy<Cache>(() => new Cache());
         public static Cache Current
         {
             get
             {
-                return Cache.cacheInstance ?? (Cache.cacheInstance = new Cache());
+                return Cache.cacheInstance.Value;
             }
         }
 
