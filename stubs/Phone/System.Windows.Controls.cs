@@ -242,6 +242,16 @@ namespace System.Windows.Controls
 
         public IList<RowDefinition> RowDefinitions { get; private set; }
         public IList<ColumnDefinition> ColumnDefinitions { get; private set; }
+
+        public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), null);
+        public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), null);
+        public static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), null);
+        public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), null);
+
+        public static void SetRow(FrameworkElement element, int value) { element.SetValue(RowProperty, value); }
+        public static void SetColumn(FrameworkElement element, int value) { element.SetValue(ColumnProperty, value); }
+        public static void SetRowSpan(FrameworkElement element, int value) { element.SetValue(RowSpanProperty, value); }
+        public static void SetColumnSpan(FrameworkElement element, int value) { element.SetValue(ColumnSpanProperty, value); }
     }
 
     public sealed class Border : FrameworkElement

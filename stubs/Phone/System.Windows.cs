@@ -30,7 +30,9 @@ namespace System.Windows
         RightToLeft
     }
 
-    public enum HorizontalAlignment { Left, Right = 2 }
+    public enum HorizontalAlignment { Left, Right = 2, Stretch = 3 }
+
+    public enum VerticalAlignment { Top, Stretch = 3 }
 
     public enum MessageBoxResult { OK = 1 }
 
@@ -439,6 +441,8 @@ namespace System.Windows
         public double ActualWidth { get { return double.IsNaN(Width) ? 0 : Width; } }
         public double ActualHeight { get { return double.IsNaN(Height) ? 0 : Height; } }
         public Thickness Margin { get; set; }
+        public HorizontalAlignment HorizontalAlignment { get; set; }
+        public VerticalAlignment VerticalAlignment { get; set; }
         public FlowDirection FlowDirection { get; set; }
         public XmlLanguage Language { get; set; }
         public Style Style { get; set; }

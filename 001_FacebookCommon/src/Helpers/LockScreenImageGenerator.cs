@@ -294,6 +294,13 @@ namespace Facebook.Common.Helpers
                 Canvas.SetTop(image, top);
                 Canvas.SetLeft(image, left);
                 Canvas.SetZIndex(image, depthIndex);
+                image.Margin = new Thickness(left, top, 0, 0);
+                image.HorizontalAlignment = HorizontalAlignment.Left;
+                image.VerticalAlignment = VerticalAlignment.Top;
+                Grid.SetRow(image, 0);
+                Grid.SetColumn(image, 0);
+                Grid.SetRowSpan(image, 3);
+                Grid.SetColumnSpan(image, 3);
                 image.Stretch = stretch;
                 image.Height = height;
                 image.Width = width;
@@ -361,8 +368,8 @@ namespace Facebook.Common.Helpers
         /// </summary>
         private void BuildTemplate(bool updateLockScreen, Action onImageGenerated)
         {
-            // An exception anywhere here is caught and ignored; onImageGenerated is then not
-            // called, which stops a CreateImages chain.
+            // An exception anywhere here is caught and logged; onImageGenerated is still
+            // called, so a CreateImages chain goes on.
             try
             {
                 if (this.mainImageLoaded && this.childImage1Loaded && this.childImage2Loaded && this.childImage3Loaded && this.bottomAdornerLoaded)
@@ -400,6 +407,12 @@ namespace Facebook.Common.Helpers
             }
             catch (Exception ex)
             {
+                Log.Write("Lockscreen image generation failed, Exception: {0}", ex);
+
+                if (onImageGenerated != null)
+                {
+                    onImageGenerated();
+                }
             }
         }
 
