@@ -41,6 +41,10 @@ namespace Facebook.Common.UI.Controls
                 {
                     textBox.UpdateControl();
                 }
+                else
+                {
+                    textBox.Blocks.Clear();
+                }
             }
         }
     }
