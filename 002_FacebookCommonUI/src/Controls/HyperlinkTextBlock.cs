@@ -710,10 +710,9 @@ namespace Facebook.Common.UI.Controls
                     }
                 }
 
-                var last = text.DynamicTextItems.Last();
-                // Text after the last item is taken from its end offset; if that offset lies past
-                // the text, Substring throws and ProcessText's catch logs it.
-                var remaining = text.Text.Substring((int)(last.StartIndex + last.Length));
+                // Text after the last rendered item is taken from its end offset; if that offset
+                // lies past the text, nothing remains to add.
+                var remaining = lastItemEndIndex < text.Text.Length ? text.Text.Substring((int)lastItemEndIndex) : string.Empty;
                 if (!string.IsNullOrEmpty(remaining))
                 {
                     var lines = remaining.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
@@ -759,7 +758,7 @@ namespace Facebook.Common.UI.Controls
                 bool lastWord = i == linkWords.Length - 1;
 
                 // add space if we're breaking a "see more"/"continue reading" message into a hyperlink
-                if (link.Text.Equals(StringLibrary.LabelContinueReading) || link.Text.Equals(StringLibrary.LabelSeeMoreText))
+                if (i == 0 && (link.Text.Equals(StringLibrary.LabelContinueReading) || link.Text.Equals(StringLibrary.LabelSeeMoreText)))
                 {
                     Run spaceRun = new Run();
                     spaceRun.Text = " ";
