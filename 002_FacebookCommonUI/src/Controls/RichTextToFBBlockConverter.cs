@@ -110,7 +110,9 @@ namespace Facebook.Common.UI.Controls
                 //Insert the remainder of the text here
                 var lastItem = richText.DynamicTextItems.Last();
                 // Measured from the last item's end even if that item was skipped in the loop.
-                var lastString = richText.Text.Substring(lastItem.StartIndex + lastItem.Length);
+                var lastString = lastItem.StartIndex + lastItem.Length <= richText.Text.Length
+                    ? richText.Text.Substring(lastItem.StartIndex + lastItem.Length)
+                    : string.Empty;
                 if (!string.IsNullOrEmpty(lastString))
                 {
                     var lines = lastString.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
@@ -167,10 +169,10 @@ namespace Facebook.Common.UI.Controls
             {
                 var isLastWord = i == linkWords.Length - 1;
 
-                // For the two localized expand labels, a plain space run goes in front of each
-                // word so the label stays apart from the text before it.
-                if (link.Text.Equals(StringLibrary.LabelContinueReading) ||
-                    link.Text.Equals(StringLibrary.LabelSeeMoreText))
+                // For the two localized expand labels, a plain space run goes in front of the
+                // first word so the label stays apart from the text before it.
+                if (i == 0 && (link.Text.Equals(StringLibrary.LabelContinueReading) ||
+                    link.Text.Equals(StringLibrary.LabelSeeMoreText)))
                 {
                     currentParagraph.Inlines.Add(new FBRun { Text = " " });
                 }
