@@ -25,12 +25,12 @@ namespace Facebook.Common.UI.Extensions
 
         public static bool IsWithinBounds(FrameworkElement control, Point origin, Point translation)
         {
-            // Edges are inclusive against Width and Height: origin (10,10) with translation
-            // (-15,0) gives x = -5, so false; translation (5,0) gives 15, which is true if Width
+            // Edges are inclusive against ActualWidth and ActualHeight: origin (10,10) with translation
+            // (-15,0) gives x = -5, so false; translation (5,0) gives 15, which is true if ActualWidth
             // is at least 15.
-            bool ensureFitWidth = !(origin.X + translation.X > control.Width);
+            bool ensureFitWidth = !(origin.X + translation.X > control.ActualWidth);
             bool ensureFitX = !(origin.X + translation.X < 0.0);
-            bool ensureFitHeight = !(origin.Y + translation.Y > control.Height);
+            bool ensureFitHeight = !(origin.Y + translation.Y > control.ActualHeight);
             bool ensureFitY = !(origin.Y + translation.Y < 0.0);
 
             if (ensureFitWidth && ensureFitX && ensureFitHeight && ensureFitY)
