@@ -118,7 +118,7 @@ namespace Facebook.Common.UI
                     return new Uri(string.Format("{0}?id={1}", "/Views/Profile/Profile.xaml", userId), UriKind.Relative);
                 }
 
-                if (IsManagePeopleExtension(tempUri))
+                if (IsManagePeopleExtension(tempUri) && !IsHandleErrorForPeopleExtension(tempUri))
                 {
                     if (!AuthenticationService.Instance.UserSettings.StartupFeedOptionsSet81)
                     {
@@ -700,7 +700,7 @@ namespace Facebook.Common.UI
             int queryStringIndex = uri.LastIndexOf('?');
             if (queryStringIndex == -1)
             {
-                queryStringIndex = 0;
+                return string.Empty;
             }
 
             string queryString = uri.Substring(queryStringIndex, uri.Length - queryStringIndex);
