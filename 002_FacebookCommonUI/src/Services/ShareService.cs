@@ -89,7 +89,8 @@ namespace Facebook.Common.UI.Services
 
                 // The text checks are independent ifs rather than else-ifs, so each later format
                 // that is present overwrites SharedText. When several formats are offered, Rtf
-                // wins over ApplicationLink, which wins over WebLink, then Uri, then plain Text.
+                // (read only when no plain Text is offered) wins over ApplicationLink, which wins
+                // over WebLink, then Uri, then plain Text.
                 if (dataPackageView.Contains(StandardDataFormats.Text))
                 {
                     SharingType = ShareType.Text;
@@ -117,7 +118,7 @@ namespace Facebook.Common.UI.Services
                     SharedText = applink.ToString();
                 }
 
-                if (dataPackageView.Contains(StandardDataFormats.Rtf))
+                if (dataPackageView.Contains(StandardDataFormats.Rtf) && !dataPackageView.Contains(StandardDataFormats.Text))
                 {
                     SharingType = ShareType.Text;
                     SharedText = await dataPackageView.GetRtfAsync();
