@@ -461,9 +461,9 @@ namespace Facebook.Common.UI.Views
             if (wasCanceled)
                 return false;
 
-            // Example: a forward arrival on an instance whose nextUri was never set returns true,
-            // so Loaded initializes it without an intro.
-            return currentAnimationType == AnimationType.NavigateForwardIn && (nextUri == null || nextUri == ExternalUri);
+            // Example: a forward arrival on an instance whose nextUri was restored as ExternalUri
+            // returns true, so Loaded initializes it without an intro.
+            return currentAnimationType == AnimationType.NavigateForwardIn && nextUri == ExternalUri;
         }
 
         /// <summary>
