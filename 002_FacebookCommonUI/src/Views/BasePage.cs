@@ -569,12 +569,12 @@ namespace Facebook.Common.UI.Views
                 AppBarService.Current.ButtonClick += this.OnAppBarEventReceived;
                 AppBarService.Current.MenuClick += this.OnAppBarMenuEventReceived;
 
-                if (e.Uri.ToString().Contains("clearBackStack"))
+                if (e.Uri.ToString().Contains("clearBackStack") && !this.NavigationContext.QueryString.ContainsKey("clearBackStack"))
                 {
                     this.RemoveBackEntries();
                 }
 
-                if (e.Uri.ToString().Contains("closeSplash"))
+                if (e.Uri.ToString().Contains("closeSplash") && !this.NavigationContext.QueryString.ContainsKey("closeSplash"))
                 {
                     AuthenticationService.Instance.CloseSplash();
                 }
