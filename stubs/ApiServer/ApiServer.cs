@@ -195,8 +195,8 @@ namespace ApiStandIn
             return req;
         }
 
-        // Parts are "--boundary CRLF headers CRLF CRLF data CRLF"; the app closes the form after every file part
-        // and opens the next one with a new delimiter, so every "--boundary" is a cut and "--boundary--" is skipped.
+        // Parts are "--boundary CRLF headers CRLF CRLF data CRLF": every "--boundary" is a cut, and the closing
+        // "--boundary--" is skipped.
         static void ParseMultipart(byte[] body, string boundary, Req req)
         {
             var delimiter = Encoding.ASCII.GetBytes("--" + boundary);

@@ -428,7 +428,8 @@ namespace Facebook.Api
                     stream.Write(contents, 0, contents.Length);
                     stream.Write(file, 0, file.Length);
                     file = new byte[0];
-                    stream.Write(footer, 0, footer.Length);
+                    var tail = files.Count > 0 ? Encoding.UTF8.GetBytes(NEWLINE) : footer;
+                    stream.Write(tail, 0, tail.Length);
                     fileNameCount++;
                 }
 
