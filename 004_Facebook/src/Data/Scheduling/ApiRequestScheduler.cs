@@ -38,7 +38,8 @@ namespace Facebook.Data.Scheduling
                     var batch = requests.Select(q => q.Request);
                     var additionalOptions = batch.Where(r => r.AdditionalOptions != null)
                         .SelectMany(r => r.AdditionalOptions)
-                        .ToDictionary(pair => pair.Key, pair => pair.Value);
+                        .GroupBy(pair => pair.Key)
+                        .ToDictionary(g => g.Key, g => g.First().Value);
                     var responses = await dataAccess.BatchQuery(batch, additionalOptions);
                     var responseList = responses != null ? responses.ToList() : new List<GraphApiBatchResponse>();
                     MapResponsesToRequests(requests, responseList);
