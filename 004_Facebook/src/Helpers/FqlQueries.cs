@@ -627,7 +627,7 @@ namespace Facebook.Helpers
             var activityQuery = "SELECT checkin_id, actor_uid FROM checkin_activity WHERE filter='friend_activity'";
             var checkInQuery = "SELECT checkin_id, author_uid, page_id, coords, timestamp, tagged_uids, message, app_id, post_id, target_id, target_type FROM checkin WHERE checkin_id IN (SELECT checkin_id FROM #Activity)";
             var userNamesQuery = GetUserNameSubquery("actor_uid", "#Activity");
-            var placeNamesQuery = GetUserNameSubquery("page_id", "#check ins");
+            var placeNamesQuery = GetUserNameSubquery("page_id", "checkin WHERE checkin_id IN (SELECT checkin_id FROM #Activity)");
 
             var queryInfos = new List<FqlMultiQueryInfo>();
             queryInfos.Add(new FqlMultiQueryInfo { Key = "Activity", Query = activityQuery, Type = typeof(List<CheckinActivity>) });
@@ -933,8 +933,8 @@ namespace Facebook.Helpers
         {
             var queryInfos = new List<FqlMultiQueryInfo>();
 
-            string ownedPagesQuery = string.Format("SELECT page_id from page where page_id in (SELECT page_id FROM page_fan WHERE uid = {0})", userId);
-            string likedPagesQuery = string.Format("SELECT page_id from page where page_id in (SELECT page_id FROM page_admin WHERE uid = {0})", userId);
+            string ownedPagesQuery = string.Format("SELECT page_id from page where page_id in (SELECT page_id FROM page_admin WHERE uid = {0})", userId);
+            string likedPagesQuery = string.Format("SELECT page_id from page where page_id in (SELECT page_id FROM page_fan WHERE uid = {0})", userId);
             string userQuery = "SELECT page_id, name,type from page where page_id IN (SELECT page_id FROM #OwnedPages) or page_id IN (SELECT page_id FROM #LikedPages) ORDER BY name";
 
             queryInfos.Add(new FqlMultiQueryInfo { Key = "OwnedPages", Query = ownedPagesQuery, Type = typeof(List<Page>) });
