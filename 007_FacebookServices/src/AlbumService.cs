@@ -188,6 +188,15 @@ namespace Facebook.Services
                                         FacebookData.Current.Multiquery(GetQueries(userId, photos[0].FqlObjectId, groupId, albumId, photoLink,limit),
                                                                         UpdateAlbum);
                                     }
+                                    else if (error != null)
+                                    {
+                                        Log.Write(error.ToString());
+                                        UpdateStatus(StringLibrary.MessageLoadFailed);
+                                    }
+                                    else
+                                    {
+                                        UpdateStatus(StringLibrary.MessageUnableToLoadPhoto);
+                                    }
                                 });
                             }
                             else
@@ -197,8 +206,10 @@ namespace Facebook.Services
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Log.Write(ex.ToString());
+                    UpdateStatus(StringLibrary.MessageLoadFailed);
                 }
             });
         }
@@ -217,7 +228,7 @@ namespace Facebook.Services
                     if (albums.Any() || photos.Any())
                     {
                         var album = albums.Count > 0 ? albums[0] : null;
-                        if (album != null)
+                        if (album != null && (users.Any() || pages.Any()))
                             album.Owner = users.Any() ? new IdNamePair { Id = users[0].UserId, Name = users[0].Name } : new IdNamePair { Id = pages[0].Id, Name = pages[0].Name };
 
                         if (PhotosUpdated != null)
