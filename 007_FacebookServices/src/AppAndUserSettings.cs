@@ -89,7 +89,8 @@ namespace Facebook.Services
             else
             {
                 Log.Write("settings not present in LoadUserSettings");
-                appSettings = new AppSettings();
+                if (appSettings == null)
+                    appSettings = new AppSettings();
                 userSettings = new UserSettings();
             }
         }
