@@ -30,7 +30,7 @@ namespace Facebook.SocialIntergration.Sync
         public async Task<bool> SyncMetaData(List<User> friends, bool associateOnCompletion = false, bool syncMe = true, CancellationToken token = default(CancellationToken), int startIndex = 0)
         {
             SyncHelper.ShowToast("SyncMetaData started");
-            var completed = await Sync(friends, false, true, syncMe, token: token, startIndex: startIndex);
+            var completed = await Sync(friends, false, associateOnCompletion, syncMe, token: token, startIndex: startIndex);
 
             return completed;
         }
@@ -38,7 +38,7 @@ namespace Facebook.SocialIntergration.Sync
         public async Task<bool> SyncDelta(List<User> friends, bool associateOnCompletion = false, bool syncMe = true, bool force = false, CancellationToken token = default(CancellationToken), int startIndex = 0)
         {
             SyncHelper.ShowToast("Delta Sync started");
-            var completed = await Sync(friends, true, true, syncMe, force, token, startIndex: startIndex);
+            var completed = await Sync(friends, true, associateOnCompletion, syncMe, force, token, startIndex: startIndex);
 
             return completed;
         }
@@ -242,12 +242,12 @@ namespace Facebook.SocialIntergration.Sync
         private async Task SetContactPicture(StoredContact storedContact, string url, bool force=false)
         {
             WebRequest request = WebRequest.Create(url);
-            WebResponse response = await request.GetResponseAsync();
-            Stream stream = response.GetResponseStream();
-            
-            
-            await storedContact.SetDisplayPictureAsync(stream.AsInputStream());
-            await stream.FlushAsync();
+            using (WebResponse response = await request.GetResponseAsync())
+            using (Stream stream = response.GetResponseStream())
+            {
+                await storedContact.SetDisplayPictureAsync(stream.AsInputStream());
+                await stream.FlushAsync();
+            }
         }
 
         private async Task<bool> SetupMeContact(ContactStore contactStore, bool syncPhoto=true)
