@@ -99,6 +99,7 @@ namespace Facebook.SocialIntergration
                     ShowToast("Already running a sync");
                     return true;
                 }
+                mutex.ReleaseMutex();
             }
 
             return false;
