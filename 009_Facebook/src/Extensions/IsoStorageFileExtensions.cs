@@ -727,6 +727,11 @@ namespace Facebook.Extensions
                                 userFile.DeleteDirectory(directoryPath);
                             }
                         }
+                        var folderFiles = userFile.GetFileNames($"{folder}\\*");
+                        folderFiles.ForEach(f =>
+                        {
+                            userFile.DeleteFile(Path.Combine(folder, f));
+                        });
                     }
                 }
             }
