@@ -42,8 +42,9 @@ namespace Facebook.Extensions
             {
                 string[] queryStringPairs = uri.Query.Replace("&amp;", "&").Substring(1).Split('&');
                 return queryStringPairs
-                    .Select(s => s.Split('='))
-                    .ToDictionary(p => p[0], p => p.Count() == 2 ? p[1] : string.Empty);
+                    .Select(s => s.Split(new[] { '=' }, 2))
+                    .GroupBy(p => p[0])
+                    .ToDictionary(g => g.Key, g => g.Last().Length == 2 ? g.Last()[1] : string.Empty);
             }
 
             return new Dictionary<string, string>();
@@ -61,8 +62,9 @@ namespace Facebook.Extensions
             {
                 string[] queryStringPairs = dataString.Substring(index + 1).Split('&');
                 return queryStringPairs
-                    .Select(s => s.Split('='))
-                    .ToDictionary(p => p[0], p => p.Count() == 2 ? p[1] : string.Empty);
+                    .Select(s => s.Split(new[] { '=' }, 2))
+                    .GroupBy(p => p[0])
+                    .ToDictionary(g => g.Key, g => g.Last().Length == 2 ? g.Last()[1] : string.Empty);
             }
 
             return new Dictionary<string, string>();
