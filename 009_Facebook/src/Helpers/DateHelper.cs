@@ -73,7 +73,7 @@ namespace Facebook.Helpers
         /// <returns>The date string including date, time and offset.</returns>
         public static string GetDateTimeString(DateTime dateTime)
         {
-            DateTimeOffset offset = new DateTimeOffset(dateTime, TimeZoneInfo.Local.GetUtcOffset(dateTime));
+            DateTimeOffset offset = new DateTimeOffset(dateTime).ToLocalTime();
             // Use the round-trip format (o) to avoid losing fractions of a second.
             return offset.ToString("o");
         }
@@ -95,7 +95,7 @@ namespace Facebook.Helpers
         public static string ConvertPacificTimeToUnixTime(DateTime date)
         {
             // strip off the timezone info - all our times stored in PST (-7 or -8).
-            DateTime utc = date - (IsPacificTimeInPdt(date) ? PdtOffsetFromUtc : PstOffsetFromUtc);
+            DateTime utc = DateTime.SpecifyKind(date, DateTimeKind.Utc) - (IsPacificTimeInPdt(date) ? PdtOffsetFromUtc : PstOffsetFromUtc);
             return DateHelper.ConvertToUnixTime(utc);
         }
 
