@@ -47,8 +47,10 @@ namespace Facebook.Utils
             }
             else
             {
-                // By default, initial direction is LeftToRight.
-                direction = FlowDirection.LeftToRight;
+                // A neutral culture has no parent of its own language, so its own name is checked.
+                direction = (currentCulture.Name == "ar" || currentCulture.Name == "he" || currentCulture.Name == "fa")
+                    ? FlowDirection.RightToLeft
+                    : FlowDirection.LeftToRight;
             }
 
             return direction;
