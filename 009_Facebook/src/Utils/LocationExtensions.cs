@@ -28,7 +28,7 @@ namespace Facebook.Utils
             {
                 url = "http://dev.virtualearth.net/REST/v1/Imagery/Map/Road/{0},{1}/16?mapSize={2},{3}&pp={0},{1};21;{4}&mapVersion=v1&key=YOUR_BING_MAPS_KEY";
             }
-            Uri uri = new Uri(string.Format(CultureInfo.InvariantCulture, url, coord.Latitude, coord.Longitude, width, height, label), UriKind.Absolute);
+            Uri uri = new Uri(string.Format(CultureInfo.InvariantCulture, url, coord.Latitude, coord.Longitude, width, height, Uri.EscapeDataString(label ?? string.Empty)), UriKind.Absolute);
             return uri;
         }
 
