@@ -44,7 +44,16 @@ namespace Facebook.Utils
         {
             bool resourceValue = false;
 
-            ResourceCandidate candidate = ResourceManager.Current.MainResourceMap.GetValue(LibraryLocation + resourceName, ResourceContext.GetForCurrentView());
+            ResourceCandidate candidate = null;
+
+            try
+            {
+                candidate = ResourceManager.Current.MainResourceMap.GetValue(LibraryLocation + resourceName, ResourceContext.GetForCurrentView());
+            }
+            catch (Exception)
+            {
+                candidate = null;
+            }
 
             if (candidate != null)
             {
