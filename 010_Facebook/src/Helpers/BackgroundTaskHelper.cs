@@ -133,6 +133,8 @@ namespace Facebook.Helpers
             }
             else
             {
+                backgroundTaskRegistration.Completed -= OnBackgroundTaskCompleted;
+                backgroundTaskRegistration.Progress -= OnBackgroundTaskProgress;
                 backgroundTaskRegistration.Completed += OnBackgroundTaskCompleted;
                 backgroundTaskRegistration.Progress += OnBackgroundTaskProgress;
             }
