@@ -63,6 +63,8 @@ namespace Facebook.Helpers
                     {
                         return;
                     }
+
+                    throw;
                 }
                 catch (SchedulerServiceException)
                 {
@@ -139,10 +141,12 @@ namespace Facebook.Helpers
 
             var photoUris = await DownloadPhotoUrisRandom(query);
 
-            if (photoUris != null)
+            if (photoUris == null)
             {
-                lockScreen.PhotosWebUris = new Queue<Uri>(photoUris);
+                return;
             }
+
+            lockScreen.PhotosWebUris = new Queue<Uri>(photoUris);
 
             repository.Save(lockScreen);
             string lastUrisDownloadedKey =
@@ -218,7 +222,14 @@ namespace Facebook.Helpers
         {
             if (LockScreenManager.IsProvidedByCurrentApplication)
             {
-                await StartAgent(forceGenerateImages: true, updateLockScreenImage: true, forceDownloadPhotoUris: true);
+                try
+                {
+                    await StartAgent(forceGenerateImages: true, updateLockScreenImage: true, forceDownloadPhotoUris: true);
+                }
+                catch (InvalidOperationException ex)
+                {
+                    Log.Write(ex.ToString());
+                }
             }
         }
 
