@@ -82,7 +82,7 @@ namespace Facebook.Models
                     return null;
                 }
 
-                if(this.Pictures.Count>0)
+                if(this.Pictures != null && this.Pictures.Count>0)
                 {
                     return this.Pictures.FirstOrDefault();
                 }
