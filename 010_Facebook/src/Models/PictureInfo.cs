@@ -38,7 +38,7 @@ namespace Facebook.Models
             {
                 this.imageData = new byte[imageStream.Length];
 
-                imageStream.Read(this.imageData, 0, this.imageData.Length);
+                ReadFully(imageStream, this.imageData);
             }
 
             this.Angle = 0;
@@ -63,7 +63,7 @@ namespace Facebook.Models
             if (imageStream != null)
             {
                 this.imageData = new byte[imageStream.Length];
-                imageStream.Read(imageData, 0, imageData.Length);
+                ReadFully(imageStream, imageData);
             }
 
 
@@ -118,7 +118,7 @@ namespace Facebook.Models
             {
                 this.imageData = new byte[imageStream.Length];
 
-                imageStream.Read(this.imageData, 0, this.imageData.Length);
+                ReadFully(imageStream, this.imageData);
             }
         }
 
@@ -167,8 +167,18 @@ namespace Facebook.Models
                 }
 
                 byte[] result = new byte[image.Length];
-                image.Read(result, 0, result.Length);
+                ReadFully(image, result);
                 return result;
+            }
+        }
+
+        /// <summary>Reads until the buffer is full or the stream ends, as one Read may return fewer bytes.</summary>
+        private static void ReadFully(Stream stream, byte[] buffer)
+        {
+            int offset = 0, read;
+            while (offset < buffer.Length && (read = stream.Read(buffer, offset, buffer.Length - offset)) > 0)
+            {
+                offset += read;
             }
         }
 
