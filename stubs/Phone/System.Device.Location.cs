@@ -96,7 +96,7 @@ namespace System.Device.Location
     }
 
     /// <summary>Start reports Ready and then the stand-in position; Stop reports Disabled.</summary>
-    public class GeoCoordinateWatcher
+    public class GeoCoordinateWatcher : IDisposable
     {
         private static GeoCoordinate standInLocation;
 
@@ -152,6 +152,11 @@ namespace System.Device.Location
             {
                 positionHandler(this, new GeoPositionChangedEventArgs<GeoCoordinate>(Position));
             }
+        }
+
+        public void Dispose()
+        {
+            Stop();
         }
 
         public void Stop()

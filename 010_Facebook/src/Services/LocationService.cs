@@ -234,6 +234,7 @@ namespace Facebook.Services
                 this.geoWatcher.Stop();
                 this.geoWatcher.StatusChanged -= GeoWatcher_StatusChanged;
                 this.geoWatcher.PositionChanged -= GeoWatcher_PositionChanged;
+                this.geoWatcher.Dispose();
                 this.geoWatcher = null;
             }
 
@@ -342,6 +343,7 @@ namespace Facebook.Services
                 this.geoWatcher.Stop();
                 this.geoWatcher.StatusChanged -= GeoWatcher_StatusChanged;
                 this.geoWatcher.PositionChanged -= GeoWatcher_PositionChanged;
+                this.geoWatcher.Dispose();
                 this.geoWatcher = null;
                 this.isWatching = false;
             }
