@@ -9,7 +9,8 @@ namespace Microsoft.Phone.Tasks
 {
     public enum TaskResult
     {
-        OK = 1,
+        None,
+        OK,
         Cancel
     }
 

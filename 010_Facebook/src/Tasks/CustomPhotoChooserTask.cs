@@ -28,10 +28,19 @@ namespace Facebook.Tasks
         {
             internalChooser.Completed -= OnInternalChooserCompleted;
             Stream resultStream;
+            Exception error = e.Error;
 
             if (e.TaskResult == TaskResult.OK && IsGifStream(e.ChosenPhoto))
             {
-                resultStream = DecodeGifImage(e.ChosenPhoto);
+                try
+                {
+                    resultStream = DecodeGifImage(e.ChosenPhoto);
+                }
+                catch (Exception ex)
+                {
+                    resultStream = new MemoryStream();
+                    error = ex;
+                }
             }
             else
             {
@@ -42,8 +51,8 @@ namespace Facebook.Tasks
             {
                 ChosenPhoto = resultStream,
                 OriginalFileName = e.OriginalFileName,
-                TaskResult = e.TaskResult,
-                Error = e.Error
+                TaskResult = error == null ? e.TaskResult : TaskResult.None,
+                Error = error
             };
 
             if (Completed != null)
@@ -81,7 +90,7 @@ namespace Facebook.Tasks
             catch(Exception e)
             {
                 Log.Write(e.ToString());
-                return new MemoryStream();
+                throw;
             }
         }
     }
