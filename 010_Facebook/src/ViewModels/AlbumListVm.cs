@@ -122,6 +122,7 @@ namespace Facebook.ViewModels
             }
             catch (Exception ex)
             {
+                IsLoading = false;
                 Log.Write(ex.ToString());
                 DataLoadFailed = true;
             }
