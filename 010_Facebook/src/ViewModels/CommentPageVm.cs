@@ -450,8 +450,11 @@ namespace Facebook.ViewModels
                         {
                             await continuation;
                             await this.LoadLikes(false);
-                            this.NotifyLoadComplete(true);
-                        });
+                            Deployment.Current.Dispatcher.BeginInvoke(delegate
+                            {
+                                this.NotifyLoadComplete(true);
+                            });
+                        }).Unwrap();
                     }
                     else
                     {
@@ -459,8 +462,11 @@ namespace Facebook.ViewModels
                         {
                             await continuation;
                             await this.LoadComments(false);
-                            this.NotifyLoadComplete(true);
-                        });
+                            Deployment.Current.Dispatcher.BeginInvoke(delegate
+                            {
+                                this.NotifyLoadComplete(true);
+                            });
+                        }).Unwrap();
                     }
                 }
             }
@@ -538,7 +544,6 @@ namespace Facebook.ViewModels
                     this.DataLoadFailed = true;
                     base.RaisePropertyChanged<Visibility>(() => this.CommentsStatusVisibility);
                     base.RaisePropertyChanged<string>(() => this.LikesStatus);
-                    throw;
                 }
                 finally
                 {
@@ -607,7 +612,10 @@ namespace Facebook.ViewModels
                         }
                     }
 
-                    this.UpdateCache();
+                    if (this.Post != null)
+                    {
+                        this.UpdateCache();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -808,7 +816,7 @@ namespace Facebook.ViewModels
                 }
             }, delegate(BooleanResponse c, Exception e, bool h)
             {
-                this.OnUpdateComplete(c != null, e, h, callback);
+                this.OnUpdateComplete(c != null && c.Result, e, h, callback);
             });
         }
 
