@@ -257,7 +257,7 @@ namespace Facebook.ViewModels
 
         public bool IsPaginating
         {
-            get { return feedVm.IsPaginating; }
+            get { return FeedVm.IsPaginating; }
         }
 
         public EventSummary Summary { get; set; }
@@ -323,6 +323,7 @@ namespace Facebook.ViewModels
             if (IsLoading) return;
 
             cacheKey = string.Format("Events_{0}", LoggedInUserId);
+            var eventLoaded = new TaskCompletionSource<bool>();
             object data;
             var isCached = Cache.Current.TryGet(string.Format("Event_{0}", EventId), out data);
 
@@ -420,12 +421,15 @@ namespace Facebook.ViewModels
                             {
                                 await SyncHelper.SyncEvent(Event);
                             }
+
+                            eventLoaded.TrySetResult(true);
                         }
                         catch (Exception e)
                         {
                             Log.Write(e.ToString());
                             SetDataLoadFailedStatus();
                             NotifyLoadComplete(false);
+                            eventLoaded.TrySetResult(false);
                         }
                     }
                     else
@@ -433,12 +437,14 @@ namespace Facebook.ViewModels
                         Log.Write(error.ToString());
                         SetDataLoadFailedStatus();
                         NotifyLoadComplete(false);
+                        eventLoaded.TrySetResult(false);
                     }
 
                 }, new List<KeyValuePair<string, string>> { dateTimeV2 });
             }
             else
             {
+                eventLoaded.TrySetResult(true);
                 if (Event == null)
                 {
                     var ev = (CachedEvent)data;
@@ -457,7 +463,8 @@ namespace Facebook.ViewModels
             }
 
             var isSuccess = await FeedVm.AwaitLoad(isRefresh);
-            this.NotifyLoadComplete(true);
+            if (await eventLoaded.Task)
+                this.NotifyLoadComplete(true);
         }
 
         public static async Task<EventSummary> LoadSummary(string eventId)
@@ -507,6 +514,8 @@ namespace Facebook.ViewModels
                                 uiCallback(true, errorHandled);
                             }
                         });
+                    else if (uiCallback != null)
+                        Deployment.Current.Dispatcher.BeginInvoke(() => uiCallback(true, errorHandled));
                 }
                 catch (Exception ieException)
                 {
