@@ -263,6 +263,8 @@ namespace Facebook.ViewModels
                 if (isRefresh)
                 {
                     // Clear the collections if we are starting a new fetch
+                    foreach (var rsvpKey in NextPageKey.Keys.ToList())
+                        NextPageKey[rsvpKey] = null;
                     invitees = new ObservableCollection<User>();
                     Attending = new ObservableCollection<User>();
                     Maybe = new ObservableCollection<User>();
@@ -309,7 +311,7 @@ namespace Facebook.ViewModels
                         };
                         Cache.Current.Set("Event_" + EventId, cached);
                     }
-                    else // Just cache the event
+                    else if (Event != null) // Just cache the event
                     {
                         var cached = new CachedEvent
                         {
