@@ -84,7 +84,6 @@ namespace Facebook.ViewModels
 
             if (Query != lastQuery || isRefresh)
             {
-                var oldResultsCount = EventResults == null ? 0 : EventResults.Count;
                 EventResults = new List<Event>();
                 Status = StringLibrary.MessageLoading;
 
@@ -106,7 +105,7 @@ namespace Facebook.ViewModels
                         try
                         {
                             EventResults = results.Data.OrderBy(x => x.Name).Select(x => x.ToEvent()).ToList();
-                            HasMoreEvents = EventResults.Count > oldResultsCount;
+                            HasMoreEvents = EventResults.Count >= lastLimit;
                         }
                         catch (Exception ex)
                         {
@@ -117,6 +116,7 @@ namespace Facebook.ViewModels
                     else
                     {
                         Log.Write(error.ToString());
+                        Status = StringLibrary.MessageUnknownError;
                         DataLoadFailed = true;
                     }
                 });
