@@ -40,7 +40,8 @@ namespace Facebook.ViewModels
     {
         private const int MaxNewStoriesToCheck = 25;
         /// <summary>
-        /// Used as the size of each web request, as the cap when merged new stories push the first
+        /// Used as the size of each web request but a date-based AwaitLoad's, which asks for its own
+        /// limit, as the cap when merged new stories push the first
         /// page past this length, and as the number of posts kept when ResetNewStories switches
         /// feeds.
         /// </summary>
@@ -56,10 +57,12 @@ namespace Facebook.ViewModels
         /// <summary>
         /// isNextPage is set by NextPage and cleared once a page is merged or the cache is written.
         /// isNativeFeedNextPage is set by the date-based AwaitLoad and makes GetQueries page from
-        /// nativeFeedLastEpochCreatedTime.
+        /// nativeFeedLastEpochCreatedTime, with nativeFeedLimit posts; it is cleared when that load
+        /// ends.
         /// </summary>
         private bool isNextPage, isNativeFeedNextPage;
         private string nativeFeedLastEpochCreatedTime;
+        private int nativeFeedLimit;
         private bool feedWasRestored;
         private bool mergeNewStories;
         /// <summary>
@@ -195,7 +198,7 @@ namespace Facebook.ViewModels
                 {
                     this.feedWasRestored = value;
 
-                    RaisePropertyChanged("FeedWasRestored");
+                    RaisePropertyChanged("DataWasRestored");
                 }
             }
         }
@@ -338,6 +341,7 @@ namespace Facebook.ViewModels
         public Task<bool> AwaitLoad(DateTime startDate, int limit)
         {
             nativeFeedLastEpochCreatedTime = DateHelper.ConvertToUnixTime(startDate);
+            nativeFeedLimit = limit;
             isNativeFeedNextPage = true;
 
             TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
@@ -365,20 +369,20 @@ namespace Facebook.ViewModels
                 // logged and reported as false.
                 try
                 {
-                    this.Feed
-                    .FirstOrDefaultSafe(item => item.PostId == postId)
-                    .IfNotNull(
-                    deletedPost => Deployment.Current.Dispatcher.BeginInvoke(() =>
+                    var deletedPost = this.Feed.FirstOrDefaultSafe(item => item.PostId == postId);
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
-                        PeopleHubHelper.InvalidateFeed(UserId);
-                        Feed.Remove(deletedPost);
-                        UpdateCache();
+                        if (deletedPost != null)
+                        {
+                            PeopleHubHelper.InvalidateFeed(UserId);
+                            Feed.Remove(deletedPost);
+                            UpdateCache();
+                        }
                         if (uiCallback != null)
                         {
                             uiCallback(true, errorHandled);
                         }
-                    })
-                    );
+                    });
                 }
                 catch (Exception ex)
                 {
@@ -711,7 +715,7 @@ namespace Facebook.ViewModels
 
             List<FqlMultiQueryInfo> query = GetQueries();
 
-            FacebookData.Current.Multiquery(query, (results, error) =>
+            FacebookData.Current.Multiquery(query, async (results, error) =>
             {
                 // The flag is read when results arrive, so a change made while the request was in
                 // flight still applies.
@@ -730,7 +734,7 @@ namespace Facebook.ViewModels
                         // IsFullRefresh makes the merge clear Feed and replace it with these
                         // posts; otherwise they are merged in. The tcs is completed inside the
                         // merge.
-                        MergePosts(posts, IsFullRefresh, false, false, mergeNewStories, tcs);
+                        await MergePosts(posts, IsFullRefresh, false, false, mergeNewStories, tcs);
                         this.DataLoadFailed = false;
                     }
                     catch (Exception ex)
@@ -741,6 +745,9 @@ namespace Facebook.ViewModels
                         if (isNextPage)
                         {
                             this.StatusFooter = StringLibrary.MessageLoadFailed;
+                            this.isNextPage = false;
+                            this.IsPaginating = false;
+                            RaisePropertyChanged(() => IsPaginating);
                         }
                         else
                         {
@@ -749,7 +756,7 @@ namespace Facebook.ViewModels
 
                         if (tcs != null)
                         {
-                            tcs.SetResult(false);
+                            tcs.TrySetResult(false);
                         }
                     }
 
@@ -778,6 +785,9 @@ namespace Facebook.ViewModels
                         if (isNextPage)
                         {
                             this.StatusFooter = StringLibrary.MessageLoadFailed;
+                            this.isNextPage = false;
+                            this.IsPaginating = false;
+                            RaisePropertyChanged(() => IsPaginating);
                         }
                         else
                         {
@@ -818,6 +828,7 @@ namespace Facebook.ViewModels
                     // starts as a normal check unless IsFullRefresh is set again, and auto-refresh
                     // is set up either way.
                     this.IsFullRefresh = false;
+                    this.isNativeFeedNextPage = false;
 
                     if (this.groupVm != null)
                         this.groupVm.IsFullRefresh = false;
@@ -945,6 +956,7 @@ namespace Facebook.ViewModels
                 else
                 {
                     lastEpochCreatedTime = nativeFeedLastEpochCreatedTime;
+                    pageSize = nativeFeedLimit;
                 }
             }
             else
@@ -978,16 +990,16 @@ namespace Facebook.ViewModels
                 {
                     Feed.Clear();
                     ResetNewStories(false);
-
-                    if (tcs != null)
-                    {
-                        MergePosts(posts, false, true, dataWasRestored, _mergeNewStories, tcs);
-                    }
-                    else
-                    {
-                        MergePosts(posts, false, true, false, false, null);
-                    }
                 });
+
+                if (tcs != null)
+                {
+                    await MergePosts(posts, false, true, dataWasRestored, _mergeNewStories, tcs);
+                }
+                else
+                {
+                    await MergePosts(posts, false, true, false, false, null);
+                }
                 
             }
             else
