@@ -123,6 +123,7 @@ namespace Facebook.ViewModels
             {
                 this.Members = new ObservableCollection<User>();
                 Status = StringLibrary.MessageLoading;
+                IsLoading = true;
                 FacebookData.Current.Multiquery(FqlQueries.GetGroupDetails(this.GroupId, Limit), (results, error) =>
                 {
                     IsLoading = false;
@@ -150,8 +151,11 @@ namespace Facebook.ViewModels
                                 }
 
                                 NotifyChanges();
-                                cacheData = new CachedGroupInfo(){ Members = users.ToList(), PhotosCount = this.PhotoCount};
-                                Cache.Current.Set(groupDetailsCacheKey,cacheData);
+                                if (users != null)
+                                {
+                                    cacheData = new CachedGroupInfo(){ Members = users.ToList(), PhotosCount = this.PhotoCount};
+                                    Cache.Current.Set(groupDetailsCacheKey,cacheData);
+                                }
                             });
                         }
                         catch (System.Exception ex)
