@@ -104,7 +104,7 @@ namespace Facebook.ViewModels
         {
             get
             {
-                return feedVm.IsPaginating;
+                return FeedVm.IsPaginating;
             }
         }
 
@@ -297,6 +297,10 @@ namespace Facebook.ViewModels
                                 uiCallback(true, errorHandled);
                             }
                         });
+                    }
+                    else if (uiCallback != null)
+                    {
+                        Deployment.Current.Dispatcher.BeginInvoke(() => uiCallback(true, errorHandled));
                     }
                 }
                 catch (Exception ex)
