@@ -18,6 +18,7 @@ namespace Facebook.ViewModels.Helpers
         private static Exception error;
         private static StorageFile image;
         private static BitmapImage photoImage;  
+        private static readonly object saveLock = new object();
 
         /// <summary>
         /// Asynchronously saves the photo at the given address to the library.
@@ -37,11 +38,14 @@ namespace Facebook.ViewModels.Helpers
         public static void SharePhoto(StorageFile storageFile)
         {
             DataTransferManager dataTransferManager = DataTransferManager.GetForCurrentView();
-            dataTransferManager.DataRequested += new TypedEventHandler<DataTransferManager, DataRequestedEventArgs>(delegate(DataTransferManager sender, DataRequestedEventArgs eventArgs)
+            TypedEventHandler<DataTransferManager, DataRequestedEventArgs> handler = null;
+            handler = new TypedEventHandler<DataTransferManager, DataRequestedEventArgs>(delegate(DataTransferManager sender, DataRequestedEventArgs eventArgs)
             {
+                sender.DataRequested -= handler;
                 eventArgs.Request.Data.Properties.Title = storageFile.DisplayName;
                 eventArgs.Request.Data.SetStorageItems(new List<StorageFile> { storageFile });
             });
+            dataTransferManager.DataRequested += handler;
             DataTransferManager.ShowShareUI();
         }
 
@@ -53,30 +57,33 @@ namespace Facebook.ViewModels.Helpers
         /// <param name="photoUri"></param>
         private static StorageFile SavePhotoSynchronous(string photoUri)
         {
-            barrier = new ManualResetEvent(false);
-            error = null;
-            image = null;
-            Deployment.Current.Dispatcher.BeginInvoke(delegate()
+            lock (saveLock)
             {
-                photoImage = new BitmapImage();
-                photoImage.CreateOptions = BitmapCreateOptions.None;
-                photoImage.UriSource = new Uri(photoUri, UriKind.Absolute);
-                photoImage.ImageOpened += new EventHandler<RoutedEventArgs>(PhotoImage_ImageOpened);
-            });
+                barrier = new ManualResetEvent(false);
+                error = null;
+                image = null;
+                Deployment.Current.Dispatcher.BeginInvoke(delegate()
+                {
+                    photoImage = new BitmapImage();
+                    photoImage.CreateOptions = BitmapCreateOptions.None;
+                    photoImage.UriSource = new Uri(photoUri, UriKind.Absolute);
+                    photoImage.ImageOpened += new EventHandler<RoutedEventArgs>(PhotoImage_ImageOpened);
+                });
 
-            // Blocking Wait, we need the image to be loaded inside a UI event before we can save!
+                // Blocking Wait, we need the image to be loaded inside a UI event before we can save!
 
-            if (!barrier.WaitOne(5000)) // Timeout is 5 seconds
-            {
-                throw new TimeoutException("Timed out waiting for a SavePhoto operation to complete.");
+                if (!barrier.WaitOne(5000)) // Timeout is 5 seconds
+                {
+                    throw new TimeoutException("Timed out waiting for a SavePhoto operation to complete.");
+                }
+
+                if (error != null) // Pass the exceptions up to the top level
+                {
+                    throw error;
+                }
+
+                return image;
             }
-
-            if (error != null) // Pass the exceptions up to the top level
-            {
-                throw error;
-            }
-
-            return image;
         }
 
         private static async void PhotoImage_ImageOpened(object sender, RoutedEventArgs e)
