@@ -198,11 +198,15 @@ namespace Facebook.ViewModels
         {
             await Save();
 
+            if (!lastSaveSucceeded)
+                return;
+
             await Launcher.LaunchUriAsync(new Uri("ms-settings-lock:"));
         }
 		
 		public async Task Save()
         {
+            lastSaveSucceeded = false;
             try
             {
                 IsLoading = true;
@@ -215,6 +219,7 @@ namespace Facebook.ViewModels
 
                 repository.Save(LockScreen);
                 await LockScreenAgentHelper.StartAgent(true, true, true);
+                lastSaveSucceeded = true;
             }
             catch (Exception ex)
             {
@@ -228,7 +233,7 @@ namespace Facebook.ViewModels
         {
             if (albumListVm != null && albumListVm.Albums != null)
             {
-                return albumListVm.Albums.OrderBy(x => Guid.NewGuid()).Take(20).ToList();
+                return albumListVm.Albums.OrderByDescending(x => x != null && Albums != null && Albums.Any(s => s != null && s.Selected && s.Id == x.FqlAid)).Take(20).ToList();
             }
 
             return new List<Album>();
@@ -291,6 +296,7 @@ namespace Facebook.ViewModels
         private LockScreen lockScreen;
         private LockScreenAlbumType originalAlbumType;
         private bool originalImageIsFullScreen;
+        private bool lastSaveSucceeded;
 
         #endregion
     }
