@@ -25,6 +25,7 @@ namespace Facebook.ViewModels
 
         public override void UnwireEventHandlers()
         {
+            FacebookData.Current.LoggedIn -= OnLogin;
         }
 
         public void Login(String email, String passwordOrSmsCode)
