@@ -321,7 +321,6 @@ namespace Facebook.ViewModels
             catch (Exception)
             {
                 MessageBox.Show(StringLibrary.PhotoShareError);
-                throw;
             }
             finally
             {
