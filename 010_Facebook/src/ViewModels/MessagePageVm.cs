@@ -93,8 +93,8 @@ namespace Facebook.ViewModels
             {
                 if (value != lastUpdateDirection)
                 {
-                    RaisePropertyChanged(() => LastUpdateDirection);
                     lastUpdateDirection = value;
+                    RaisePropertyChanged(() => LastUpdateDirection);
                 }
             }
         }
@@ -106,8 +106,8 @@ namespace Facebook.ViewModels
             {
                 if (value != lastUpdateBoundary)
                 {
-                    RaisePropertyChanged(() => LastUpdateBoundary);
                     lastUpdateBoundary = value;
+                    RaisePropertyChanged(() => LastUpdateBoundary);
                 }
             }
         }
@@ -564,9 +564,9 @@ namespace Facebook.ViewModels
                     else 
                     {
                         // Find the correct place to insert in (assume the incoming list is well, chronologically sorted, too)
-                        var currentItem = Threads.FirstOrDefault(t => t.LastUpdate > thread.LastUpdate);
+                        var currentItem = Threads.FirstOrDefault(t => t.LastUpdate < thread.LastUpdate);
 
-                        int pos = currentItem == null ? 0 : Threads.IndexOf(currentItem);
+                        int pos = currentItem == null ? Threads.Count : Threads.IndexOf(currentItem);
                         Threads.Insert(pos, thread);
                     }
                 }
@@ -609,20 +609,20 @@ namespace Facebook.ViewModels
 
                     wasRemoved = true;
                 }
+            }
 
-                // Updating isolated storage cache
-                DateTime lastModified;
-                if (IsoStorageFileExtensions.TryReadCache(GetCacheKey(folder, userId), userId, out cachedThreadList, out lastModified))
+            // Updating isolated storage cache
+            DateTime lastModified;
+            if (IsoStorageFileExtensions.TryReadCache(GetCacheKey(folder, userId), userId, out cachedThreadList, out lastModified))
+            {
+                // Removing thread and updating cache if it existed
+                UnifiedThread diskThread = cachedThreadList.ToArray().FirstOrDefault(t => t.ThreadId == threadId);
+                if (diskThread != null)
                 {
-                    // Removing thread and updating cache if it existed
-                    thread = cachedThreadList.ToArray().FirstOrDefault(t => t.ThreadId == threadId);
-                    if (thread != null)
-                    {
-                        cachedThreadList.Remove(thread);
+                    cachedThreadList.Remove(diskThread);
 
-                        // Saving updated list to cache
-                        IsoStorageFileExtensions.WriteCache(GetCacheKey(folder, userId), cachedThreadList, CacheLifetimes.ThreadList, userId);
-                    }
+                    // Saving updated list to cache
+                    IsoStorageFileExtensions.WriteCache(GetCacheKey(folder, userId), cachedThreadList, CacheLifetimes.ThreadList, userId);
                 }
             }
 
@@ -696,7 +696,7 @@ namespace Facebook.ViewModels
                 {
                     if (onComplete != null)
                     {
-                        Deployment.Current.Dispatcher.BeginInvoke(() => { onComplete(true, handledError); });
+                        Deployment.Current.Dispatcher.BeginInvoke(() => { onComplete(response, handledError); });
                     }
                 }
                 catch (Exception e)

@@ -1032,7 +1032,7 @@ namespace Facebook.ViewModels
                         Deployment.Current.Dispatcher.BeginInvoke(
                             () =>
                             {
-                                onComplete(true, handledError);
+                                onComplete(response, handledError);
                             });
                     }
                 }
