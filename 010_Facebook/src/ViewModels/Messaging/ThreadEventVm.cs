@@ -254,7 +254,7 @@ namespace Facebook.ViewModels.Messaging
 
         public bool AcceptsThreadEvent(ThreadEventVm threadEventModel)
         {
-            if (threadEventModel.ThreadEvent is UnifiedThreadAction)
+            if (threadEventModel.ThreadEvent is UnifiedThreadAction || ThreadEvent is UnifiedThreadAction)
             {
                 return false;
             }
@@ -337,7 +337,13 @@ namespace Facebook.ViewModels.Messaging
                         }
                         else
                         {
-                            SecondThirdEtceteraText.Add(vm);
+                            int index = SecondThirdEtceteraText.Count;
+                            while (index > 0 && SecondThirdEtceteraText[index - 1].EpochMillisecondTimestamp > vm.EpochMillisecondTimestamp)
+                            {
+                                index--;
+                            }
+
+                            SecondThirdEtceteraText.Insert(index, vm);
                             wasMerged = true;
                         }
                     }
