@@ -139,6 +139,8 @@ namespace Facebook.ViewModels
                     await FacebookData.Current.UploadFiles<NewMessageResponse>(url, parameters, filesToUpload, "image/jpeg");
 
                     SelectedPictures.Clear();
+                    RaisePropertyChanged(() => HasSelectedPictures);
+                    RaisePropertyChanged(() => CanPost);
                 }
 
                 FriendsService.Current.AddRecentFriends(recipients);
