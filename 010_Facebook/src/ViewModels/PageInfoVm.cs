@@ -68,7 +68,11 @@ namespace Facebook.ViewModels
 
             if (isRefresh || !isInCache || experited)
             {
-                this.Page = null;
+                if (!isInCache)
+                {
+                    this.Page = null;
+                    NotifyChanges();
+                }
                 IsLoading = true;
                 Status = StringLibrary.MessageLoading;
 
