@@ -93,7 +93,7 @@ namespace Facebook.ViewModels
                 return;
             }
 
-            int oldPageResultCount = this.PageResults == null ? 0 : this.PageResults.Count;
+            int requestedLimit = this.lastLimit;
 
             this.PageResults = new List<Page>();
             this.Status = StringLibrary.MessageLoading;
@@ -113,7 +113,7 @@ namespace Facebook.ViewModels
                     try
                     {
                         this.PageResults = results.Data.OrderBy(x => x.Name).ToList();
-                        this.HasMorePages = this.PageResults.Count > oldPageResultCount;
+                        this.HasMorePages = this.PageResults.Count >= requestedLimit;
                     }
                     catch (Exception ex)
                     {
@@ -124,6 +124,7 @@ namespace Facebook.ViewModels
                 else
                 {
                     Log.Write(error.ToString());
+                    this.Status = StringLibrary.MessageUnknownError;
                     this.DataLoadFailed = true;
                 }
             });
