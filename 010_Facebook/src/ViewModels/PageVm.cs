@@ -247,6 +247,15 @@ namespace Facebook.ViewModels
 						catch (Exception ex)
 						{
 							Log.Write(ex.ToString());
+							if (hadCache)
+							{
+								Page = cachedPage.Page;
+								CurrentUserIsFan = cachedPage.CurrentUserIsFan;
+								CanAddPage = !CurrentUserIsFan;
+							}
+							IsLoading = false;
+							IsFullRefresh = false;
+							NotifyChanges();
 							DataLoadFailed = true;
 							NotifyLoadComplete(false);
 						}
@@ -254,6 +263,15 @@ namespace Facebook.ViewModels
 					else
 					{
 						Log.Write(error.ToString());
+						if (hadCache)
+						{
+							Page = cachedPage.Page;
+							CurrentUserIsFan = cachedPage.CurrentUserIsFan;
+							CanAddPage = !CurrentUserIsFan;
+						}
+						IsLoading = false;
+						IsFullRefresh = false;
+						NotifyChanges();
 						DataLoadFailed = true;
 						NotifyLoadComplete(false);
 					}
