@@ -845,10 +845,10 @@ namespace Facebook.ViewModels
                     SaveAndSharePhotoHelper.SharePhoto(file);
                 }                
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 MessageBox.Show(StringLibrary.PhotoShareError);
-                throw;
+                Log.Write(ex.ToString());
             }
             finally
             {
@@ -882,6 +882,7 @@ namespace Facebook.ViewModels
             {
                 MessageBox.Show(StringLibrary.PostErrorLike);
                 NotifyLoadComplete(false);
+                LikePostIsEnabled = true;
                 return;
             }
 
@@ -999,7 +1000,7 @@ namespace Facebook.ViewModels
             TagsButtonEnabled = false;
             var photoInformationTask = photoService.LoadTagAndPhoto(isRefresh, photoId, loggedInUserId, reloadComments, reloadLikes, true);
 
-            photoInformationTask.ContinueWith(task => LoadUpdatedPhotoInformation(task.Result));
+            photoInformationTask.ContinueWith(task => { if (photoId == this.photoId) LoadUpdatedPhotoInformation(task.Result); });
         }
 
         public void LoadPhotoInformation(bool isRefresh, string photoId, string loggedInUserId, bool reloadComments, bool reloadLikes)
@@ -1007,7 +1008,7 @@ namespace Facebook.ViewModels
             TagsButtonEnabled = false;
             var photoInformationTask = photoService.LoadPhoto(isRefresh, photoId, loggedInUserId, reloadComments, reloadLikes, true);
 
-            photoInformationTask.ContinueWith(task => LoadUpdatedPhotoInformation(task.Result));
+            photoInformationTask.ContinueWith(task => { if (photoId == this.photoId) LoadUpdatedPhotoInformation(task.Result); });
         }
 
         public void LoadPhotoAuxilaryInformation(string photoId)
@@ -1056,8 +1057,8 @@ namespace Facebook.ViewModels
                                            { "pid", SelectedPhotoInformation.CurrentPhoto.FqlPid },
                                            { "width", ((int)width).ToString() },
                                            { "height", ((int)height).ToString() },
-                                           { "x", x.ToString("0.00") },
-                                           { "y", y.ToString("0.00") }
+                                           { "x", x.ToString("0.00", CultureInfo.InvariantCulture) },
+                                           { "y", y.ToString("0.00", CultureInfo.InvariantCulture) }
                                        },
                                            (r, e, h) => OnProfilePictureSet(r, e, h, makeProfilePicComplete));
         }
@@ -1074,6 +1075,7 @@ namespace Facebook.ViewModels
                     {
                         if (!success && !handledError)
                         {
+                            CanPost = true;
                             if (callback == null)
                             {
                                 MessageBox.Show(StringLibrary.PostErrorCommentAdd);
@@ -1099,6 +1101,10 @@ namespace Facebook.ViewModels
                         }
                     });
             }
+            else
+            {
+                CanPost = true;
+            }
         }
 
         public void EditComment(string editedComment, string commentId, Action<bool, bool> callback)
@@ -1111,7 +1117,7 @@ namespace Facebook.ViewModels
                 new Dictionary<string, string>
                     {
                         { "message", editedComment }
-                    }, (c, e, h) => OnUpdateComplete(c != null, e, h, callback, string.Empty));
+                    }, (c, e, h) => OnUpdateComplete(c != null && c.Result, e, h, callback, string.Empty));
         }
 
         public void ReloadPhotoInformation()
