@@ -345,6 +345,10 @@ namespace Facebook.ViewModels
 
 		private Place FillOutPlace(Place place, Page page)
 		{
+			if (page == null)
+			{
+				return place;
+			}
 			place.Location = page.Location;
 			place.FanCount = page.FanCount;
 			place.Visitors = page.Visitors;
