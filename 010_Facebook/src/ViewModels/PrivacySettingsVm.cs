@@ -48,21 +48,21 @@ namespace Facebook.ViewModels
             if (IsLoading)
                 return;
 
-            BuildPrivacySettingsList();
-            BuildGroupedList();
-
             bool isStale;
             List<PrivacySetting> items;
             string cacheUrl = string.Format("PrivacySettings_{0}", UserId);
             if (Cache.Current.TryGet(cacheUrl, out items, out isStale))
             {
-                privacySettings = items;
-                defaultPrivacy = privacySettings.FirstOrDefault(p => p.IsDefault);
+                defaultPrivacy = items.FirstOrDefault(p => p.IsDefault);
             }
+
+            BuildPrivacySettingsList();
+            BuildGroupedList();
 
             if (items == null || isStale || isRefresh || defaultPrivacy == null)
             {
                 IsLoading = true;
+                defaultPrivacy = null;
                 GetPrivacySettings(3);
             }
             else
