@@ -837,6 +837,14 @@ namespace Facebook.ViewModels
                         NotifyLoadComplete(true);
                     }
                 }
+                else
+                {
+                    if (error != null)
+                    {
+                        Log.Write(error.ToString());
+                    }
+                    NotifyLoadComplete(false);
+                }
             }, null);
         }
 
