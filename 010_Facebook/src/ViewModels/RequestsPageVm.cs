@@ -226,7 +226,7 @@ namespace Facebook.ViewModels
 
                     this.Requests = null;
 
-                    this.Requests = local.Where(r => r.UserId != userId).ToList();
+                    this.Requests = local == null ? null : local.Where(r => r.UserId != userId).ToList();
 
                     Deployment.Current.Dispatcher.BeginInvoke(() => onComplete(true, handledError));
                 }
