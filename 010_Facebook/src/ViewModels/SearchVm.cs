@@ -176,7 +176,6 @@ namespace Facebook.ViewModels
                 return;
             }
 
-            int oldEveryoneResultCount = this.EveryoneResults == null ? 0 : this.EveryoneResults.Count;
 
             this.EveryoneResults = new List<User>();
             this.FriendResults = new List<User>();
@@ -208,7 +207,7 @@ namespace Facebook.ViewModels
                         var everyoneResults = results.Data.OrderBy(x => x.Name).ToList();
 
                         this.EveryoneResults = everyoneResults;
-                        this.HasMoreEveryone = this.EveryoneResults.Count > oldEveryoneResultCount;
+                        this.HasMoreEveryone = this.EveryoneResults.Count >= this.lastLimit;
                     }
                     catch (Exception ex)
                     {
@@ -220,6 +219,8 @@ namespace Facebook.ViewModels
                 else
                 {
                     Log.Write(error.ToString());
+
+                    this.EveryoneStatus = StringLibrary.MessageUnknownError;
 
                     this.DataLoadFailed = true;
                 }
