@@ -115,6 +115,10 @@ namespace Facebook.ViewModels
                                                         this.RaisePropertyChanged(() => this.Post);
                                                     }
                                                 }
+                                                else
+                                                {
+                                                    Log.Write("An error occured while loading post: " + exception.ToString());
+                                                }
                                             });
         }
 
