@@ -147,6 +147,14 @@ namespace Facebook.ViewModels
                         IsoStorageFileExtensions.WriteCache(this.cacheKey, this.Subscriptions, Constants.CacheLifetimes.UserProfile, this.LoggedInUserId);
                     });
                 }
+                else
+                {
+                    Log.Write(error.ToString());
+                    ExecuteOnUIThread(() =>
+                    {
+                        this.Status = StringLibrary.MessageUnknownError;
+                    });
+                }
             });
         }
     }
