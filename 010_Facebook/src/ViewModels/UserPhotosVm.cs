@@ -344,8 +344,8 @@ namespace Facebook.ViewModels
                     if (random)
                     {
                         // Random.Next(n) returns 0 to n-1, and that index is used as the skip
-                        // count; with one candidate, Next(0) returns 0, so that photo is picked.
-                        return tagInfo.Skip(new Random().Next(tagInfo.Count - 1)).FirstOrDefault();
+                        // count; with one candidate, Next(1) returns 0, so that photo is picked.
+                        return tagInfo.Skip(new Random().Next(tagInfo.Count)).FirstOrDefault();
                     }
 
                     return tagInfo.FirstOrDefault();
@@ -356,7 +356,7 @@ namespace Facebook.ViewModels
                     // its original order.
                     if (random)
                     {
-                        return this.Photos.Skip(new Random().Next(this.Photos.Count - 1)).FirstOrDefault();
+                        return this.Photos.Skip(new Random().Next(this.Photos.Count)).FirstOrDefault();
                     }
 
                     return this.Photos.FirstOrDefault();
