@@ -491,9 +491,13 @@ namespace Facebook.ViewModels
                                     FriendLists = FriendLists,
                                     Groups = Groups
                                 };
-                                Cache.Current.Set(cacheKey, cachedUserInfo, DateTime.Now.Add(Constants.CacheLifetimes.UserProfile));
+                                if (currentUserId == LoggedInUserId)
+                                {
+                                    var userCacheKey = String.Format("UserInfo_{0}", LoggedInUserId);
+                                    Cache.Current.Set(userCacheKey, cachedUserInfo, DateTime.Now.Add(Constants.CacheLifetimes.UserProfile));
 
-                                IsoStorageFileExtensions.WriteCache(cacheKey, cachedUserInfo, Constants.CacheLifetimes.UserProfile, LoggedInUserId);
+                                    IsoStorageFileExtensions.WriteCache(userCacheKey, cachedUserInfo, Constants.CacheLifetimes.UserProfile, LoggedInUserId);
+                                }
 
                                 if ((this.CurrentUser != null)
                                     && (this.CurrentUser.Status != null)
