@@ -187,10 +187,21 @@ namespace Facebook.ViewModels
             return Task.Factory.StartNew(() =>
             {
                 ManualResetEvent waitHandle = new ManualResetEvent(false);
+                Exception error = null;
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
-                    action.Invoke();
-                    waitHandle.Set();
+                    try
+                    {
+                        action.Invoke();
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ex;
+                    }
+                    finally
+                    {
+                        waitHandle.Set();
+                    }
                 });
 
                 // wait for the MRE to get signalled, but timeout is possible
@@ -199,6 +210,12 @@ namespace Facebook.ViewModels
                 if (!success)
                 {
                     throw new TimeoutException("More than the allocated time expired waiting for a response from Deployment.Current.Dispatcher.BeginInvoke");
+                }
+
+                ((IDisposable)waitHandle).Dispose();
+                if (error != null)
+                {
+                    throw error;
                 }
             });
         }
