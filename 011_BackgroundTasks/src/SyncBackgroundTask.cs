@@ -27,8 +27,17 @@ namespace BackgroundTasks
             ApplicationData.Current.LocalSettings.Values["CancellationReason"] = "";
             this.taskInstance.Canceled += this.OnCanceled;
             this.taskInstance.Progress = 0;
-            await SyncHelper.Sync(false);
-            this.deferral.Complete();
+            try
+            {
+                await SyncHelper.Sync(false);
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                this.deferral.Complete();
+            }
         }
 
         private void OnCanceled(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)
