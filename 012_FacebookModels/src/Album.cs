@@ -245,7 +245,7 @@ namespace Facebook.Models
                     return string.Empty;
                 }
 
-                return !string.IsNullOrEmpty(Name) ? string.Format("{0} {1}", StringLibrary.LabelBy, Owner.Name) : string.Empty;
+                return !string.IsNullOrEmpty(Owner.Name) ? string.Format("{0} {1}", StringLibrary.LabelBy, Owner.Name) : string.Empty;
             }
         }
 
