@@ -15,8 +15,8 @@ namespace Facebook.Models
 
         public void Write(BinaryWriter writer)
         {
-            writer.Write(ActorId);
-            writer.Write(CheckinId);
+            writer.Write(ActorId ?? string.Empty);
+            writer.Write(CheckinId ?? string.Empty);
         }
 
         public void Read(BinaryReader reader)
