@@ -42,7 +42,7 @@ namespace Facebook.Models
 
 				var objCollection = newObjComList.Select(newObj => new { newObj, oldComments = Data.Select(oldObj => oldObj.Id) }).Where(a => !a.oldComments.Contains(a.newObj.Id)).Select(a => a.newObj);
 
-				if (objCollection.Count() > 0)
+				if (objCollection.Count() > 0 || Data.Any(oldObj => !newObjComList.Select(newObj => newObj.Id).Contains(oldObj.Id)))
                 {
                     return false;
                 }
@@ -57,7 +57,7 @@ namespace Facebook.Models
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return 0;
         }
         #endregion
 

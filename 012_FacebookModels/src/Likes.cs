@@ -38,7 +38,7 @@ namespace Facebook.Models
                 var newLikes = likes.LikeList.Select(newObj => new { newObj, oldLikes = LikeList.Select(oldObj => oldObj.UserId) })
                                                          .Where(a => !a.oldLikes.Contains(a.newObj.UserId))
                                                          .Select(a => a.newObj);
-                if(newLikes.Count() > 0)
+                if(newLikes.Count() > 0 || LikeList.Any(oldObj => !likes.LikeList.Select(newObj => newObj.UserId).Contains(oldObj.UserId)))
                 {
                     return false;
                 }
@@ -52,7 +52,7 @@ namespace Facebook.Models
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return 0;
         }
 
         public void Read(System.IO.BinaryReader reader)
