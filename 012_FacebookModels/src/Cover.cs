@@ -51,7 +51,7 @@ namespace Facebook.Models
         {
             if (String.IsNullOrWhiteSpace(CoverId))
             {
-                return base.GetHashCode();
+                return 0;
             }
             return CoverId.GetHashCode();
         }
