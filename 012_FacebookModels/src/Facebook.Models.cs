@@ -308,7 +308,7 @@ namespace Facebook.Models
 
         public override int GetHashCode()
         {
-            return this.Name.GetHashCode();
+            return this.Name == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Name);
         }
 
         public string GetJsonString()
