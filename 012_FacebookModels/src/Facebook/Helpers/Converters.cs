@@ -92,7 +92,7 @@ namespace Facebook.Helpers
 		/// }</remarks>
 		public static int GetDeviceTotalMemory()
 		{
-			return (int)(Int64)DeviceExtendedProperties.GetValue("DeviceTotalMemory") / 1048576;
+			return (int)((Int64)DeviceExtendedProperties.GetValue("DeviceTotalMemory") / 1048576);
 		}
 
 		public static Uri GetGraphImageUri(string objectId, string format)
