@@ -111,7 +111,12 @@ namespace Facebook.Models
                 return;
             }
 
-            var posts = data.OrderByDescending(p => p.CreatedTime);
+            var posts = data.Where(p => GetGroupForDate(p.CreatedTime) != null).OrderByDescending(p => p.CreatedTime);
+            if (!posts.Any())
+            {
+                return;
+            }
+
             var i = 0;
             PostDateRangeGroup firstGroup = this[i];
 
