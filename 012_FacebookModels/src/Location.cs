@@ -79,7 +79,7 @@ namespace Facebook.Models
             }
             if (!string.IsNullOrEmpty(State))
             {
-                sb.AppendFormat("{0}", Zip);
+                sb.AppendFormat("{0}", State);
             }
             return sb.ToString();
         }
