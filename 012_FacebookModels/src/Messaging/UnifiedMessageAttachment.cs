@@ -24,7 +24,7 @@ namespace Facebook.Models.Messaging
 
         public bool IsImage
         {
-            get { return !string.IsNullOrWhiteSpace(MimeType) && MimeType == "image/jpeg"; }
+            get { return !string.IsNullOrWhiteSpace(MimeType) && MimeType.StartsWith("image/", System.StringComparison.OrdinalIgnoreCase); }
         }
 
         public void Write(BinaryWriter writer)
