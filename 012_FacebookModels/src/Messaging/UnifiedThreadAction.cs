@@ -83,7 +83,7 @@ namespace Facebook.Models.Messaging
         void IBinarySerializable.Write(BinaryWriter writer)
         {
             writer.WriteSafeString(Timestamp);
-            writer.Write(ThreadId);
+            writer.WriteSafeString(ThreadId);
             writer.Write(Type);
             writer.Write(PerformingActor);
             writer.WriteList(Victims);
