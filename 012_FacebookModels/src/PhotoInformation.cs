@@ -172,6 +172,9 @@ namespace Facebook.Models
                 // IsLikesSelected is derived from IsCommentSelected and has no setter, so its
                 // change is raised here.
                 OnPropertyChanged("IsLikesSelected");
+                OnPropertyChanged("Information");
+                OnPropertyChanged("FirstToLike");
+                OnPropertyChanged("LikesMargin");
             }
         }
 
