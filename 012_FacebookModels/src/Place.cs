@@ -45,7 +45,7 @@ namespace Facebook.Models
             get
             {
                 BitmapImage bm = null;
-                if (PictureUrl != null && !string.IsNullOrWhiteSpace(CoverUrl))
+                if (!string.IsNullOrWhiteSpace(CoverUrl))
                 {
                     bm = new BitmapImage();
                     bm.CreateOptions = BitmapCreateOptions.DelayCreation | BitmapCreateOptions.BackgroundCreation;
