@@ -513,7 +513,7 @@ namespace Facebook.Models
 
         public string YouLikeCountLabel
         {
-            get { return CountExtensions.YouLikeCountLabel(LikeCount, Likes.UserLikes); }
+            get { return CountExtensions.YouLikeCountLabel(LikeCount, Likes != null && Likes.UserLikes); }
         }
 
         [JsonProperty(PropertyName = "share_info")]
@@ -818,7 +818,7 @@ namespace Facebook.Models
                         // A place name already in the text is linked wherever it occurs. Otherwise
                         // the helper adds the place, and it is told whether there were no
                         // with-tags.
-                        temp = temp.Contains(Place.Name) ? temp.Replace(Place.Name, PostHelper.GetPlaceHtml(Place)) : PostHelper.GetDescriptionWithPlace(temp, Place, !WithTags.Any());
+                        temp = temp.Contains(Place.Name) ? temp.Replace(Place.Name, PostHelper.GetPlaceHtml(Place)) : PostHelper.GetDescriptionWithPlace(temp, Place, WithTags == null || !WithTags.Any());
                     }
                 }
 
@@ -881,15 +881,14 @@ namespace Facebook.Models
         }
 
         /// <summary>
-        /// Builds from AuthorName, which is the authorName field that ProcessAuthorRichText assigns
-        /// only after this chain ends. It therefore holds the text from an earlier ProcessRichText
-        /// run, and when it is null the line passes through unchanged.
+        /// Builds from the author line passed in, which holds the text built earlier in this
+        /// chain.
         /// </summary>
         private string FixAuthorNameForCheckIn(string author)
         {
             if (IsCheckin && !Photos.Any())
             {
-                if (AuthorName != null && !AuthorName.Contains(Attachment.Name))
+                if (!author.Contains(Attachment.Name))
                 {
                     string temp = string.Empty;
 
@@ -907,22 +906,17 @@ namespace Facebook.Models
 
                     if (!string.IsNullOrEmpty(temp))
                     {
-                        author = string.Format("{0} {1} {2}", AuthorName, StringLibrary.LabelPostAuthorAtLocationVerb, temp);
+                        author = string.Format("{0} {1} {2}", author, StringLibrary.LabelPostAuthorAtLocationVerb, temp);
                     }
                 }
             }
             else if (IsCheckin && Photos.Any())
             {
-                // With photos, the place name is linked through the check-in target id. If the
-                // earlier author text already contains the place name, the line is cleared to an
-                // empty string.
-                if (AuthorName != null && !AuthorName.Contains(Place.Name))
+                // With photos, the place name is linked through the check-in target id, unless the
+                // author text already contains it.
+                if (!author.Contains(Place.Name))
                 {
-                    author = string.Format("{0} {1} {2}", AuthorName, StringLibrary.LabelPostAuthorAtLocationVerb, PostHelper.GetPageHtml(Attachment.Checkin.TargetID.ToString(CultureInfo.InvariantCulture), Place.Name));
-                }
-                else
-                {
-                    author = string.Empty;
+                    author = string.Format("{0} {1} {2}", author, StringLibrary.LabelPostAuthorAtLocationVerb, PostHelper.GetPageHtml(Attachment.Checkin.TargetID.ToString(CultureInfo.InvariantCulture), Place.Name));
                 }
             }
 
