@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 
 namespace Facebook.Models
 {
@@ -17,7 +18,8 @@ namespace Facebook.Models
                 byte[] retVal = null;
                 if (Picture != null)
                 {
-                    using (var reader = new BinaryReader(Picture))
+                    Picture.Position = 0;
+                    using (var reader = new BinaryReader(Picture, Encoding.UTF8, true))
                     {
                         retVal = reader.ReadBytes((int) Picture.Length);
                     }
