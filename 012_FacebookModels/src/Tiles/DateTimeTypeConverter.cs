@@ -34,10 +34,9 @@ namespace Facebook.Models.Tiles
             {
                 try
                 {
-                    // DateTime.Parse uses the current culture and ignores the culture argument.
-                    // The same text can therefore parse differently, or fail, on devices with
-                    // other regional settings.
-                    return DateTime.Parse(value.ToString());
+                    // DateTime.Parse uses the supplied culture, or the current culture when none
+                    // is given.
+                    return DateTime.Parse(value.ToString(), culture);
                 }
                 catch
                 {
