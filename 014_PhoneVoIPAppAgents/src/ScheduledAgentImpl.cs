@@ -77,13 +77,13 @@ namespace PhoneVoIPApp.Agents
                     if (AppAndUserSettings.UserSettings.SocialIntegration && !AppAndUserSettings.UserSettings.FirstIntegrateSync && !AppAndUserSettings.UserSettings.FirstIntegrateSyncCompleted && !AppAndUserSettings.UserSettings.ContactsSyncing)
                     {
                         // first sync of calendars and birthdays
-                        await Calendars.Sync(default(CancellationToken));
+                        await Calendars.Sync(cancellationToken);
                         if (cancellationToken.IsCancellationRequested)
                         {
                             return;
                         }
 
-                        await Birthdays.Sync(default(CancellationToken));
+                        await Birthdays.Sync(cancellationToken);
                         if (cancellationToken.IsCancellationRequested)
                         {
                             return;
@@ -348,8 +348,18 @@ namespace PhoneVoIPApp.Agents
                 var service = FriendsService.Current;
                 service.Load(async () =>
                 {
-                    await PhoneContacts.Update();
-                    barrier.Set();
+                    try
+                    {
+                        await PhoneContacts.Update();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write("FACEBOOK Contact sync failed: " + ex.Message);
+                    }
+                    finally
+                    {
+                        barrier.Set();
+                    }
                 }, true);
                 barrier.WaitOne();
             }
@@ -366,8 +376,18 @@ namespace PhoneVoIPApp.Agents
                 var service = FriendsService.Current;
                 service.Load(async () =>
                 {
-                    await PhoneContacts.FinishSync();
-                    barrier.Set();
+                    try
+                    {
+                        await PhoneContacts.FinishSync();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write("FACEBOOK Contact sync failed: " + ex.Message);
+                    }
+                    finally
+                    {
+                        barrier.Set();
+                    }
                 }, true);
                 barrier.WaitOne();
             }
