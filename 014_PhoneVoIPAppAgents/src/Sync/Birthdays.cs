@@ -33,7 +33,7 @@ namespace PhoneVoIPApp.Agents.Sync
                 var store = await AppointmentManager.RequestStoreAsync(AppointmentStoreAccessType.AppCalendarsReadWrite);
                 var birthdaysCalendar = await Calendars.GetOrCreateCalendar(store, "Birthdays");
 
-                async void OnBirthdaysDataReceivedFromFriendsService()
+                async Task ProcessBirthdays()
                 {
                     if (!FriendsService.Current.Friends.Any())
                     {
@@ -100,7 +100,8 @@ namespace PhoneVoIPApp.Agents.Sync
                     }
                 }
 
-                FriendsService.Current.Load(OnBirthdaysDataReceivedFromFriendsService);
+                await FriendsService.Current.LoadAsync();
+                await ProcessBirthdays();
             }
             catch (Exception ex)
             {
