@@ -114,7 +114,7 @@ namespace PhoneVoIPApp.Agents.Sync
                                 moveDestinationCalendar = null;
                             }
                             Calendars.UpdateAppointment(eventItem, appointment);
-                            Calendars.CreateOrUpdateAppointment(store, appointment, attendingCalendar, invitedCalendar, moveDestinationCalendar);
+                            await Calendars.CreateOrUpdateAppointment(store, appointment, attendingCalendar, invitedCalendar, moveDestinationCalendar);
                         }
                     }
                     catch (Exception ex)
@@ -151,7 +151,7 @@ namespace PhoneVoIPApp.Agents.Sync
             }
         }
 
-        private async static void CreateOrUpdateAppointment(AppointmentStore store, Appointment appointment, AppointmentCalendar invitedCalendar, AppointmentCalendar attendingCalendar, AppointmentCalendar sourceCalendar)
+        private async static Task CreateOrUpdateAppointment(AppointmentStore store, Appointment appointment, AppointmentCalendar invitedCalendar, AppointmentCalendar attendingCalendar, AppointmentCalendar sourceCalendar)
         {
             AppointmentCalendar selectedCalendar = (appointment.UserResponse == AppointmentParticipantResponse.Tentative) ? attendingCalendar : invitedCalendar;
             if (sourceCalendar != null && sourceCalendar != selectedCalendar)
