@@ -100,6 +100,7 @@ namespace PhoneVoIPApp.Agents.Sync
 
         public async Task GetConnectData(DownloadRichConnectDataOperation downloadConnectDataOperation)
         {
+            var success = true;
             try
             {
                 if (!PeopleHubSettingsVm.IntergrationEnabled)
@@ -111,6 +112,8 @@ namespace PhoneVoIPApp.Agents.Sync
 
                 foreach (var id in downloadConnectDataOperation.Ids)
                 {
+                    try
+                    {
                     List<Photo> photos;
                     var imageQuery = FqlQueries.GetPhotoUrisOfX(id, 3);
                     photos = await FacebookData.Current.Query<List<Photo>>(imageQuery);
@@ -142,14 +145,20 @@ namespace PhoneVoIPApp.Agents.Sync
 
                     contactBinding.TileData = data;
                     await contactBindingManager.SaveContactBindingAsync(contactBinding);
+                    }
+                    catch
+                    {
+                        success = false;
+                    }
                 }
             }
             catch
             {
+                success = false;
             }
             finally
             {
-                downloadConnectDataOperation.SafeNotifyCompletion(true);
+                downloadConnectDataOperation.SafeNotifyCompletion(success);
             }
         }
 
