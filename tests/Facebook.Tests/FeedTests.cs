@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using Facebook.Localization;
 using Facebook.Models;
 using Facebook.ViewModels;
 using Facebook.Views;
@@ -43,6 +44,8 @@ namespace Facebook.Tests
             phone.Call("Feed.NextPage");
             Assert.True(feed.Feed.Count > 25);
             Assert.All(feed.Feed.Skip(25), p => Assert.True(p.OrderByDateTime <= posts.Last().OrderByDateTime));
+            var checkIn = feed.Feed.Single(p => p.PostId == "100003_300004");
+            Assert.Contains(StringLibrary.LabelPostAuthorAtLocationVerb + " " + PostHelper.GetPageHtml("200001", "Harbor Coffee"), checkIn.AuthorName);
 
             phone.Call("Feed.DeletePost", ownPost);
             Assert.DoesNotContain(feed.Feed, p => p.PostId == ownPost);
@@ -165,8 +168,15 @@ namespace Facebook.Tests
             phone.Settle();
             Assert.True(broken.DataLoadFailed);
             Assert.Empty(broken.Feed);
+            Handset.Dispatcher.Invoke(() => broken.NextPage());
+            phone.Settle();
+            Assert.False(broken.IsPaginating);
+            Assert.Equal(StringLibrary.MessageLoadFailed, broken.StatusFooter);
 
             phone.Open("/Views/PostComments.xaml?PostId=100001_999999&FeedType=HomeNews&FeedUserId=100001");
+            Assert.True(((CommentPageVm)phone.ViewModel).DataLoadFailed);
+            phone.Open("/Views/PostComments.xaml?PostId=100001_999999&FeedType=HomeNews&FeedUserId=100077");
+            phone.Open("/Views/PostComments.xaml?PostId=100001_999999&FeedType=HomeNews&FeedUserId=100077");
             Assert.True(((CommentPageVm)phone.ViewModel).DataLoadFailed);
 
             phone.Open("/Views/NewPost.xaml?FeedType=HomeNews&FeedUserId=100001");
