@@ -104,6 +104,9 @@ namespace Facebook.Tests
             Assert.Equal(" (55)", invitees.InvitesCount);
             phone.Call("Invitees.NextPage");
             Assert.Equal(55, invitees.Invitees.Select(u => u.UserId).Distinct().Count());
+            var firstPage = invitees.Invitees.Take(50).Select(u => u.UserId).ToList();
+            phone.Call("Invitees.Load", "true");
+            Assert.Equal(firstPage, invitees.Invitees.Select(u => u.UserId));
 
             phone.Call("Invitees.LoadAttending");
             Assert.Equal(50, invitees.Attending.Count);
@@ -139,6 +142,11 @@ namespace Facebook.Tests
             Assert.True(detail.DataLoadFailed);
             Assert.Null(detail.Event);
             Assert.Equal(StringLibrary.MessageLoadFailed, detail.AttendingStatus);
+
+            var reports = new System.Collections.Generic.List<bool>();
+            Handset.Dispatcher.Invoke(() => detail.OnLoadComplete = reports.Add);
+            phone.Call("Load", "true");
+            Assert.Equal(new[] { false }, reports);
         }
 
         [Fact]
@@ -154,6 +162,10 @@ namespace Facebook.Tests
             var members = (GroupDetailsVm)phone.ViewModel;
             Assert.Equal(new[] { "Alex Morgan", "Casey Rivera", "Devon Patel" }, members.Members.Select(u => u.Name));
             Assert.Equal(string.Format(StringLibrary.MembersCount, 3), members.MemberCountLabel);
+
+            Handset.Dispatcher.Invoke(() => { members.Load(true); members.Load(true); });
+            phone.Settle();
+            Assert.Equal(new[] { "Alex Morgan", "Casey Rivera", "Devon Patel" }, members.Members.Select(u => u.Name));
         }
 
         [Fact]

@@ -132,6 +132,7 @@ namespace Facebook.Tests
             var search = (SearchVm)phone.ViewModel;
             Assert.Equal("100002", Assert.Single(search.EveryoneResults).UserId);
             Assert.Equal("100002", Assert.Single(search.FriendResults).UserId);
+            Assert.False(search.HasMoreEveryone);
 
             phone.Call("Query", "Harper");
             phone.Call("Load", "false");
