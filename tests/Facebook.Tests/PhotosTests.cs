@@ -58,6 +58,12 @@ namespace Facebook.Tests
 
             Assert.Equal("Beach day", album.Album.Name);
             Assert.Equal("First swim", Assert.Single(album.Photos).Caption);
+            var gif = Path.Combine(PhoneData.Folder, "Broken.gif");
+            File.WriteAllBytes(gif, new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 1, 2, 3, 4, 5, 6 });
+            PhotoChooserTask.NextPhoto = gif;
+            phone.Call("AddPhoto", "Broken");
+            Assert.Equal("First swim", Assert.Single(album.Photos).Caption);
+            Assert.Single(Rows("SELECT pid FROM photo WHERE album_object_id = '" + album.Album.AlbumId + "'"));
             var listed = AlbumsOf(phone, "100001").Albums.Single(a => a.Name == "Beach day");
             Assert.Equal(1, listed.Count);
             Assert.Equal(album.Photos[0].PhotoThumbnailUriLarge, listed.AlbumThumbnailUri);
@@ -89,6 +95,8 @@ namespace Facebook.Tests
             phone.Call("LikeOrUnlikePhoto");
             Assert.True(viewer.AlreadyLiked);
             Assert.Equal("1", viewer.LikeCount);
+            phone.Call("PostComment");
+            Assert.True(viewer.CanPost);
             phone.Call("SelectedPhotoInformation.NewCommentText", "Those colours!");
             phone.Call("PostComment");
             Assert.Equal("Those colours!", Assert.Single(viewer.Comments).Message);
@@ -103,6 +111,16 @@ namespace Facebook.Tests
             phone.Menu("SharePhoto");
             Assert.Equal(saved + 2, PhoneStore.SavedPictures.Count);
             Assert.Contains(PhoneStore.Launched, entry => entry.StartsWith("ShareUI") && entry.Contains(Path.GetFileName(PhoneStore.SavedPictures.Last())));
+
+            Assert.Null(phone.Open("/Views/Photo.xaml?PhotoId=520003&AlbumId=510001&UserId=100001&UserId=100001"));
+            var again = (PhotoPageViewModel)phone.ViewModel;
+            Assert.NotSame(viewer, again);
+            TestPhone.Until(phone, () => Shows(again, "520003"));
+            Assert.Equal("Larches turning gold", again.Caption);
+
+            phone.Open("/Views/Photo.xaml?PhotoId=100001_599999&UserId=100001");
+            TestPhone.Until(phone, () => phone.ViewModel == again);
+            Assert.Same(again, phone.ViewModel);
         }
 
         [Fact]
