@@ -37,6 +37,10 @@ namespace Facebook.Tests
             Assert.Contains(Contacts(), c => c.RemoteId == "100002" && c.DisplayName == "Blair Chen");
             Assert.Contains(Appointments("Birthdays"), a => a.RoamingId == "user:100002");
             Assert.Contains(Appointments("Invited").Concat(Appointments("Attending")), a => a.RoamingId == "event:410001");
+
+            // The organizer's address is the venue's street, city and state.
+            var picnic = Appointments("Invited").Concat(Appointments("Attending")).First(a => a.RoamingId == "event:410001");
+            Assert.Equal("2101 N Northlake Way Seattle, WA", picnic.Organizer.Address);
         }
 
         [Fact]
@@ -178,12 +182,15 @@ namespace Facebook.Tests
             phone.Call("ToggleIntegration", "true");
             Sync(phone, false);
 
-            phone.QueueSocialOperation("DownloadRichConnectData", "100003");
+            // An id the hub holds no binding for comes first: it fails the operation but does not stop the friend after it.
+            var operation = phone.QueueSocialOperation("DownloadRichConnectData", "100099", "100003");
             phone.RunAgent(Handset.ExtensibilityTaskName);
 
             var binding = ContactBindings.GetAppContactBindingManagerAsync().AsTask().Result.GetContactBindingByRemoteIdAsync("100003").AsTask().Result;
+            Assert.NotNull(binding.TileData);
             Assert.Equal("Casey Rivera", binding.TileData.Title);
             Assert.Contains(binding.TileData.Images, i => i.ImageUrl.Contains("/520002/"));
+            Assert.False(operation.Completion.Result);
         }
 
         [Fact]

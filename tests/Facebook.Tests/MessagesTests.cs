@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Facebook.Common.UI;
+using Facebook.Extensions;
 using Facebook.Localization;
 using Facebook.Models.Messaging;
 using Facebook.Services;
@@ -85,9 +87,14 @@ namespace Facebook.Tests
 
             phone.Call("Unsubscribe", threadId);
             Assert.False((bool)Rows("SELECT is_subscribed FROM unified_thread WHERE thread_id = '" + threadId + "'")[0]["is_subscribed"]);
+            // With the memory copy of the list gone, archiving still takes the thread out of the disk copy.
+            var cacheKey = MessagePageVm.GetCacheKey(messages.Folder, "100001");
+            Cache.Current.Invalidate(cacheKey);
             phone.Call("Archive", threadId);
             Assert.DoesNotContain(messages.Threads, t => t.ThreadId == threadId);
             Assert.True((bool)Rows("SELECT archived FROM unified_thread WHERE thread_id = '" + threadId + "'")[0]["archived"]);
+            Assert.True(IsoStorageFileExtensions.TryReadCache(cacheKey, "100001", out List<UnifiedThread> onDisk, out System.DateTime _));
+            Assert.DoesNotContain(onDisk, t => t.ThreadId == threadId);
         }
 
         [Fact]
