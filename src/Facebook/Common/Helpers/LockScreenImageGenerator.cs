@@ -136,14 +136,13 @@ namespace Facebook.Common.Helpers
                 }
                 else
                 {
-                    // The collage geometry comes from the screen size. On 768x1280, adHeight is
-                    // 396.8 and is used as the main image height; each thumbnail is 153.6 high and
-                    // (768 - 10) / 3 ≈ 252.67 wide. rightPadding, 401.8, is the top of the
-                    // thumbnail row, 5 below the main image.
-                    double adHeight = ResolutionHelper.DeviceHeight * 0.31;
+                    // The collage geometry comes from the screen size. On 768x1280, mainImageHeight is
+                    // 396.8; each thumbnail is 153.6 high and (768 - 10) / 3 ≈ 252.67 wide.
+                    // thumbnailRowTop, 401.8, is 5 below the main image.
+                    double mainImageHeight = ResolutionHelper.DeviceHeight * 0.31;
                     double mediumImageHeight = ResolutionHelper.DeviceHeight * 0.12;
                     double imageWidth = (ResolutionHelper.DeviceWidth - 10) / 3;
-                    double rightPadding = adHeight + 5;
+                    double thumbnailRowTop = mainImageHeight + 5;
                     double bottomAdornerTop = 0;
                     double bottomAdornerHeight = ResolutionHelper.DeviceHeight;
                     Uri bottomAdornerUri = new Uri("/Assets/LockScreenAdorner.png", UriKind.Relative);
@@ -151,7 +150,7 @@ namespace Facebook.Common.Helpers
                     this.PrepareImage(
                         0,
                         0,
-                        adHeight,
+                        mainImageHeight,
                         ResolutionHelper.DeviceWidth,
                         Stretch.UniformToFill,
                         this.largePhoto,
@@ -163,7 +162,7 @@ namespace Facebook.Common.Helpers
 
                     this.PrepareImage(
                         0,
-                        rightPadding,
+                        thumbnailRowTop,
                         mediumImageHeight,
                         imageWidth,
                         Stretch.UniformToFill,
@@ -179,7 +178,7 @@ namespace Facebook.Common.Helpers
                     // the right edge.
                     this.PrepareImage(
                         imageWidth + 5,
-                        rightPadding,
+                        thumbnailRowTop,
                         mediumImageHeight,
                         imageWidth,
                         Stretch.UniformToFill,
@@ -192,7 +191,7 @@ namespace Facebook.Common.Helpers
 
                     this.PrepareImage(
                         (imageWidth * 2) + 10,
-                        rightPadding,
+                        thumbnailRowTop,
                         mediumImageHeight,
                         imageWidth,
                         Stretch.UniformToFill,
