@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Facebook.Localization;
 using Facebook.Services;
 using Facebook.ViewModels;
@@ -138,6 +140,24 @@ namespace Facebook.Tests
             Assert.False(album.HasMore);
             Assert.Equal(2, album.GroupedPhotos.Last().Count);
             Assert.Equal(26, album.GroupedPhotos.Sum(row => row.Count));
+        }
+
+        [Fact]
+        public void DeletingAPhotoLeavesTheNextPageWithoutRepeats()
+        {
+            var phone = SignedIn();
+            var album = NewAlbumWithPhotos(phone, "Trail markers");
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0x10, 0x4A, 0x46, 0x49, 0x46, 0xFF, 0xD9 };
+            var uploaded = new TaskCompletionSource<Exception>();
+            FacebookData.Current.UploadFile<Facebook.Models.Photo>(album.Album.AlbumId + "/photos", null, new Queue<byte[]>(Enumerable.Repeat(jpeg, 25)), "image/jpeg", (p, e, h) => uploaded.SetResult(e));
+            Assert.Null(uploaded.Task.Result);
+            Handset.Dispatcher.Invoke(() => album.Load(true));
+            phone.Settle();
+            Assert.Equal(24, album.Photos.Count);
+            phone.Call("RemovePhoto", "0");
+            phone.Call("NextPage");
+            Assert.Equal(24, album.Photos.Select(p => p.PhotoId).Distinct().Count());
+            Assert.Equal(24, album.Photos.Count);
         }
 
         [Fact]

@@ -1096,11 +1096,11 @@ namespace Facebook.Helpers
         {
             if (string.IsNullOrEmpty(endTime))
             {
-                return string.Format("AND created_time <= {0}", startTime);
+                return string.Format("AND created_time >= {0}", startTime);
             }
             if (string.IsNullOrEmpty(startTime))
             {
-                return string.Format("AND created_time > {0}", endTime);
+                return string.Format("AND created_time <= {0}", endTime);
             }
             return string.Format("AND created_time >= {0} AND created_time <= {1}", startTime, endTime);
 

@@ -42,7 +42,7 @@ namespace Facebook.ViewModels
         private double _stepsCompleted;
         /// <summary>
         /// Used both as the number of photos Photos grows by per page and as the number of photos
-        /// UpdateGroupedPhotos turns into rows per call, which is 8 rows of three.
+        /// UpdateGroupedPhotos turns into rows per call when paging, which is 8 rows of three.
         /// </summary>
         private const int PageSize = 24;
         private bool _hasMore;
@@ -296,8 +296,8 @@ namespace Facebook.ViewModels
         }
 
         /// <summary>
-        /// AwaitResult is set true before the awaited multiquery and false if it throws. On a cache
-        /// hit it keeps its earlier value, which starts false.
+        /// AwaitResult is set true before the awaited multiquery and false if it throws or its
+        /// results fail to parse. On a cache hit it keeps its earlier value, which starts false.
         /// </summary>
         public async Task<bool> LoadAsync(bool isRefresh)
         {
@@ -395,7 +395,6 @@ namespace Facebook.ViewModels
                     AwaitResult = true;
                     var data = await FacebookData.Current.Multiquery(GetQueries());
                     UpdateAlbum(data, null);
-                    NotifyLoadComplete(true);
                 }
                 else
                 {
@@ -609,6 +608,9 @@ namespace Facebook.ViewModels
                             album.Owner = users.Any()
                                               ? new IdNamePair { Id = users[0].UserId, Name = users[0].Name }
                                               : new IdNamePair { Id = pages[0].Id, Name = pages[0].Name };
+                            // UserId becomes the album owner's id before the cache key is
+                            // computed, so the upload and delete paths use the same key.
+                            UserId = album.FqlOwner;
                             // Only results containing an album are cached here; photo-only results
                             // are shown but not cached.
                             Cache.Current.Set(GetCacheKey(), new CachedAlbum
@@ -617,9 +619,6 @@ namespace Facebook.ViewModels
                                                      Album = album,
                                                      Photos = photos
                                                  });
-                            // The cache key above was computed before UserId is replaced by the
-                            // album owner's id.
-                            UserId = album.FqlOwner;
                             Album = album;
                         }
                         UpdatePhotos(photos);
@@ -632,6 +631,7 @@ namespace Facebook.ViewModels
                 {
                     Log.Write(ex.ToString());
                     DataLoadFailed = true;
+                    AwaitResult = false;
                     NotifyLoadComplete(false);
                 }
             }
@@ -711,8 +711,8 @@ namespace Facebook.ViewModels
                     PhotosListTeaser = Photos.Skip(new Random().Next(Photos.Count-1)).FirstOrDefault();
                 }
                 
-                // Normal albums are grouped oldest first and others newest first; only the first
-                // PageSize photos of that order become rows here.
+                // Normal albums are grouped oldest first and others newest first; when paging, only
+                // the first PageSize photos of that order become rows here.
                 if (Album != null && Album.Type == "normal")
                 {
                     UpdateGroupedPhotos(Photos.OrderBy(x => x.CreatedTime).ToList(), 0);
@@ -734,10 +734,10 @@ namespace Facebook.ViewModels
 
         private void UpdateGroupedPhotos(List<Photo> photos, int startIndex)
         {
-            // Rows cover photos from startIndex up to min(startIndex + 24, count), three per row,
-            // and the last row may be shorter. With 26 photos, start 0 gives 8 full rows and start
-            // 24 gives one row of two.
-            var upperBoundary = Math.Min(startIndex + PageSize, photos.Count);
+            // When paging, rows cover photos from startIndex up to min(startIndex + 24, count), three
+            // per row, and the last row may be shorter. With 26 photos, start 0 gives 8 full rows and
+            // start 24 gives one row of two. Without paging, every photo becomes a row.
+            var upperBoundary = UsePhotoPaging ? Math.Min(startIndex + PageSize, photos.Count) : photos.Count;
 
             // The rows are built on the dispatcher thread. GroupedPhotos is read when the work
             // runs, so rows go into whichever collection is current then.
@@ -852,16 +852,17 @@ namespace Facebook.ViewModels
                     // as photo counts or covers.
                     Extensions.IsoStorageFileExtensions.DeleteCache(String.Format("Albums_{0}", LoggedInUserId), LoggedInUserId);
                     Cache.Current.Invalidate(String.Format("Albums_{0}", LoggedInUserId));
-                    // Only Photos and the cache entry are updated; fullPhotoList and GroupedPhotos
-                    // still hold the deleted photo.
+                    // Photos, fullPhotoList and the cache entry are updated; GroupedPhotos still
+                    // holds the deleted photo.
                     Photos.Remove(photo);
+                    fullPhotoList.Remove(photo);
                     // The entry is rewritten with the remaining photos, so a later cache hit shows
-                    // one fewer photo.
+                    // one fewer photo. Tagged and group photos have no album, as in UpdatePhotosOfX.
                     Cache.Current.Set(GetCacheKey(), new CachedAlbum
                     {
-                        UserId = Album.FqlOwner,
+                        UserId = Album != null ? Album.FqlOwner : UserId,
                         Album = Album,
-                        Photos = Photos.ToList()
+                        Photos = fullPhotoList.ToList()
                     });
                     Deployment.Current.Dispatcher.BeginInvoke(() => onComplete(true, handledError));
                 }

@@ -128,9 +128,13 @@ namespace Facebook.Common.Helpers
                             queuedAction.Action();
                         }
 
-                        // If there are no more actions left, stop processing the queue
+                        // If there are no more actions left, stop processing the queue. The field is
+                        // cleared under the lock, so a StartAction that comes next starts a new thread.
                         if (queuedActions.Count == 0)
+                        {
+                            processingThread = null;
                             break;
+                        }
                     }
 
                     // Wait before processing the next action
@@ -145,8 +149,11 @@ namespace Facebook.Common.Helpers
             finally
             {
                 // A finished Thread cannot be started again, so clearing the field lets
-                // StartProcessingQueue create a new one.
-                processingThread = null;
+                // StartProcessingQueue create a new one. A thread already started in its place stays.
+                if (processingThread == Thread.CurrentThread)
+                {
+                    processingThread = null;
+                }
             }
         }
 

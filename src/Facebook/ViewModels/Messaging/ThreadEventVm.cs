@@ -261,7 +261,7 @@ namespace Facebook.ViewModels.Messaging
 
             if (ActorId == threadEventModel.ActorId)
             {
-                ulong NearTimeBoundary = 300;
+                ulong NearTimeBoundary = 300 * 1000;
               if (threadEventModel.FirstText.EpochMillisecondTimestamp > LastText.EpochMillisecondTimestamp)
                 {
                     if (threadEventModel.FirstText.EpochMillisecondTimestamp - LastText.EpochMillisecondTimestamp <= NearTimeBoundary)
