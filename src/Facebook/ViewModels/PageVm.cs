@@ -195,6 +195,21 @@ namespace Facebook.ViewModels
 			}
 			if (isRefresh || !hadCache || isExpired)
 			{
+				// A failed load shows the cached page again, if there was one.
+				Action onLoadFailed = () =>
+				{
+					if (hadCache)
+					{
+						Page = cachedPage.Page;
+						CurrentUserIsFan = cachedPage.CurrentUserIsFan;
+						CanAddPage = !CurrentUserIsFan;
+					}
+					IsLoading = false;
+					IsFullRefresh = false;
+					NotifyChanges();
+					DataLoadFailed = true;
+					NotifyLoadComplete(false);
+				};
 				onLoadComplete = (results, error) =>
 				{
 					IsLoading = false;
@@ -247,33 +262,13 @@ namespace Facebook.ViewModels
 						catch (Exception ex)
 						{
 							Log.Write(ex.ToString());
-							if (hadCache)
-							{
-								Page = cachedPage.Page;
-								CurrentUserIsFan = cachedPage.CurrentUserIsFan;
-								CanAddPage = !CurrentUserIsFan;
-							}
-							IsLoading = false;
-							IsFullRefresh = false;
-							NotifyChanges();
-							DataLoadFailed = true;
-							NotifyLoadComplete(false);
+							onLoadFailed();
 						}
 					}
 					else
 					{
 						Log.Write(error.ToString());
-						if (hadCache)
-						{
-							Page = cachedPage.Page;
-							CurrentUserIsFan = cachedPage.CurrentUserIsFan;
-							CanAddPage = !CurrentUserIsFan;
-						}
-						IsLoading = false;
-						IsFullRefresh = false;
-						NotifyChanges();
-						DataLoadFailed = true;
-						NotifyLoadComplete(false);
+						onLoadFailed();
 					}
 				};
 
