@@ -19,6 +19,9 @@ namespace Facebook.Tests
 {
     public class PhotosTests
     {
+        /// <summary>The smallest JPEG: start of image, a JFIF header and end of image.</summary>
+        private static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0x10, 0x4A, 0x46, 0x49, 0x46, 0xFF, 0xD9 };
+
         /// <summary>The user creates an album on the new-album page (which opens it) and uploads the chosen photos to it.</summary>
         private static AlbumPageVm NewAlbumWithPhotos(Handset phone, string name, params string[] captions)
         {
@@ -29,7 +32,7 @@ namespace Facebook.Tests
             foreach (var caption in captions)
             {
                 var file = Path.Combine(PhoneData.Folder, caption + ".jpg");
-                File.WriteAllBytes(file, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0x10, 0x4A, 0x46, 0x49, 0x46, 0xFF, 0xD9 });
+                File.WriteAllBytes(file, Jpeg);
                 PhotoChooserTask.NextPhoto = file;
                 phone.Call("AddPhoto", caption);
             }
@@ -147,9 +150,8 @@ namespace Facebook.Tests
         {
             var phone = SignedIn();
             var album = NewAlbumWithPhotos(phone, "Trail markers");
-            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0x10, 0x4A, 0x46, 0x49, 0x46, 0xFF, 0xD9 };
             var uploaded = new TaskCompletionSource<Exception>();
-            FacebookData.Current.UploadFile<Facebook.Models.Photo>(album.Album.AlbumId + "/photos", null, new Queue<byte[]>(Enumerable.Repeat(jpeg, 25)), "image/jpeg", (p, e, h) => uploaded.SetResult(e));
+            FacebookData.Current.UploadFile<Facebook.Models.Photo>(album.Album.AlbumId + "/photos", null, new Queue<byte[]>(Enumerable.Repeat(Jpeg, 25)), "image/jpeg", (p, e, h) => uploaded.SetResult(e));
             Assert.Null(uploaded.Task.Result);
             Handset.Dispatcher.Invoke(() => album.Load(true));
             phone.Settle();
