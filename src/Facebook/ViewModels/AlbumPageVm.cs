@@ -857,10 +857,11 @@ namespace Facebook.ViewModels
                     Photos.Remove(photo);
                     fullPhotoList.Remove(photo);
                     // The entry is rewritten with the remaining photos, so a later cache hit shows
-                    // one fewer photo. Tagged and group photos have no album, as in UpdatePhotosOfX.
+                    // one fewer photo. UserId already holds the album owner's id once an album has
+                    // loaded, and tagged and group photos have no album, as in UpdatePhotosOfX.
                     Cache.Current.Set(GetCacheKey(), new CachedAlbum
                     {
-                        UserId = Album != null ? Album.FqlOwner : UserId,
+                        UserId = UserId,
                         Album = Album,
                         Photos = fullPhotoList.ToList()
                     });
