@@ -83,6 +83,7 @@ namespace Facebook.Tests
             }
             phone.Open(Home.LoginPageUri);
             phone.Call("Login", "alex.morgan@example.com", "trailmix42");
+            Until(phone, () => phone.Page is Home);
         }
     }
 
@@ -105,6 +106,7 @@ namespace Facebook.Tests
             Assert.Equal(LoginState.MachineApprovalNeeded, ((LoginVm)phone.ViewModel).LoginStatus);
 
             phone.Call("Login", "alex.morgan@example.com", "trailmix42");
+            TestPhone.Until(phone, () => phone.ViewModel is HomePageVm home && home.Feed?.Feed?.Count > 0);
             Assert.IsType<Home>(phone.Page);
             var feed = ((HomePageVm)phone.ViewModel).Feed.Feed.ToList();
             Assert.Contains(feed, post => post.PostId == "100002_300001" && post.Message.StartsWith("Finally finished the bookshelf"));
